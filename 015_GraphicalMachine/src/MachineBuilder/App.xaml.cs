@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MachineBuilder
+{
+    public partial class App : Application
+    {
+    }
+}
