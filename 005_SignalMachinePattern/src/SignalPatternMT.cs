@@ -812,6 +812,32 @@ namespace SignalMachinePattern
         {
             graphicRepresentation.setPicture(index);
         }
+
+        public void destroySelf()
+        {
+            programChanges.Add(new CallParamethlessMethod(graphicRepresentation.destroySelf));
+        }
+
+        public void createMachine(string id, int positionX, int positionY, int direction, int force)
+        {
+            Guid machineID;
+            if (!Guid.TryParse(id, out machineID))
+            {
+                graphicRepresentation.reportError("Program of this machine tried to create machine with invalid id.");
+                return;
+            }
+            programChanges.Add(new CallManyParametersMethod(graphicRepresentation.addMachine, machineID, positionX, positionY, direction, force));
+        }
+
+        public void move(int direction, int force)
+        {
+            programChanges.Add(new CallTwoIntegersMethod(graphicRepresentation.move, direction, force));
+        }
+
+        public void push(int direction, int force)
+        {
+            programChanges.Add(new CallTwoIntegersMethod(graphicRepresentation.push, direction, force));
+        }
     }
 
     interface CallMethodLater

@@ -29,6 +29,22 @@ namespace GraphicIO
     }
 
     [Serializable()]
+    public class SolidColorPaint : Paint
+    {
+        public byte A;
+        public byte R;
+        public byte G;
+        public byte B;
+        public SolidColorPaint(byte A, byte R, byte G, byte B)
+        {
+            this.A = A;
+            this.R = R;
+            this.G = G;
+            this.B = B;
+        }
+    }
+
+    [Serializable()]
     public class LinearColorPaint : NoSolidColorPaint
     {
         /// <summary>
@@ -58,9 +74,6 @@ namespace GraphicIO
     [Serializable()]
     public class PartialBrush
     {
-        /// <summary>
-        /// SolidColorPaint is referenced here but not among the shown Paint types.
-        /// </summary>
         public SolidColorPaint color;
         /// <summary>
         /// Stop offset, kept within 0 to 1 by the property setter.

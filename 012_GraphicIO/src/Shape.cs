@@ -311,4 +311,64 @@ namespace GraphicIO
             this.vertices = vertices;
         }
     }
+
+    [Serializable()]
+    public class EllipseShape : Shape
+    {
+        private Point center;
+        public Point Center
+        {
+            get { return center; }
+            set { center = value; }
+        }
+        private double width;
+        public double Width
+        {
+            get { return width; }
+            set { width = value; }
+        }
+        private double height;
+        public double Height
+        {
+            get { return height; }
+            set { height = value; }
+        }
+
+        public EllipseShape(Point center, double width, double height)
+        {
+            this.center = center;
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    [Serializable()]
+    public class SemiCircleShape : Shape
+    {
+        private Point center;
+        public Point Center
+        {
+            get { return center; }
+            set { center = value; }
+        }
+        private double width;
+        public double Width
+        {
+            get { return width; }
+            set { width = value; }
+        }
+        private double height;
+        public double Height
+        {
+            get { return height; }
+            set { height = value; }
+        }
+
+        public SemiCircleShape(Point center, double width, double height)
+        {
+            this.center = center;
+            this.width = width;
+            this.height = height;
+        }
+    }
 }

@@ -9,7 +9,7 @@ namespace SignalLogic {
         private object locker = new object();
 
         public Command checkAndSave(string code, Variable[] stringVariables, Variable[] intVariables, int numberOfFutureState,
-            bool translate, out string problem) {
+            bool translate, ref string problem) {
             // One lock covers both stages, because the lexer and parser keep per-call state in
             // fields and parallel calls would overwrite each other's position and line.
             lock(locker) {
