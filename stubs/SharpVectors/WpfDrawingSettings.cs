@@ -1,0 +1,11 @@
+// Replacement for SharpVectors' WpfDrawingSettings, written from the callers in 006, 011 and 013:
+// they set both flags before handing the settings to FileSvgConverter. The converter's output already
+// matches the values they set (no runtime types in the XAML, text as geometry).
+namespace SharpVectors.Renderers.Wpf
+{
+    public class WpfDrawingSettings
+    {
+        public bool IncludeRuntime { get; set; }
+        public bool TextAsGeometry { get; set; }
+    }
+}
