@@ -618,7 +618,8 @@ namespace SignalMachinePattern
                 return conditionValue == state;
             if (conditionNumber == 1)
                 return (conditionValue != null)
-                    && lastAcceptedSignal.Equals(parent.getAcceptedSignal((int)conditionValue));;
+                    && lastAcceptedSignal.Equals(conditionValue == parent.getAllAcceptedSignals().Length
+                        ? "no signal" : parent.getAcceptedSignal((int)conditionValue));;
 
             bool returnValue = true;
             foreach (IMachine part in additionalParts)

@@ -858,14 +858,14 @@ namespace SignalLogic
                     return;
                 }
                 // Closing a bracket in a condition reduces back to the LeftBracketLogicalOperator
-                // pushed for the matching "(" and then drops that marker.
-                do
+                // pushed for the matching "(" and then drops that marker; with a single operand in
+                // the brackets the marker is already on top and is only dropped.
+                while (!(logicalOperatorStack.Peek() is LeftBracketLogicalOperator))
                 {
                     Conjunction lastOperator = logicalOperatorStack.Pop();
                     while (!lastOperator.setOperand(logicalOperandStack.Pop())) { }
                     logicalOperandStack.Push(lastOperator);
                 }
-                while (!(logicalOperatorStack.Peek() is LeftBracketLogicalOperator));
                 logicalOperatorStack.Pop();
             }
             else
@@ -963,15 +963,15 @@ namespace SignalLogic
                     return;
                 }
                 // A right bracket reduces every operator back to the matching
-                // LeftBracketNumericOperator, then discards that marker. Without a marker on the
-                // stack, Peek throws.
-                do
+                // LeftBracketNumericOperator, then discards that marker; with a single operand in
+                // the brackets the marker is already on top and is only discarded. Without a
+                // marker on the stack, Peek throws.
+                while (!(numericOperatorStack.Peek() is LeftBracketNumericOperator))
                 {
                     Operator lastOperator = numericOperatorStack.Pop();
                     while (!lastOperator.addOperand(numericOperandStack.Pop())) { }
                     numericOperandStack.Push(lastOperator);
                 }
-                while (!(numericOperatorStack.Peek() is LeftBracketNumericOperator)) ;
                 numericOperatorStack.Pop();
             }
             else
