@@ -95,13 +95,13 @@ namespace LocationSetter
             strokeThicknessTranslation.X = Math.Round(strokeThicknessTranslation.X * width, 2);
             strokeThicknessTranslation.Y = Math.Round(strokeThicknessTranslation.Y * width, 2);
             // The box grows by the offset on both sides so the thick stroke is not clipped at the
-            // ends, and the line runs from corner to corner inside the padding.
+            // ends, and the line runs from the start corner to the opposite corner inside the padding.
             lin.Width = Math.Abs(endPoint.X - startPoint.X) + 2 * strokeThicknessTranslation.X;
             lin.Height = Math.Abs(endPoint.Y - startPoint.Y) + 2 * strokeThicknessTranslation.Y;
-            lin.X1 = strokeThicknessTranslation.X;
-            lin.Y1 = strokeThicknessTranslation.Y;
-            lin.X2 = lin.Width - strokeThicknessTranslation.X;
-            lin.Y2 = lin.Height - strokeThicknessTranslation.Y;
+            lin.X1 = startPoint.X <= endPoint.X ? strokeThicknessTranslation.X : lin.Width - strokeThicknessTranslation.X;
+            lin.Y1 = startPoint.Y <= endPoint.Y ? strokeThicknessTranslation.Y : lin.Height - strokeThicknessTranslation.Y;
+            lin.X2 = lin.Width - lin.X1;
+            lin.Y2 = lin.Height - lin.Y1;
             lin.Stroke = Brushes.DodgerBlue;
             lin.Opacity = 0.5;
             parent.Children.Add(lin);

@@ -423,7 +423,7 @@ namespace DrawShape
                 // it.
                 selectedShapeInstance.Width = Math.Abs(currentPoint.X - ((Point)this.lastPoint).X) + 2;
                 selectedShapeInstance.Height = Math.Abs(currentPoint.Y - ((Point)this.lastPoint).Y) + 2;
-                Canvas.SetLeft(selectedShapeInstance, Math.Min(currentPoint.X - 1, ((Point)this.lastPoint).X) - 1);
+                Canvas.SetLeft(selectedShapeInstance, Math.Min(currentPoint.X - 1, ((Point)this.lastPoint).X - 1));
                 Canvas.SetTop(selectedShapeInstance, Math.Min(currentPoint.Y - 1, ((Point)this.lastPoint).Y - 1));
                 // When X and Y change in the same direction the line runs from top-left to
                 // bottom-right. Otherwise it runs from bottom-left to top-right.

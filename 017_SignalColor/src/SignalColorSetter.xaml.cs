@@ -590,8 +590,8 @@ namespace SignalColor {
             if(selectedShape == null) {
                 return;
             }
-            // A Line tagged PointsInInfinity.BOTH gets no outline rectangle.
-            if(selectedShape is Line && (selectedShape.Tag is PointsInInfinity) && ((PointsInInfinity)selectedShape.Tag) == PointsInInfinity.BOTH) {
+            // A Line tagged PointsInInfinity.two gets no outline rectangle.
+            if(selectedShape is Line && (selectedShape.Tag is PointsInInfinity) && ((PointsInInfinity)selectedShape.Tag) == PointsInInfinity.two) {
                 activeShapeBackground.Visibility = Visibility.Collapsed; 
             } else {
                 activeShapeBackground.Visibility = Visibility.Visible;

@@ -1,0 +1,13 @@
+// Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) IntegerUpDown, written from MachineBuilder's
+// callers (015 MainWindow: world gravity, 006 GraphicalWPFEditor: a machine's weight, 017 SignalColorSetter:
+// gradient angle). The work is done in UpDownBase.
+namespace Xceed.Wpf.Toolkit {
+    public class IntegerUpDown : UpDownBase<int> {
+        protected override int add(int a, int b, bool up) {
+            return up ? a + b : a - b;
+        }
+        protected override bool tryParse(string text, out int value) {
+            return int.TryParse(text, out value);
+        }
+    }
+}
