@@ -1,0 +1,10 @@
+// Replacement for the Utils assembly's ImpObservableCollection, written from MachineBuilder's callers
+// (004 Flowchart, NetworkModel): an ObservableCollection; the callers use only what that already has.
+using System.Collections.ObjectModel;
+
+namespace Utils
+{
+    public class ImpObservableCollection<T> : ObservableCollection<T>
+    {
+    }
+}
