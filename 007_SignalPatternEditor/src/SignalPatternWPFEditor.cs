@@ -1467,7 +1467,7 @@ namespace SignalPatternEditor
         private bool variableNameIsOK(string name)
         {
             // These are names reserved by the script language, along with its built-in variables.
-            if (name.Equals("while") || name.Equals("for") || name.Equals("if") || name.Equals("else") || name.Equals("and") || name.Equals("or") || name.Equals("do") || name.Equals("than") || name.Equals("to") || name.Equals("end") || name.Equals("thisX") || name.Equals("thisY") || name.Equals("senderX") || name.Equals("senderY") || name.Equals("falling") || name.Equals("start"))
+            if (name.Equals("while") || name.Equals("for") || name.Equals("if") || name.Equals("else") || name.Equals("and") || name.Equals("or") || name.Equals("do") || name.Equals("then") || name.Equals("to") || name.Equals("end") || name.Equals("thisX") || name.Equals("thisY") || name.Equals("senderX") || name.Equals("senderY") || name.Equals("falling") || name.Equals("start"))
             {
                 return false;
             }
@@ -1694,7 +1694,7 @@ namespace SignalPatternEditor
 
         public override MachineLogicWrapper returnMT(string episode)
         {
-            UIElement drivedMachine = this.baseMachine.Visual;
+            UIElement drivedMachine = (UIElement)this.baseMachine.Visual;
 
             SignalLogicWrapper ret = new SignalLogicWrapper();
 
@@ -1811,7 +1811,7 @@ namespace SignalPatternEditor
         {
             if (MT is SignalLogicWrapper)
             {
-                UIElement drivedMachine = this.baseMachine.Visual;
+                UIElement drivedMachine = (UIElement)this.baseMachine.Visual;
 
                 foreach (Variable<string> item in ((SignalLogicWrapper)MT).StringVars)
                 {
@@ -2047,17 +2047,17 @@ namespace SignalPatternEditor
             {
                 System.Windows.Shapes.Line temp = (System.Windows.Shapes.Line)pattern;
                 int temp2 = 0;
-                // The PointsInInfinity enum is stored as 0, 1 or 2. The reverse mapping in
-                // shapeTranslation maps any other value to First.
+                // Each PointsInInfinity value is stored as its count of ends at infinity, 0, 1 or
+                // 2; the reverse mapping in shapeTranslation maps any other value to two.
                 switch ((PointsInInfinity)pattern.Tag)
                 {
-                    case PointsInInfinity.Everything:
+                    case PointsInInfinity.none:
                         temp2 = 0;
                         break;
-                    case PointsInInfinity.None:
+                    case PointsInInfinity.one:
                         temp2 = 1;
                         break;
-                    case PointsInInfinity.First:
+                    case PointsInInfinity.two:
                         temp2 = 2;
                         break;
                 }
@@ -2177,15 +2177,15 @@ namespace SignalPatternEditor
                 System.Windows.Controls.Canvas.SetTop(ps, center.Y + left.Y);
                 if (((GraphicIO.LineShape2)pattern).PointsInInfinity == 0)
                 {
-                    ps.Tag = LocationSetter.PointsInInfinity.Everything;
+                    ps.Tag = LocationSetter.PointsInInfinity.none;
                 }
                 else if (((GraphicIO.LineShape2)pattern).PointsInInfinity == 1)
                 {
-                    ps.Tag = LocationSetter.PointsInInfinity.None;
+                    ps.Tag = LocationSetter.PointsInInfinity.one;
                 }
                 else
                 {
-                    ps.Tag = LocationSetter.PointsInInfinity.First;
+                    ps.Tag = LocationSetter.PointsInInfinity.two;
                 }
                 return ps;
             }
@@ -2238,6 +2238,40 @@ namespace SignalPatternEditor
             }
             // Brush types other than solid, linear or radial can't be saved and throw here.
             throw new Exception("Brush not supported.");
+        }
+
+        private System.Windows.Media.Brush colorTranslation(GraphicIO.Paint pattern)
+        {
+            if (pattern is GraphicIO.SolidColorPaint)
+            {
+                GraphicIO.SolidColorPaint temp = (GraphicIO.SolidColorPaint)pattern;
+                // A fully transparent paint with all four components 0 stands for a missing brush.
+                if (temp.A == 0 && temp.R == 0 && temp.G == 0 && temp.B == 0)
+                    return null;
+                return new SolidColorBrush(System.Windows.Media.Color.FromArgb(temp.A, temp.R, temp.G, temp.B));
+            }
+
+            if (pattern is GraphicIO.LinearColorPaint)
+            {
+                GraphicIO.LinearColorPaint temp = (GraphicIO.LinearColorPaint)pattern;
+                LinearGradientBrush ret = new LinearGradientBrush();
+                foreach (PartialBrush brush in temp.fill)
+                    ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
+                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
+                return ret;
+            }
+
+            if (pattern is GraphicIO.RadialColorPaint)
+            {
+                GraphicIO.RadialColorPaint temp = (GraphicIO.RadialColorPaint)pattern;
+                RadialGradientBrush ret = new RadialGradientBrush();
+                foreach (PartialBrush brush in temp.fill)
+                    ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
+                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
+                ret.GradientOrigin = temp.gradientOrigin;
+                return ret;
+            }
+            throw new Exception("Paint not supported.");
         }
 
         private SolidColorPaint colorToSolidColorPaint(System.Windows.Media.Color pattern)

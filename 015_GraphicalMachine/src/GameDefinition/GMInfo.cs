@@ -2,6 +2,7 @@ using System;
 using LevelDefinition;
 using System.Windows;
 using GraphicalMachine;
+using Condition = LevelDefinition.Condition;
 
 namespace GameDefinition
 {

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using System.IO;
 using GameDefinition;
 using LevelDefinition;
+using MachineBuilder;
 
 namespace GameDefinition
 {

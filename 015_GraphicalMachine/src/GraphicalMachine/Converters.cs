@@ -36,7 +36,7 @@ namespace GraphicalMachine
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if((bool)value == true)
-                return "Unock Machine";
+                return "Unlock Machine";
             else
                 return "Lock Machine";
         }
@@ -63,6 +63,26 @@ namespace GraphicalMachine
                 return new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/machineBuilder;component/Resources/lock-icon.png"));
             else
                 return new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/machineBuilder;component/Resources/unlock-icon.png"));
+        }
+
+        // Unused
+        public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// Negation of BoolToIconConverter, for the lock menu item: shows the icon of the state a click
+    /// switches to.
+    /// </summary>
+    public class NegatedBoolToIconConverter : IValueConverter
+    {
+        #region IValueConverter Members
+        public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return new BoolToIconConverter().Convert(!(bool)value, targetType, parameter, culture);
         }
 
         // Unused

@@ -1,4 +1,3 @@
-using GeneralTools.EnumerableHelp;
 using System;
 using System.Windows;
 using System.Windows.Controls;

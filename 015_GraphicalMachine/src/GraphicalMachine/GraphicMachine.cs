@@ -55,7 +55,7 @@ namespace GraphicalMachine
 				}
 				// The lock state decides both whether the machine can be grabbed and whether the
 				// warning about goals on unlocked machines applies.
-				if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.none))
+				if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.None))
 				{
 					reportError("Please make sure that all unlocked machines has same condition. \nOtherwise you will not be able to distinguish what condition has which machine.",false);
 				}
@@ -377,27 +377,27 @@ namespace GraphicalMachine
 
 			switch (machineCondition.TypeOfCondition)
 			{
-				case ConditionsKind.none:
+				case ConditionsKind.None:
 					return true;
-				case ConditionsKind.destroy:
+				case ConditionsKind.Delete:
 					// destroy is fulfilled once the machine is no longer registered with the game.
 					return !game.isRegistered(this);
-				case ConditionsKind.escape:
+				case ConditionsKind.Escape:
 					return (centerPosition.Y+shapeDiameter<-outsideDistance) ||
 							(centerPosition.Y-shapeDiameter>game.ActualHeight+outsideDistance) ||
 							(centerPosition.X-shapeDiameter>game.ActualWidth+outsideDistance) ||
 							(centerPosition.X+shapeDiameter<-outsideDistance);
-				case ConditionsKind.escapeUp:
+				case ConditionsKind.EscapeUp:
 					return (centerPosition.Y+shapeDiameter<-outsideDistance);
-				case ConditionsKind.escapeDown:
+				case ConditionsKind.EscapeDown:
 					return (centerPosition.Y-shapeDiameter>game.ActualHeight+outsideDistance);
-				case ConditionsKind.escapeRight:
+				case ConditionsKind.EscapeRight:
 					return (centerPosition.X-shapeDiameter>game.ActualWidth+outsideDistance);
-				case ConditionsKind.escapeLeft:
+				case ConditionsKind.EscapeLeft:
 					return (centerPosition.X+shapeDiameter<-outsideDistance);
-				case ConditionsKind.machine:
+				case ConditionsKind.Machine:
 					return logicPart.allConditionsFulfilled();
-				case ConditionsKind.position:
+				case ConditionsKind.Position:
 					// position is fulfilled while at least one fixture of the body overlaps the
 					// goal sensor.
 					return collidesWithSensor>0;
@@ -440,19 +440,19 @@ namespace GraphicalMachine
 			// condition.
 			if (realType.Equals(FarseerPhysics.Dynamics.BodyType.Static))
 			{
-				if (machineCondition.TypeOfCondition.Equals(ConditionsKind.escape) ||
-					machineCondition.TypeOfCondition.Equals(ConditionsKind.escapeUp) ||
-					machineCondition.TypeOfCondition.Equals(ConditionsKind.escapeDown) ||
-					machineCondition.TypeOfCondition.Equals(ConditionsKind.escapeLeft) ||
-					machineCondition.TypeOfCondition.Equals(ConditionsKind.escapeRight) ||
-					machineCondition.TypeOfCondition.Equals(ConditionsKind.position))
+				if (machineCondition.TypeOfCondition.Equals(ConditionsKind.Escape) ||
+					machineCondition.TypeOfCondition.Equals(ConditionsKind.EscapeUp) ||
+					machineCondition.TypeOfCondition.Equals(ConditionsKind.EscapeDown) ||
+					machineCondition.TypeOfCondition.Equals(ConditionsKind.EscapeLeft) ||
+					machineCondition.TypeOfCondition.Equals(ConditionsKind.EscapeRight) ||
+					machineCondition.TypeOfCondition.Equals(ConditionsKind.Position))
 				{
 					machineCondition=new Condition();
 				}
 			}
 			this.machineCondition=machineCondition;
 
-			if (machineCondition.TypeOfCondition.Equals(ConditionsKind.machine))
+			if (machineCondition.TypeOfCondition.Equals(ConditionsKind.Machine))
 			{
 				// A machine condition carries the index of a condition group and the index of a
 				// value within it, both taken from the logic part's possible conditions.
@@ -466,7 +466,7 @@ namespace GraphicalMachine
 
 			// Any old sensor reference is dropped here before a new one may be created below.
 			sensor=null;
-			if (machineCondition.TypeOfCondition.Equals(ConditionsKind.position))
+			if (machineCondition.TypeOfCondition.Equals(ConditionsKind.Position))
 			{
 				Pair<Point,Size> additionalCond=machineCondition.AdditionalInformations as Pair<Point,Size>;
 
@@ -489,7 +489,7 @@ namespace GraphicalMachine
 
 			// In edit mode, an unlocked machine with a goal gets a warning that is not added to
 			// the game notes (reminder false).
-			if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.none))
+			if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.None))
 			{
 				reportError("Please make sure that all unlocked machines has same condition. \nOtherwise you will not be able to distinguish what condition has which machine.",false);
 			}
@@ -637,7 +637,7 @@ namespace GraphicalMachine
 
 			// Each row's top margin is the running height, so the controls stack in the order they
 			// are added. The window height follows from the final total.
-			RadioButton deleteMachine=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.none,selectNoneCondition);
+			RadioButton deleteMachine=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.None,selectNoneCondition);
 			content.Children.Add(deleteMachine);
 
 			if (!realType.Equals(FarseerPhysics.Dynamics.BodyType.Static))
@@ -648,19 +648,19 @@ namespace GraphicalMachine
 				escape.FontSize=15;
 				content.Children.Add(escape);
 
-				content.Children.Add(createRadioButton("Any side",new Thickness(25,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.escape,selectEscapeCondition));
-				content.Children.Add(createRadioButton("Upper side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.escapeUp,
+				content.Children.Add(createRadioButton("Any side",new Thickness(25,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.Escape,selectEscapeCondition));
+				content.Children.Add(createRadioButton("Upper side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.EscapeUp,
 					selectEscapeUpCondition));
-				content.Children.Add(createRadioButton("Bottom side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.escapeDown,
+				content.Children.Add(createRadioButton("Bottom side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.EscapeDown,
 					selectEscapeDownCondition));
-				content.Children.Add(createRadioButton("Right side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.escapeRight,
+				content.Children.Add(createRadioButton("Right side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.EscapeRight,
 					selectEscapeRightCondition));
-				content.Children.Add(createRadioButton("Left side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.escapeLeft,
+				content.Children.Add(createRadioButton("Left side",new Thickness(25,height+=20,0,0),selectedCondition.TypeOfCondition==ConditionsKind.EscapeLeft,
 					selectEscapeLeftCondition));
 
-				content.Children.Add(createRadioButton("Get on place",new Thickness(5,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.position,selectPositionCondition));
+				content.Children.Add(createRadioButton("Get on place",new Thickness(5,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.Position,selectPositionCondition));
 			}
-			content.Children.Add(createRadioButton("Destroy machine",new Thickness(5,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.destroy,selectDeleteCondition));
+			content.Children.Add(createRadioButton("Destroy machine",new Thickness(5,height+=25,0,0),selectedCondition.TypeOfCondition==ConditionsKind.Delete,selectDeleteCondition));
 
 			height+=25;
 			int possibleCondCount=logicPart.possibleConditionsCount();
@@ -679,7 +679,7 @@ namespace GraphicalMachine
 					Pair<int,int> tag=new Pair<int,int>(i,j);
 					// A machine-specific option is checked only if the current selection is a
 					// machine condition with the same group and value pair.
-					content.Children.Add(createRadioButton(value.Values[j],new Thickness(25,height,0,0),selectedCondition.TypeOfCondition==ConditionsKind.machine && selectedCondition.AdditionalInformations is Pair<int,int> && (selectedCondition.AdditionalInformations as Pair<int,int>).FirstValue==i && (selectedCondition.AdditionalInformations as Pair<int,int>).SecondValue==j,tag,selectMachineCondition));
+					content.Children.Add(createRadioButton(value.Values[j],new Thickness(25,height,0,0),selectedCondition.TypeOfCondition==ConditionsKind.Machine && selectedCondition.AdditionalInformations is Pair<int,int> && (selectedCondition.AdditionalInformations as Pair<int,int>).FirstValue==i && (selectedCondition.AdditionalInformations as Pair<int,int>).SecondValue==j,tag,selectMachineCondition));
 					height+=20;
 				}
 				height+=5;
@@ -880,7 +880,7 @@ namespace GraphicalMachine
 		void changeLock(object sender,RoutedEventArgs e)
 		{
 			isLocked.Value=!isLocked.Value;
-			if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.none))
+			if (game.IsEditable && !IsLocked && !machineCondition.TypeOfCondition.Equals(ConditionsKind.None))
 			{
 				reportError("Please make sure that all unlocked machines has same condition. \nOtherwise you will not be able to distinguish what condition has which machine.",false);
 			}
@@ -1362,7 +1362,7 @@ namespace GraphicalMachine
 					// about the group origin (minus the relative position), then one more rotation
 					// slot that updateVisible later overwrites.
 					trans.Children.Add(new ScaleTransform(scaleX,scaleY,0-tempPosition.X,0-tempPosition.Y));
-					trans.Children.Add(new RotateTransform(-tempPosition.X,-tempPosition.Y,0));
+					trans.Children.Add(new RotateTransform(0,-tempPosition.X,-tempPosition.Y));
 					shape.RenderTransform=trans;
 					toreturn.Add(shape);
 				}
@@ -1958,7 +1958,7 @@ namespace GraphicalMachine
 			// A push body is dropped once its stored force has counted down to zero, or at once
 			// when kill is set on removal from the game. Otherwise each update takes one quarter
 			// of the first force off, so the push fades out over about four updates.
-			if (pushBody!=null && ((pushForce.X==0 && pushForce.X==0) || kill))
+			if (pushBody!=null && ((pushForce.X==0 && pushForce.Y==0) || kill))
 			{
 				game.ActWorld.RemoveBody(pushBody);
 				pushBody=null;
@@ -1966,7 +1966,7 @@ namespace GraphicalMachine
 				pushCountDown=new Vector2();
 				return;
 			}
-			if (pushForce.X!=0 || pushForce.X!=0)
+			if (pushForce.X!=0 || pushForce.Y!=0)
 			{
 				pushForce-=pushCountDown;
 			}

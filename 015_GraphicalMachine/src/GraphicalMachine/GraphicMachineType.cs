@@ -12,6 +12,7 @@ using LevelDefinition;
 using System.Windows.Controls.Primitives;
 using GraphicalMachine;
 using System.Windows.Input;
+using Condition = LevelDefinition.Condition;
 
 namespace GraphicalMachine
 {
@@ -146,7 +147,7 @@ namespace GraphicalMachine
             
             // In non-editable levels a removed machine's condition is queued, so the next placed
             // machine of this type receives it.
-            if ((!gameScreen.game.IsEditable)&&(!ConditionsKind.None.Equals(removedMachine.getCondition())))
+            if ((!gameScreen.game.IsEditable)&&(!ConditionsKind.None.Equals(removedMachine.getCondition().TypeOfCondition)))
             {
                 conditionToSet.Add(removedMachine.getCondition());
             }
@@ -205,7 +206,7 @@ namespace GraphicalMachine
             GMTVisual.incCount();
             futureMachine = catchedMachine;
 
-            if ((!gameScreen.game.IsEditable) && (!ConditionsKind.None.Equals(futureMachine.getCondition())))
+            if ((!gameScreen.game.IsEditable) && (!ConditionsKind.None.Equals(futureMachine.getCondition().TypeOfCondition)))
             {
                 conditionToSet.Add(futureMachine.getCondition());
             }

@@ -138,6 +138,7 @@ namespace GraphicalMachine
             lastScale.X = scaleTransformX;
             lastScale.Y = scaleTransformY;
 
+            body.UserData = realShapeCenter;
             List<Fixture> fixtures = FixtureFactory.AttachCompoundPolygon(vertices, (float)startDensity, body, realShapeCenter);
 
             return fixtures.ToArray();

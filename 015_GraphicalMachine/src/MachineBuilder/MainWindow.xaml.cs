@@ -562,6 +562,7 @@ namespace MachineBuilder
             LevelDefinition.Level actualLevel = gameHead.ActualLevel;
             gameHead.stop();
             gameHead.start(actualLevel, gameLoop);
+            game.Description = actualLevel.Description;
         }
 
         private void nextLevel(object sender, RoutedEventArgs e)
