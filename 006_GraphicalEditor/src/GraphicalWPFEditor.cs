@@ -512,6 +512,8 @@ namespace GraphicalEditor
             imageAlignment.VerticalAlignment = VerticalAlignment.Top;
             imageAlignment.HorizontalAlignment = HorizontalAlignment.Center;
             imageAlignment.Margin = new Thickness(0, 150, 0, 0);
+            imageAlignment.Width = 525;
+            imageAlignment.Height = 350;
             imageAlignment.Visibility = Visibility.Visible;
             page.Children.Add(imageAlignment);
             // The first design page is created together with the board, so design[0] always

@@ -583,6 +583,7 @@ namespace SignalPatternEditor
 
         private void stateMachineWindow_NodeDelete(object sender, Flowchart.Diagram.NodeDeleteEventArgs e)
         {
+            loadedPrograms.Remove(e.NodeName);
             if (e.NodeName.Equals(firstStateName.Value))
             {
                 // If the deleted node was the initial state, the first remaining node becomes the

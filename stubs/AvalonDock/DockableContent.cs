@@ -1,7 +1,7 @@
 // Replacement for AvalonDock's DockableContent and DockableContentState, written from MachineBuilder's
 // callers (007 SignalPatternWPFEditor, ProgramStateConverter): a tab of a pane (its Content's logical
 // parent is the DockableContent), headed by Title. Hide takes away its tab but keeps it in its pane, Show
-// gives the tab back and brings it to the front, Activate brings it to the front, and Close hides it
+// gives a hidden tab back and brings it to the front, Activate brings it to the front, and Close hides it
 // (HideOnClose) or takes it out of its pane, so its Parent becomes null. State tells which of these holds
 // and StateChanged is raised when it changes.
 using System.Windows;
@@ -68,6 +68,9 @@ namespace AvalonDock
 
         public void Show()
         {
+            // A content that already has its tab leaves its pane's selection as it is.
+            if (State == DockableContentState.Docked)
+                return;
             Visibility = Visibility.Visible;
             updateState();
             Activate();

@@ -50,7 +50,9 @@ namespace FarseerPhysics.Dynamics
 
         public void RemoveBody(Body body)
         {
-            world.Remove(body.body);
+            // A body that is no longer in the world is left as it is.
+            if (body.body.World == world)
+                world.Remove(body.body);
         }
     }
 
@@ -68,7 +70,10 @@ namespace FarseerPhysics.Dynamics
             {
                 attach(fixture);
             }
-            body.OnCollision += (sender, other, contact) => OnCollision == null || OnCollision((Fixture)sender.Tag, (Fixture)other.Tag, new Contact(contact));
+            // A handler's false does not switch off a contact that touches a sensor, which has no physical
+            // response: kept on, the contact is reported once and its separation later.
+            body.OnCollision += (sender, other, contact) => OnCollision == null || OnCollision((Fixture)sender.Tag, (Fixture)other.Tag, new Contact(contact))
+                || sender.IsSensor || other.IsSensor;
             body.OnSeparation += (sender, other, contact) =>
             {
                 if (OnSeparation != null)

@@ -60,11 +60,11 @@ namespace SharpVectors.Converters
                     float[] m = matrix.Elements;
                     float scale = (float)Math.Sqrt(Math.Abs(m[0] * m[3] - m[1] * m[2]));
                     writer.WriteStartElement("GeometryDrawing", Presentation);
-                    string fill = Colour(shape.Fill, shape.FillOpacity * shape.Opacity);
+                    string fill = Colour(shape.Fill, shape.FillOpacity * shape.Opacity, shape, Color.Black);
                     if (fill != null)
                         writer.WriteAttributeString("Brush", fill);
                     writer.WriteAttributeString("Geometry", Geometry(path, matrix, shape.FillRule));
-                    string stroke = Colour(shape.Stroke, shape.StrokeOpacity * shape.Opacity);
+                    string stroke = Colour(shape.Stroke, shape.StrokeOpacity * shape.Opacity, shape, Color.Empty);
                     if (stroke != null)
                     {
                         writer.WriteStartElement("GeometryDrawing.Pen", Presentation);
@@ -79,13 +79,26 @@ namespace SharpVectors.Converters
             }
         }
 
-        // A plain colour as #AARRGGBB; none, unset and gradient or pattern paints give no brush.
-        private static string Colour(SvgPaintServer paint, float opacity)
+        // A plain colour, or a gradient's first stop colour, as #AARRGGBB. An unset paint is the initial one
+        // (black for a fill, none for a stroke); none and pattern paints give no brush.
+        private static string Colour(SvgPaintServer paint, float opacity, SvgElement element, Color initial)
         {
-            SvgColourServer colour = paint as SvgColourServer;
-            if (colour == null || paint == SvgPaintServer.None || paint == SvgPaintServer.NotSet)
+            Color c = initial;
+            SvgGradientServer gradient = SvgDeferredPaintServer.TryGet<SvgGradientServer>(paint, element);
+            while (gradient != null && gradient.Stops.Count == 0)
+                gradient = SvgDeferredPaintServer.TryGet<SvgGradientServer>(gradient.InheritGradient, element);
+            if (gradient != null)
+            {
+                c = gradient.Stops[0].GetColor(element);
+                opacity *= gradient.Stops[0].StopOpacity;
+            }
+            else if (paint != null && paint != SvgPaintServer.NotSet)
+            {
+                SvgColourServer colour = SvgDeferredPaintServer.TryGet<SvgColourServer>(paint, element);
+                c = colour == null || paint == SvgPaintServer.None ? Color.Empty : colour.Colour;
+            }
+            if (c.IsEmpty)
                 return null;
-            Color c = colour.Colour;
             return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", (int)Math.Round(c.A * opacity), c.R, c.G, c.B);
         }
 

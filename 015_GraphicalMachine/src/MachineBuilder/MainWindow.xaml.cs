@@ -92,6 +92,7 @@ namespace MachineBuilder
         {
             InitializeComponent();
             EditorManager.pathToSaveMachines = machinesDirectory;
+            Directory.CreateDirectory(machinesDirectory);
 
             loadAbstractMachines();
             readMachineTypes();
