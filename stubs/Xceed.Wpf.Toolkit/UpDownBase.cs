@@ -1,6 +1,7 @@
 // Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) numeric up-down controls, written from
 // MachineBuilder's callers (015 MainWindow, 006 GraphicalWPFEditor, 017 SignalColorSetter): a text box to
 // type a number and two buttons (or the Up/Down keys) stepping Value by Increment within Minimum and Maximum.
+// Value follows the text as it is typed; the text shows Value, clamped, once Enter is pressed or the box loses focus.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -17,6 +18,8 @@ namespace Xceed.Wpf.Toolkit {
             typeof(RoutedPropertyChangedEventHandler<object>), typeof(UpDownBase<T>));
 
         private TextBox textBox = new TextBox();
+        // Set while the text and Value are being matched, so that neither rewrites the other.
+        private bool matching;
 
         public T? Value {
             get { return (T?)GetValue(ValueProperty); }
@@ -39,6 +42,7 @@ namespace Xceed.Wpf.Toolkit {
             grid.RowDefinitions.Add(new RowDefinition());
             textBox.VerticalContentAlignment = VerticalAlignment.Center;
             textBox.LostKeyboardFocus += (s, e) => commitText();
+            textBox.TextChanged += (s, e) => typeText();
             textBox.PreviewKeyDown += keyDown;
             Grid.SetRowSpan(textBox, 2);
             grid.Children.Add(textBox);
@@ -82,19 +86,35 @@ namespace Xceed.Wpf.Toolkit {
             }
         }
 
-        // Empty text clears Value; text that is no number gives back the shown Value.
-        private void commitText() {
+        // Empty text clears Value; text that is no number leaves it.
+        private void readText() {
             T typed;
             if (textBox.Text.Trim().Length == 0) {
                 Value = null;
             } else if (tryParse(textBox.Text.Trim(), out typed)) {
                 Value = typed;
             }
+        }
+
+        private void typeText() {
+            if (matching) {
+                return;
+            }
+            matching = true;
+            readText();
+            matching = false;
+        }
+
+        // Text that is no number gives back the shown Value.
+        private void commitText() {
+            readText();
             showValue();
         }
 
         protected void showValue() {
+            matching = true;
             textBox.Text = Value == null ? "" : format(Value.Value);
+            matching = false;
         }
 
         private static object coerceValue(DependencyObject d, object value) {
@@ -114,7 +134,9 @@ namespace Xceed.Wpf.Toolkit {
 
         private static void valueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             UpDownBase<T> upDown = (UpDownBase<T>)d;
-            upDown.showValue();
+            if (!upDown.matching) {
+                upDown.showValue();
+            }
             upDown.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
     }

@@ -1,6 +1,6 @@
 // Replacement for the ZoomAndPan assembly's ZoomAndPanControl, written from MachineBuilder's callers
 // (004 Flowchart): shows its content scaled by ContentScale, with the content point
-// (ContentOffsetX, ContentOffsetY) at its top left corner.
+// (ContentOffsetX, ContentOffsetY) at its top left corner; the offsets are kept so that the content stays in view.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,9 +17,9 @@ namespace ZoomAndPan
         public static readonly DependencyProperty ContentScaleProperty = DependencyProperty.Register("ContentScale", typeof(double), typeof(ZoomAndPanControl),
             new FrameworkPropertyMetadata(1.0, ContentTransform_Changed, (d, value) => Clamp((double)value)));
         public static readonly DependencyProperty ContentOffsetXProperty = DependencyProperty.Register("ContentOffsetX", typeof(double), typeof(ZoomAndPanControl),
-            new FrameworkPropertyMetadata(0.0, ContentTransform_Changed));
+            new FrameworkPropertyMetadata(0.0, ContentTransform_Changed, (d, value) => ((ZoomAndPanControl)d).InView((double)value, true)));
         public static readonly DependencyProperty ContentOffsetYProperty = DependencyProperty.Register("ContentOffsetY", typeof(double), typeof(ZoomAndPanControl),
-            new FrameworkPropertyMetadata(0.0, ContentTransform_Changed));
+            new FrameworkPropertyMetadata(0.0, ContentTransform_Changed, (d, value) => ((ZoomAndPanControl)d).InView((double)value, false)));
 
         // screen point = (content point - offset) * scale
         private readonly TranslateTransform offsetTransform = new TranslateTransform();
@@ -159,9 +159,22 @@ namespace ZoomAndPan
             return Math.Max(MinContentScale, Math.Min(MaxContentScale, scale));
         }
 
+        // An offset lies between 0 and the content's size less the visible part, and never below 0.
+        private double InView(double offset, bool horizontal)
+        {
+            var content = Content as FrameworkElement;
+            double contentSize = content == null ? 0 : horizontal ? content.ActualWidth : content.ActualHeight;
+            return Math.Max(0, Math.Min(offset, contentSize - (horizontal ? ContentViewportWidth : ContentViewportHeight)));
+        }
+
         private static void ContentTransform_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (ZoomAndPanControl)d;
+            if (e.Property == ContentScaleProperty)
+            {
+                control.CoerceValue(ContentOffsetXProperty);
+                control.CoerceValue(ContentOffsetYProperty);
+            }
             control.offsetTransform.X = -control.ContentOffsetX;
             control.offsetTransform.Y = -control.ContentOffsetY;
             control.scaleTransform.ScaleX = control.ContentScale;
