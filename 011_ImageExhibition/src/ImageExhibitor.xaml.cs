@@ -66,19 +66,25 @@ namespace ImageExhibition
                         removeImage(sender, e);
                         selectedImage = new System.Windows.Controls.Image();
                         ImageSource source;
-                        // Any name whose last four characters are not exactly ".svg" is handled as
-                        // a bitmap; the comparison is case-sensitive.
-                        if (!ofd.FileName.Substring(ofd.FileName.Length - 4).Equals(".svg"))
+                        // Any name whose last four characters are not ".svg", in any case, is
+                        // handled as a bitmap.
+                        if (!ofd.FileName.Substring(ofd.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             BitmapImage image = new BitmapImage();
                             FileStream s = File.OpenRead(ofd.FileName);
-                            image.BeginInit();
-                            // OnLoad reads the whole file during EndInit, so the file stream can
-                            // be closed right after without losing the picture.
-                            image.CacheOption = BitmapCacheOption.OnLoad;
-                            image.StreamSource = s;
-                            image.EndInit();
-                            s.Close();
+                            try
+                            {
+                                image.BeginInit();
+                                // OnLoad reads the whole file during EndInit, so the file stream can
+                                // be closed right after without losing the picture.
+                                image.CacheOption = BitmapCacheOption.OnLoad;
+                                image.StreamSource = s;
+                                image.EndInit();
+                            }
+                            finally
+                            {
+                                s.Close();
+                            }
                             source = image;
                             selectedImage.Width = image.Width;
                             selectedImage.Height = image.Height;
@@ -97,8 +103,11 @@ namespace ImageExhibition
                             FileSvgConverter converter = new FileSvgConverter(settings);
                             if (converter.Convert(ofd.FileName, path))
                             {
-                                DrawingGroup drawings = (DrawingGroup)XamlReader.Load(new XmlTextReader(path));
-                                source = new DrawingImage(drawings);
+                                using (XmlTextReader reader = new XmlTextReader(path))
+                                {
+                                    DrawingGroup drawings = (DrawingGroup)XamlReader.Load(reader);
+                                    source = new DrawingImage(drawings);
+                                }
                                 File.Delete(path);
                             }
                             else

@@ -724,19 +724,25 @@ namespace DrawShape
                     {
                         removeBackground(sender, e);
                         ImageSource newImage;
-                        // Only a name ending in lowercase ".svg" goes through the SVG converter.
+                        // Only a name ending in ".svg", in any case, goes through the SVG converter.
                         // Everything else is decoded as a bitmap.
-                        if (!openFileDlg.FileName.Substring(openFileDlg.FileName.Length - 4).Equals(".svg"))
+                        if (!openFileDlg.FileName.Substring(openFileDlg.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             System.Windows.Media.Imaging.BitmapImage image = new System.Windows.Media.Imaging.BitmapImage();
                             System.IO.FileStream stream = System.IO.File.OpenRead(openFileDlg.FileName);
-                            image.BeginInit();
-                            // OnLoad reads the whole image during EndInit, which is what lets the
-                            // file stream be closed right after.
-                            image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                            image.StreamSource = stream;
-                            image.EndInit();
-                            stream.Close();
+                            try
+                            {
+                                image.BeginInit();
+                                // OnLoad reads the whole image during EndInit, which is what lets the
+                                // file stream be closed right after.
+                                image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                                image.StreamSource = stream;
+                                image.EndInit();
+                            }
+                            finally
+                            {
+                                stream.Close();
+                            }
                             newImage = image;
                         }
                         else
@@ -750,8 +756,11 @@ namespace DrawShape
                             SharpVectors.Converters.FileSvgConverter converter = new SharpVectors.Converters.FileSvgConverter(settings);
                             if(converter.Convert(openFileDlg.FileName, miniPathName))
                             {
-                                DrawingGroup drawings = (DrawingGroup)System.Windows.Markup.XamlReader.Load(new System.Xml.XmlTextReader(miniPathName));
-                                newImage = new DrawingImage(drawings);
+                                using (System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(miniPathName))
+                                {
+                                    DrawingGroup drawings = (DrawingGroup)System.Windows.Markup.XamlReader.Load(reader);
+                                    newImage = new DrawingImage(drawings);
+                                }
                                 System.IO.File.Delete(miniPathName);
                             }
                             else

@@ -400,23 +400,38 @@ namespace SignalColor {
         }
         
         private void noSolidColorCenterXChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if(e.NewValue == null) {
+                return;
+            }
             ((NoSolidColorSetter)colorSetters[1]).setRotationCenterX((double) e.NewValue);
             setColorToSelectedShape(colorSetters[1].getBrush());
         }
         private void noSolidColorCenterYChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if(e.NewValue == null) {
+                return;
+            }
             ((NoSolidColorSetter)colorSetters[1]).setRotationCenterY((double) e.NewValue);
             setColorToSelectedShape(colorSetters[1].getBrush());
         }
         private void noSolidColorAngleChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if(e.NewValue == null) {
+                return;
+            }
             ((NoSolidColorSetter)colorSetters[1]).setAngle((int) e.NewValue);
             setColorToSelectedShape(colorSetters[1].getBrush());
         }
 
         private void noSolidColorOriginCenterXChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if(e.NewValue == null) {
+                return;
+            }
             ((NoSolidColorSetter)colorSetters[1]).setOriginCenterX((double) e.NewValue);
             setColorToSelectedShape(colorSetters[1].getBrush());
         }
         private void noSolidColorOriginCenterYChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            if(e.NewValue == null) {
+                return;
+            }
             ((NoSolidColorSetter)colorSetters[1]).setOriginCenterY((double) e.NewValue);
             setColorToSelectedShape(colorSetters[1].getBrush());
         }
@@ -536,9 +551,6 @@ namespace SignalColor {
         }
 
         private void focusShape(object sender, MouseEventArgs e) {
-            if(((Shape)sender) == selectedShape) {
-                return;
-            }
             // scrollBarCapcured starts at 0 and counts down once for each hover or drag in
             // progress. unfocusShape subscribes captureScrollBar again only at -1, meaning this
             // hover was the only thing holding it off. The same pattern applies in

@@ -83,19 +83,19 @@ namespace EditorDefinition
                             Assembly editorDll = Assembly.LoadFile(o);
                             //vyslechnu všechny "virtuální" typy v ní
                             Type[] editors = editorDll.GetTypes();
-                            // A type whose EdditingClass is null makes the Keys lookup or Add
-                            // throw, and this skips the rest of that file.
+                            // A type whose EdditingClass is null is skipped, as it could not be
+                            // looked up.
                             foreach (Type editor in editors)
                             {
                                 //pokud je to podtrida Abstraktního editoru
-                                if (editor.IsSubclassOf(typeof(AbstractEditor)))
+                                if (editor.IsSubclassOf(typeof(AbstractEditor)) && !editor.IsAbstract)
                                 {
-                                    // CreateInstance needs a public parameterless constructor; an
-                                    // abstract subclass makes it throw, which also abandons the
-                                    // rest of that file.
+                                    // CreateInstance needs a public parameterless constructor; a
+                                    // subclass without one makes it throw, which abandons the rest
+                                    // of that file. Abstract subclasses are not created.
                                     AbstractEditor tmp = (AbstractEditor)editorDll.CreateInstance(editor.FullName);
                                     //zkontroluji jestli ještě nebyl stejný editor načten
-                                    if (!activeEditors.Keys.Contains(tmp.EdditingClass))
+                                    if (tmp.EdditingClass != null && !activeEditors.Keys.Contains(tmp.EdditingClass))
                                     {
                                         // The first editor found wins; file enumeration order
                                         // decides which one that is.

@@ -66,9 +66,9 @@ namespace LevelDefinition
             if (obj is ForGameInfo)
             {
                 // Task is compared with Condition.Equals, which Condition does not override here,
-                // so two tasks are equal only when they are the same object; a null Task throws.
+                // so two tasks are equal only when they are the same object or both null.
                 if (((ForGameInfo)obj).ID.Equals(ID))
-                    if (((ForGameInfo)obj).Task.Equals(Task))
+                    if (object.Equals(((ForGameInfo)obj).Task, Task))
                         if (((ForGameInfo)obj).Position.Equals(Position))
                             if (((ForGameInfo)obj).ScaleX.Equals(ScaleX))
                                 if (((ForGameInfo)obj).ScaleY.Equals(ScaleY))
