@@ -87,13 +87,19 @@ namespace GraphicalMachine
 
             FileStream picture = File.OpenRead(MachineBuilder.MainWindow.machinesDirectory + path);
 
-            tempImage.BeginInit();
-            tempImage.CacheOption = BitmapCacheOption.OnLoad;
-            tempImage.StreamSource = picture;
-            tempImage.EndInit();
-            picture.Close();
+            try
+            {
+                tempImage.BeginInit();
+                tempImage.CacheOption = BitmapCacheOption.OnLoad;
+                tempImage.StreamSource = picture;
+                tempImage.EndInit();
+            }
+            finally
+            {
+                picture.Close();
+            }
 
-            WriteableBitmap work = new WriteableBitmap(tempImage);
+            WriteableBitmap work = new WriteableBitmap(new FormatConvertedBitmap(tempImage, PixelFormats.Bgra32, null, 0));
 
             originalSize = new Point(newPattern.Width, newPattern.Height);
 
@@ -199,7 +205,7 @@ namespace GraphicalMachine
                 bool notFound = true;
                 int x = 0;
                 int y = 0;
-                while (notFound && y * widthOfBitmapInBytes + 4 * x <= heightOfBitmapInBytes)
+                while (notFound && y * widthOfBitmapInBytes + 4 * x < heightOfBitmapInBytes)
                 {
                     int location = y * widthOfBitmapInBytes + 4 * x;
                     byte alpha = pixels[location + 3];
@@ -207,7 +213,10 @@ namespace GraphicalMachine
                     {
                         notFound = false;
                     }
-                    x++;
+                    else
+                    {
+                        x++;
+                    }
                     if (x >= xResolution)
                     {
                         x = 0;
@@ -227,7 +236,10 @@ namespace GraphicalMachine
                     {
                         notFound = false;
                     }
-                    x--;
+                    else
+                    {
+                        x--;
+                    }
                     if (x < 0)
                     {
                         x = xResolution - 1;
@@ -238,7 +250,7 @@ namespace GraphicalMachine
                 notFound = true;
                 x = 0;
                 y = 0;
-                while (notFound && y * widthOfBitmapInBytes + 4 * x <= heightOfBitmapInBytes)
+                while (notFound && y * widthOfBitmapInBytes + 4 * x < heightOfBitmapInBytes)
                 {
                     int location = y * widthOfBitmapInBytes + 4 * x;
                     byte alpha = pixels[location + 3];
@@ -246,7 +258,10 @@ namespace GraphicalMachine
                     {
                         notFound = false;
                     }
-                    y++;
+                    else
+                    {
+                        y++;
+                    }
                     if (y >= yResolution)
                     {
                         y = 0;
@@ -266,7 +281,10 @@ namespace GraphicalMachine
                     {
                         notFound = false;
                     }
-                    y--;
+                    else
+                    {
+                        y--;
+                    }
                     if (y < 0)
                     {
                         y = yResolution - 1;
@@ -274,8 +292,8 @@ namespace GraphicalMachine
                     }
                 }
 
-                double horRatioBetweenPixelAndSize = originalSize.X / pattern.Width;
-                double vertRatioBetweenPixelAndSize = originalSize.Y / pattern.Height;
+                double horRatioBetweenPixelAndSize = originalSize.X / pattern.PixelWidth;
+                double vertRatioBetweenPixelAndSize = originalSize.Y / pattern.PixelHeight;
 
                 patternShifting = new Point(horRatioBetweenPixelAndSize * left, vertRatioBetweenPixelAndSize * top);
             }

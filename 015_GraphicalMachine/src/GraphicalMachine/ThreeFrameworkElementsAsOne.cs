@@ -199,7 +199,8 @@ namespace GraphicalMachine
         public void setParent(Canvas parent)
         {
             // Detaching first avoids adding the same elements to two panels. WPF throws if an
-            // element already has a logical parent.
+            // element already has a logical parent. unsetParent drops the Grid, so it is kept here.
+            Grid keptAround = around;
             if (isParentSet())
                 unsetParent();
             if (parent == null)
@@ -212,6 +213,7 @@ namespace GraphicalMachine
                 parent.Children.Add(topElement);
             this.parent = parent;
             // Re-adds any existing surrounding Grid to the new parent at its previous position.
+            around = keptAround;
             setAround();
             
         }

@@ -148,13 +148,12 @@ namespace GraphicalMachine
             {
                 System.Windows.Media.Imaging.BitmapSource bitmap = (element as Image).Source as System.Windows.Media.Imaging.BitmapSource;
 
-                // Assumes 4 bytes per pixel with alpha in the fourth byte, which matches a BGRA32
-                // layout. CopyPixels throws if the buffer is too small for the bitmap's real
-                // format.
+                // The pixels are read as BGRA32, 4 bytes per pixel with alpha in the fourth byte,
+                // whatever the bitmap's own format.
                 int stride = bitmap.PixelWidth * 4;
                 int length = bitmap.PixelHeight * stride;
                 byte[] pixels = new byte[length];
-                bitmap.CopyPixels(pixels, stride, 0);
+                new System.Windows.Media.Imaging.FormatConvertedBitmap(bitmap, System.Windows.Media.PixelFormats.Bgra32, null, 0).CopyPixels(pixels, stride, 0);
                 
                 bool running = true;
                 int xIndex = 0;
@@ -167,13 +166,10 @@ namespace GraphicalMachine
                 {
                     pixelIndex = yIndex * stride + 4 * xIndex;
                     aValue = pixels[pixelIndex + 3];
-                    if (aValue > 10) { running = false; } else { }
-                    xIndex++;
+                    if (aValue > 10) { running = false; } else { xIndex++; }
                     if (xIndex >= bitmap.PixelWidth) { xIndex = 0; yIndex++; }
                 }
-                // The loop increments xIndex after a hit, but yIndex is only advanced at the end
-                // of a row. So yIndex still holds the hit row, unless the hit was the last pixel
-                // in its row.
+                // The indices advance only past transparent pixels, so yIndex holds the hit row.
                 int yMin = yIndex;
 
                 running = true;
@@ -187,8 +183,7 @@ namespace GraphicalMachine
                 {
                     pixelDelta = yIndex * stride + 4 * xIndex;
                     aDelta = pixels[pixelDelta + 3];
-                    if (aDelta > 10) { running = false; } else { }
-                    xIndex--;
+                    if (aDelta > 10) { running = false; } else { xIndex--; }
                     if (xIndex < 0) { xIndex = bitmap.PixelWidth - 1; yIndex--; }
                 }
                 // Number of transparent rows below the content. For example, on a 100-pixel-high
@@ -205,8 +200,7 @@ namespace GraphicalMachine
                 {
                     pixelX = yIndex * stride + 4 * xIndex;
                     aX = pixels[pixelX + 3];
-                    if (aX > 10) { running = false; } else { }
-                    yIndex++;
+                    if (aX > 10) { running = false; } else { yIndex++; }
                     if (yIndex >= bitmap.PixelHeight) { yIndex = 0; xIndex++; }
                 }
                 int xMin = xIndex;
@@ -220,8 +214,7 @@ namespace GraphicalMachine
                 {
                     pixelXDelta = yIndex * stride + 4 * xIndex;
                     aXDelta = pixels[pixelXDelta + 3];
-                    if (aXDelta > 10) { running = false; } else { }
-                    yIndex--;
+                    if (aXDelta > 10) { running = false; } else { yIndex--; }
                     if (yIndex < 0) { yIndex = bitmap.PixelHeight - 1; xIndex--; }
                 }
                 // Number of transparent columns to the right of the content.
@@ -243,18 +236,18 @@ namespace GraphicalMachine
                     scaleXFull = scaleYFull;
                 if (double.IsNaN(scaleYFull))
                     scaleYFull = scaleXFull;
-                // The x position is scaled along with width and minX, so the recorded position
-                // stays in the scaled space.
+                // Only the sizes and the min offsets are scaled: the recorded Canvas position is
+                // already in the element's outer coordinates.
                 if (scaleXFull != 1 && !double.IsNaN(scaleXFull))
                 {
                     informations.setAll(informations.width * scaleXFull,    informations.height,
-                                        informations.x * scaleXFull,        informations.y,
+                                        informations.x,                     informations.y,
                                         informations.minX * scaleXFull,     informations.minY);
                 }
                 if (scaleYFull != 1 && !double.IsNaN(scaleYFull))
                 {
                     informations.setAll(informations.width,    informations.height * scaleYFull,
-                                        informations.x,        informations.y * scaleYFull,
+                                        informations.x,        informations.y,
                                         informations.minX,     informations.minY * scaleYFull);
                 }
             }
