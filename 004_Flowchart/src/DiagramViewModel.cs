@@ -7,11 +7,13 @@ namespace Flowchart
 
     /// <summary>
     /// The Diagram's DataContext, created in MainWindow.xaml after the Diagram constructor has
-    /// filled Diagram.connectorInputs and connectorOutputs: the network of states and what the
+    /// filled its connectorInputs and connectorOutputs: the network of states and what the
     /// diagram and the signal pattern editor do to it.
     /// </summary>
     public class DiagramViewModel
     {
+        // The Diagram whose InitializeComponent created this view model.
+        private readonly Diagram diagram = Diagram.initializing;
         // The same object as Network.
         public NetworkViewModel network = new NetworkViewModel();
 
@@ -47,11 +49,11 @@ namespace Flowchart
                 };
                 node.PropertyChanged += centre;
             }
-            foreach (string connectorName in Diagram.connectorInputs)
+            foreach (string connectorName in diagram.connectorInputs)
             {
                 node.InputConnectors.Add(new ConnectorViewModel(connectorName));
             }
-            foreach (string connectorName in Diagram.connectorOutputs)
+            foreach (string connectorName in diagram.connectorOutputs)
             {
                 node.OutputConnectors.Add(new ConnectorViewModel(connectorName));
             }

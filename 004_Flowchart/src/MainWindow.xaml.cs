@@ -23,9 +23,11 @@ namespace Flowchart
         // state is static, because if there are two flowchart, names should not repeat
         private static uint state = 2;
 
-        // nodes and connectors names
-        internal static ObservableCollection<string> connectorInputs = null;
-        internal static ObservableCollection<string> connectorOutputs = null;
+        // nodes and connectors names, of this diagram alone
+        internal ObservableCollection<string> connectorInputs = null;
+        internal ObservableCollection<string> connectorOutputs = null;
+        // the diagram whose InitializeComponent creates its DiagramViewModel
+        internal static Diagram initializing = null;
 
         // draging data
         private string startOutConnectorName;
@@ -57,9 +59,8 @@ namespace Flowchart
                 repairForbiddenCaracters();
             }
 
-            // These static lists are replaced by every new Diagram, so all instances share the
-            // lists of the most recently constructed one. isConnectorNameOk reads
-            // connectorOutputs, so the lists must exist before the checks below.
+            // isConnectorNameOk reads connectorOutputs, so the lists must exist before the checks
+            // below.
             connectorInputs = new ObservableCollection<string>();
             connectorOutputs = new ObservableCollection<string>();
 
@@ -80,6 +81,7 @@ namespace Flowchart
             // Runs last. The view model used by isNodeNameOk only exists after this call, because
             // its DataContext is created in XAML. isConnectorNameOk does not use the view model,
             // so the earlier checks do not need it.
+            initializing = this;
             this.InitializeComponent();
         }
 
@@ -907,8 +909,7 @@ namespace Flowchart
         {
             get
             {
-                // Returns the shared static list itself; every Diagram reads and changes the same
-                // object.
+                // Returns this diagram's list itself, which the diagram goes on changing.
                 return connectorOutputs;
             }
         }

@@ -93,7 +93,8 @@ namespace GraphicalEditor
             var reader = new StreamReader(stream);
             Style style = (Style)XamlReader.Parse(reader.ReadToEnd());
 
-            (sender as TabControl).Resources.Add(typeof(RadioButton), style);
+            // Set by key, because Loaded fires again each time the tab control is loaded anew.
+            (sender as TabControl).Resources[typeof(RadioButton)] = style;
             (sender as TabControl).SelectionChanged -= tabControlSelectionChanged;
             (sender as TabControl).SelectionChanged += tabControlSelectionChanged;
 
@@ -111,22 +112,22 @@ namespace GraphicalEditor
         private void fillResultScreen()
         {
             showResult.Children.Clear();
-            // Off the first page the board does not show design[0], so its stored images are used.
-            // On page 0 the live board images are copied, because an image element can have only
-            // one visual parent.
+            // Off the first page the board does not show design[0], so its stored images are
+            // copied; on page 0 the live board images are. Copies, because an image element can
+            // have only one visual parent and the stored images still carry the board's handlers.
             if (this.swappingButtons.SelectedPage != 0)
             {
                 if (this.design[0].BottomImage != null)
                 {
-                    showResult.Children.Add(design[0].BottomImage);
+                    showResult.Children.Add(resultCopy(design[0].BottomImage));
                 }
                 if (this.design[0].MainImage != null)
                 {
-                    showResult.Children.Add(design[0].MainImage);
+                    showResult.Children.Add(resultCopy(design[0].MainImage));
                 }
                 if (this.design[0].TopImage != null)
                 {
-                    showResult.Children.Add(design[0].TopImage);
+                    showResult.Children.Add(resultCopy(design[0].TopImage));
                 }
             }
             else
@@ -149,6 +150,18 @@ namespace GraphicalEditor
                     }
                 }
             }
+        }
+        // A copy of a layer picture for the result canvas, with its size, layer and position.
+        private Image resultCopy(Image im)
+        {
+            Image copy = new Image();
+            copy.Source = im.Source;
+            copy.Width = im.Width;
+            copy.Height = im.Height;
+            Panel.SetZIndex(copy, Panel.GetZIndex(im));
+            Canvas.SetLeft(copy, Canvas.GetLeft(im));
+            Canvas.SetTop(copy, Canvas.GetTop(im));
+            return copy;
         }
         private TabItem createFirstScreen()
         {
@@ -812,7 +825,7 @@ namespace GraphicalEditor
                 holder.Children.Add(imageShapeCopy);
                 Canvas.SetLeft(imageShapeCopy, 0);
                 Canvas.SetTop(imageShapeCopy, 0);
-                imageAlignment.setFixedPoint(holder, new Point(0, 0), design[page].ActualShift, design[page].ActualZindex);
+                imageAlignment.setFixedPoint(holder, design[page].ActualShift, design[page].ActualShift, design[page].ActualZindex);
             }
         }
         private void imageRemoved(object sender, ImageExhibitor.ImageEventArgs e)
@@ -835,7 +848,7 @@ namespace GraphicalEditor
             holder.Children.Add(imageShapeCopy);
             Canvas.SetLeft(imageShapeCopy, 0);
             Canvas.SetTop(imageShapeCopy, 0);
-            imageAlignment.setFixedPoint(holder, new Point(0, 0), design[page].ActualShift, design[page].ActualZindex);
+            imageAlignment.setFixedPoint(holder, design[page].ActualShift, design[page].ActualShift, design[page].ActualZindex);
         }
         private void shapeWillBeDrawn(object sender, MouseButtonEventArgs e)
         {
@@ -960,20 +973,23 @@ namespace GraphicalEditor
                     if (file != null)
                     {
                         ImageSource image;
-                        // SVG is told apart by the last four characters of the file name, compared
-                        // case-sensitively.
-                        if (!openDialog.FileName.Substring(openDialog.FileName.Length - 4).Equals(".svg"))
+                        // SVG is told apart by the last four characters of the file name, in any
+                        // case, as the dialog's filter matches them.
+                        if (!openDialog.FileName.Substring(openDialog.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             // Open document
                             var bf = new BitmapImage();
                             var stream = File.OpenRead(openDialog.FileName);
-                            bf.BeginInit();
-                            // OnLoad reads the whole bitmap at EndInit, so the file stream can be
-                            // closed straight after.
-                            bf.CacheOption = BitmapCacheOption.OnLoad;
-                            bf.StreamSource = stream;
-                            bf.EndInit();
-                            stream.Close();
+                            try
+                            {
+                                bf.BeginInit();
+                                // OnLoad reads the whole bitmap at EndInit, so the file stream can
+                                // be closed straight after, also when decoding fails.
+                                bf.CacheOption = BitmapCacheOption.OnLoad;
+                                bf.StreamSource = stream;
+                                bf.EndInit();
+                            }
+                            finally { stream.Close(); }
                             image = bf;
                         }
                         else
@@ -987,9 +1003,13 @@ namespace GraphicalEditor
                             FileSvgConverter svgConverter = new FileSvgConverter(settings);
                             if (svgConverter.Convert(openDialog.FileName, pathC))
                             {
-                                // DTD processing is turned off for the XAML being read.
-                                DrawingGroup drawingGroup = (DrawingGroup)XamlReader.Load(new XmlTextReader(pathC) { DtdProcessing = DtdProcessing.Prohibit });
-                                image = new DrawingImage(drawingGroup);
+                                // DTD processing is turned off for the XAML being read, and
+                                // the reader is closed before the file is deleted.
+                                using (XmlTextReader reader = new XmlTextReader(pathC) { DtdProcessing = DtdProcessing.Prohibit })
+                                {
+                                    DrawingGroup drawingGroup = (DrawingGroup)XamlReader.Load(reader);
+                                    image = new DrawingImage(drawingGroup);
+                                }
                                 File.Delete(pathC);
                             }
                             else { throw new FileFormatException(); }
@@ -1127,6 +1147,7 @@ namespace GraphicalEditor
             Directory.CreateDirectory(pathToSave + relativeSavePath + @"\Resources");
 
             Stream fs = null;
+            bool saved = false;
             try
             {   
                 // Building the graphic copies the pictures into Resources, so it must run after
@@ -1146,6 +1167,7 @@ namespace GraphicalEditor
                 formatter.Serialize(fs, mt);
 
                 // Returns the folder path on success and null on any failure.
+                saved = true;
                 return this.pathToSave + relativeSavePath;
             }
             catch { return null; }
@@ -1153,9 +1175,11 @@ namespace GraphicalEditor
             {
                 if (fs != null)
                     fs.Close();
-                // If saving failed before the new Resources existed, the old folder is restored;
-                // if both exist, the backup is dropped. Either way only one Resources folder
+                // If saving failed, the new Resources is dropped and the old folder restored; if
+                // it succeeded, the backup is dropped. Either way only one Resources folder
                 // remains.
+                if (!saved && Directory.Exists(pathToSave + relativeSavePath + @"\Resources2"))
+                    Directory.Delete(pathToSave + relativeSavePath + @"\Resources", true);
                 if (!Directory.Exists(pathToSave + relativeSavePath + @"\Resources") && Directory.Exists(pathToSave + relativeSavePath + @"\Resources2"))
                     Directory.Move(pathToSave + relativeSavePath + @"\Resources2", pathToSave + relativeSavePath + @"\Resources");
                 else if (Directory.Exists(pathToSave + relativeSavePath + @"\Resources") && Directory.Exists(pathToSave + relativeSavePath + @"\Resources2"))
@@ -1479,11 +1503,14 @@ namespace GraphicalEditor
                 var bitmapImage = new BitmapImage();
                 // Paths stored in the files are relative and are resolved against pathToSave.
                 var stream = File.OpenRead(pathToSave + picturePath);
-                bitmapImage.BeginInit();
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.StreamSource = stream;
-                bitmapImage.EndInit();
-                stream.Close();
+                try
+                {
+                    bitmapImage.BeginInit();
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.StreamSource = stream;
+                    bitmapImage.EndInit();
+                }
+                finally { stream.Close(); }
                 picture.Source = bitmapImage;
 
                 this.shapeLoader.addImage(picture);
@@ -1582,11 +1609,14 @@ namespace GraphicalEditor
 
                 var bitmapImage = new BitmapImage();
                 var stream = File.OpenRead(pathToSave + info.PicturePath);
-                bitmapImage.BeginInit();
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.StreamSource = stream;
-                bitmapImage.EndInit();
-                stream.Close();
+                try
+                {
+                    bitmapImage.BeginInit();
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.StreamSource = stream;
+                    bitmapImage.EndInit();
+                }
+                finally { stream.Close(); }
                 picture.Source = bitmapImage;
                 picture.Width = info.PictureWidth;
                 picture.Height = info.PictureHeight;

@@ -1468,7 +1468,7 @@ namespace SignalPatternEditor
         private bool variableNameIsOK(string name)
         {
             // These are names reserved by the script language, along with its built-in variables.
-            if (name.Equals("while") || name.Equals("for") || name.Equals("if") || name.Equals("else") || name.Equals("and") || name.Equals("or") || name.Equals("do") || name.Equals("then") || name.Equals("to") || name.Equals("end") || name.Equals("thisX") || name.Equals("thisY") || name.Equals("senderX") || name.Equals("senderY") || name.Equals("falling") || name.Equals("start"))
+            if (name.Equals("while") || name.Equals("for") || name.Equals("if") || name.Equals("else") || name.Equals("and") || name.Equals("or") || name.Equals("do") || name.Equals("then") || name.Equals("to") || name.Equals("end") || name.Equals("thisX") || name.Equals("thisY") || name.Equals("senderX") || name.Equals("senderY") || name.Equals("falling") || name.Equals("start") || name.Equals("verticallyFlipped") || name.Equals("horizontallyFlipped"))
             {
                 return false;
             }

@@ -53,10 +53,10 @@ namespace SignalPatternEditor
             //	1. String is null, or empty.
             //	2. String includes a number, underscore, symbol.
             //	3. There is a same name variable name either string variab;e or numeric variable.
-            if ( ! Regex.IsMatch( var.Name , @"^[a-zA-Z]+$" ) )
+            if ( var.Name == null || ! Regex.IsMatch( var.Name , @"^[a-zA-Z]+$" ) )
             {
-                // The pattern rejects null-free but empty names, digits, underscores, spaces and
-                // non-ASCII letters; a null name makes Regex.IsMatch throw instead.
+                // A null name is refused first; the pattern rejects empty names, digits,
+                // underscores, spaces and non-ASCII letters.
                 return new ValidationResult( false ,
                     "The name of variable can contain only 'a'-'z' or 'A'-'Z'. It can't be empty." );
             }

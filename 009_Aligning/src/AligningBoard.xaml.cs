@@ -233,7 +233,8 @@ namespace Aligning
                 canvas.Children.Add(newPart);
                 Canvas.SetLeft(newPart, 0);
                 Canvas.SetTop(newPart, 0);
-                setFixedPoint(canvas, position, fixedPointShift, 3);
+                // Placed shifted, as the later parts are below.
+                setFixedPoint(canvas, new Point(position.X + fixedPointShift.X, position.Y + fixedPointShift.Y), fixedPointShift, 3);
             }
             else
             {
@@ -469,6 +470,8 @@ namespace Aligning
                 // The move handlers are added only while a drag runs and are removed on mouse up.
                 board.MouseMove += activeShapeMoving;
                 board.MouseUp += stopActiveShapeMoving;
+                // Captured, so the release ends the drag also outside the board.
+                board.CaptureMouse();
                 // The grab offset inside the image is kept so the image does not jump its corner
                 // to the pointer.
                 startMovingPoint = Mouse.GetPosition(selectedImage);
@@ -528,6 +531,7 @@ namespace Aligning
             startMovingPoint = null;
             board.MouseMove -= activeShapeMoving;
             board.MouseUp -= stopActiveShapeMoving;
+            board.ReleaseMouseCapture();
         }
 
         /// <summary>
@@ -564,6 +568,7 @@ namespace Aligning
             startResizingPoint = new Point(startX, startY);
             board.MouseMove += activeShapeResizing;
             board.MouseUp += endActiveShapeResizing;
+            board.CaptureMouse();
         }
 
         private void activeShapeResizing(object sender, MouseEventArgs e)
@@ -584,8 +589,9 @@ namespace Aligning
                 width = selectedImage.Width;
                 height = selectedImage.Height;
                 // The aspect ratio is kept. A 100x50 image dragged to 150 wide becomes 150x75.
-                // Math.Min and Abs let the drag cross the anchor and flip sides.
-                selectedImage.Width = Math.Abs(currentPoint.X - startResizingPoint.Value.X);
+                // Math.Min and Abs let the drag cross the anchor and flip sides; the size stays
+                // at least 1, so the ratio never divides by zero.
+                selectedImage.Width = Math.Max(1, Math.Abs(currentPoint.X - startResizingPoint.Value.X));
                 selectedImage.Height = height * (selectedImage.Width / width);
                 Canvas.SetLeft(selectedImage, Math.Min(currentPoint.X, startResizingPoint.Value.X));
             }
@@ -593,7 +599,7 @@ namespace Aligning
             {
                 width = selectedImage.Width;
                 height = selectedImage.Height;
-                selectedImage.Height = Math.Abs(currentPoint.Y - startResizingPoint.Value.Y);
+                selectedImage.Height = Math.Max(1, Math.Abs(currentPoint.Y - startResizingPoint.Value.Y));
                 selectedImage.Width = width * (selectedImage.Height / height);
                 Canvas.SetTop(selectedImage, Math.Min(currentPoint.Y, startResizingPoint.Value.Y));
             }
@@ -605,6 +611,7 @@ namespace Aligning
             startResizingPoint = null;
             board.MouseMove -= activeShapeResizing;
             board.MouseUp -= endActiveShapeResizing;
+            board.ReleaseMouseCapture();
         }
 
         private void activeImageBackgroundActualization()
@@ -656,6 +663,8 @@ namespace Aligning
                 Panel.SetZIndex(selectedImage, (int)selectedImage.Tag);
                 selectedImage = null;
                 activeImageBackground.Visibility = Visibility.Hidden;
+                // With no selection a click is no resize or move, also before the mouse moves.
+                board.Cursor = Cursors.Arrow;
             }
         }
 

@@ -35,7 +35,8 @@ namespace WPFTools
             {
                 if (Source is BitmapSource)
                 {
-                    BitmapSource image = (BitmapSource)Source;
+                    // Converted, so the fourth byte read below is alpha whatever the bitmap's format.
+                    BitmapSource image = new FormatConvertedBitmap((BitmapSource)Source, PixelFormats.Bgra32, null, 0);
                     int pixelX = (int)(hitTestParameters.HitPoint.X / ActualWidth * image.PixelWidth);
                     int pixelY = (int)(hitTestParameters.HitPoint.Y / ActualHeight * image.PixelHeight);
                     byte[] pixels = new byte[4];
