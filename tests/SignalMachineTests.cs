@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using GraphicIO;
@@ -75,9 +76,9 @@ namespace MachineBuilder.Tests
             return graphic.Calls;
         }
 
-        internal static T RoundTrip<T>(T written)
+        internal static T RoundTrip<T>(T written, SerializationBinder binder = null)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = binder };
             MemoryStream stream = new MemoryStream();
             formatter.Serialize(stream, written);
             stream.Position = 0;
@@ -137,7 +138,7 @@ namespace MachineBuilder.Tests
         public void LogicFileLoadsToSameMachineType()
         {
             SignalLogicWrapper written = Logic(allCalls, "move(senderX, 0)", 1, 1);
-            MachineLogicWrapper read = RoundTrip<MachineLogicWrapper>(written);
+            MachineLogicWrapper read = RoundTrip<MachineLogicWrapper>(written, new MachineFileBinder());
             Dictionary<Guid, IAbstractMachine> allAbstractMachines = new Dictionary<Guid, IAbstractMachine> { { am.ID, am } };
             SignalPatternMT first = (SignalPatternMT)am.loadMT(written);
             SignalPatternMT second = (SignalPatternMT)allAbstractMachines[read.AbstrackMachineID].loadMT(read);
@@ -149,6 +150,13 @@ namespace MachineBuilder.Tests
             Assert.Equal(first.InitIntVars, second.InitIntVars);
             Assert.Equal(first.InitStringVars, second.InitStringVars);
             Assert.Equal(Run(first), Run(second));
+        }
+
+        [Fact]
+        public void LogicFileRefusesTypesItNeverHolds()
+        {
+            Assert.Throws<SerializationException>(() => RoundTrip(new Uri("http://example.org/"), new MachineFileBinder()));
+            Assert.Throws<SerializationException>(() => RoundTrip(new Variable<Version>("v", new Version(1, 0)), new MachineFileBinder()));
         }
 
         [Fact]

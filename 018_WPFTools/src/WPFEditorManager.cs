@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Xaml;
 
 namespace WPFTools
 {
@@ -403,10 +402,10 @@ namespace WPFTools
                     String editPath = Directory.GetFiles(pathToSaveMachines + "\\" + machine.Episode + "\\" + machine.ID, machine.ID + ".edit")[0];
                     String logicPath = Directory.GetFiles(pathToSaveMachines + "\\" + machine.Episode + "\\" + machine.ID, machine.ID + ".logic")[0];
 
-                    IOGrafic gMachine = (IOGrafic)XamlServices.Load(editPath);
+                    IOGrafic gMachine = MachineFileBinder.loadEdit(editPath);
                     MachineLogicWrapper tMachine;
                     Stream stream = new FileStream(logicPath, FileMode.Open);
-                    IFormatter formatter = new BinaryFormatter();
+                    IFormatter formatter = new BinaryFormatter { Binder = new MachineFileBinder() };
                     try
                     {
                         tMachine = formatter.Deserialize(stream) as MachineLogicWrapper;
@@ -417,9 +416,8 @@ namespace WPFTools
                     }
 
                     editor.load(gMachine, tMachine);
-
-                    workArea.Cursor = Cursors.Arrow;
                 }
+                workArea.Cursor = Cursors.Arrow;
             }
             catch
             {

@@ -53,7 +53,7 @@ namespace GraphicalMachine
         /// <param name="path">Path to file, that is loaded</param>
         public GraficMachinePattern(string path)
         {
-            graficPart = (GraphicIO.IOGrafic)XamlServices.Load(path);
+            graficPart = MachineDefinition.MachineFileBinder.loadEdit(path);
             shape = ShapePattern.getShape(graficPart.Body);
             if (shape is UnknownShapePattern || shape == null)
             {

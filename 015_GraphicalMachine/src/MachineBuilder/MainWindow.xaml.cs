@@ -229,7 +229,7 @@ namespace MachineBuilder
                     GraphicMachineType graphicMachine = new GraphicMachineType(s);
 
                     Stream stream = null;
-                    IFormatter formater = new BinaryFormatter();
+                    IFormatter formater = new BinaryFormatter { Binder = new MachineFileBinder() };
 
                     object toRead;
                     try
