@@ -20,6 +20,7 @@ namespace MachineBuilder.Tests
                 case "rect": return new RectShape(40, 20);
                 case "line": return new LineShape(new Point(0, 0), new Point(30, 40));
                 case "arc": return new ArcShape(new Point(0, 0), new Point(100, 0), 20);
+                case "dot": return new ComplexShape(new[] { Make("rect"), new LineShape(new Point(30, 40), new Point(30, 40)) }, new[] { new Point(0, 0), new Point(60, 0) });
                 default: return new ComplexShape(new[] { Make("rect"), Make("line") }, new[] { new Point(0, 0), new Point(60, 0) });
             }
         }
@@ -38,6 +39,7 @@ namespace MachineBuilder.Tests
         [InlineData("line", typeof(LineShapePattern), 30, 40, 1, 10)]            // 50 px long, 2 px thick
         [InlineData("arc", typeof(ArcShapePattern), 100, 19.75, 11, 22.04)]      // 11 pieces, 110 px long, 2 px thick
         [InlineData("complex", typeof(ComplexShapePattern), 90, 40, 2, 90)]      // the rect, then the line 60 px on
+        [InlineData("dot", typeof(ComplexShapePattern), 60, 20, 1, 80)]          // the rect, then a line without length: no fixture
         public void MachineShapeBecomesFixtures(string kind, Type patternType, double width, double height, int fixtures, double mass)
         {
             ShapePattern pattern = ShapePattern.getShape(Make(kind));

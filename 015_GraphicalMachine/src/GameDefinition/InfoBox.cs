@@ -119,9 +119,8 @@ namespace GameDefinition
         {
             this.amount++;
             setContentLabel(this.amount);
-            // A count that rises to exactly zero also becomes visible, unlike the constructor and
-            // setCount, which collapse it at zero.
-            if (this.amount >= 0)
+            // Like the constructor and setCount, a count that rises only to zero stays collapsed.
+            if (this.amount > 0)
                 this.Visibility = System.Windows.Visibility.Visible;
         }
         /// <summary>

@@ -127,11 +127,17 @@ namespace GraphicalMachine
                     Image newImage = new Image();
                     BitmapImage bitmap = new BitmapImage();
                     System.IO.FileStream stream = System.IO.File.OpenRead(MachineBuilder.MainWindow.machinesDirectory + info.PicturePath);
-                    bitmap.BeginInit();
-                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap.StreamSource = stream;
-                    bitmap.EndInit();
-                    stream.Close();
+                    try
+                    {
+                        bitmap.BeginInit();
+                        bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                        bitmap.StreamSource = stream;
+                        bitmap.EndInit();
+                    }
+                    finally
+                    {
+                        stream.Close();
+                    }
                     newImage.Source = bitmap;//Add image to label
                     if (inMenuImage)
                     {

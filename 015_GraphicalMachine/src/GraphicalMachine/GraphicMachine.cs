@@ -76,6 +76,7 @@ namespace GraphicalMachine
 		int scaleY=1;
 		FarseerPhysics.Dynamics.Body body;
 		int canBePlacedCounter;
+		List<Tuple<Fixture,Fixture>> countedContacts=new List<Tuple<Fixture,Fixture>>();
 		FarseerPhysics.Dynamics.BodyType realType;
 		Condition selectedCondition=new Condition();
 		Window goalSetting;
@@ -464,8 +465,12 @@ namespace GraphicalMachine
 				logicPart.unsetAllConditions();
 			}
 
-			// Any old sensor reference is dropped here before a new one may be created below.
-			sensor=null;
+			// Any old sensor is removed from the world here before a new one may be created below.
+			if (sensor!=null)
+			{
+				game.ActWorld.RemoveBody(sensor);
+				sensor=null;
+			}
 			if (machineCondition.TypeOfCondition.Equals(ConditionsKind.Position))
 			{
 				Pair<Point,Size> additionalCond=machineCondition.AdditionalInformations as Pair<Point,Size>;
@@ -1066,6 +1071,7 @@ namespace GraphicalMachine
 			(!fixtureB.IsSensor || fixtureB.Body.Equals(body)))
 			{
 				canBePlacedCounter++;
+				countedContacts.Add(Tuple.Create(fixtureA,fixtureB));
 				return true;
 			}
 			return false;
@@ -1074,16 +1080,16 @@ namespace GraphicalMachine
 		void bodyOnSeparationGameStopped(Fixture fixtureA,Fixture fixtureB)
 		{
 			if ((!fixtureA.IsSensor || fixtureA.Body.Equals(body)) &&
-			(!fixtureB.IsSensor || fixtureB.Body.Equals(body)))
+			(!fixtureB.IsSensor || fixtureB.Body.Equals(body)) &&
+			countedContacts.Remove(Tuple.Create(fixtureA,fixtureB)))
 			{
 				canBePlacedCounter--;
 			}
-			// Separations can arrive without a matching collision, so a negative count is clamped
-			// to 1 rather than 0. The machine then stays unplaceable until a fresh contact and
-			// separation bring it back to balance.
+			// A contact that already touched when the machine was picked up again was never
+			// counted, so its separation is not counted either and the count stays at zero or more.
 			if (canBePlacedCounter<0)
 			{
-				canBePlacedCounter=1;
+				canBePlacedCounter=0;
 			}
 		}
 

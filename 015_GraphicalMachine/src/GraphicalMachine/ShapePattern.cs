@@ -330,6 +330,11 @@ namespace GraphicalMachine
             Point relSecond = new Point(pattern.Second.X - anchor.X, pattern.Second.Y - anchor.Y);
             Point perpendicular = new Point(relFirst.Y - relSecond.Y, relSecond.X - relFirst.X);
             double maxMag = Math.Sqrt(perpendicular.X * perpendicular.X + perpendicular.Y * perpendicular.Y);
+            // A line without length has no direction and no area: like the editor, which saves none, it adds no fixture.
+            if (maxMag == 0)
+            {
+                return new Fixture[0];
+            }
             perpendicular.X = perpendicular.X / maxMag;
             perpendicular.Y = perpendicular.Y / maxMag;
             double pointsDist = 1;

@@ -190,6 +190,7 @@ namespace MachineBuilder
                 {
                     allAbstractMachines.Remove(machine.Key);
                     initAdditionalParts();
+                    return;
                 }
             }
         }
@@ -330,11 +331,17 @@ namespace MachineBuilder
                         BitmapImage newImage = new BitmapImage();
 
                         FileStream imageStreamSource = File.OpenRead(s + "\\collectionHeader.png");
-                        newImage.BeginInit();
-                        newImage.CacheOption = BitmapCacheOption.OnLoad;
-                        newImage.StreamSource = imageStreamSource;
-                        newImage.EndInit();
-                        imageStreamSource.Close();
+                        try
+                        {
+                            newImage.BeginInit();
+                            newImage.CacheOption = BitmapCacheOption.OnLoad;
+                            newImage.StreamSource = imageStreamSource;
+                            newImage.EndInit();
+                        }
+                        finally
+                        {
+                            imageStreamSource.Close();
+                        }
                         headerImage.Source = newImage;
                         headerImage.Width = 70;
 
@@ -771,7 +778,7 @@ namespace MachineBuilder
             startLE.Visibility = Visibility.Visible;
             stopLE.Visibility = Visibility.Hidden;
             blockerLE.Visibility = Visibility.Hidden;
-            blockerLE.MouseDown -= stopGame;
+            blockerLE.MouseDown -= stopLEGame;
             gameLoop.Stop();
             if (shouldInitialize)
             {
@@ -923,8 +930,9 @@ namespace MachineBuilder
                 stream = new FileStream(levelDirectory + "\\User Levels" + "\\" + text + ".level", FileMode.Create);
                 formater.Serialize(stream, levelToSave);
             }
-            catch
+            catch (Exception ec)
             {
+                System.Windows.MessageBox.Show("Level " + text + " could not be saved. " + ec.Message);
             }
             finally
             {
@@ -1023,8 +1031,9 @@ namespace MachineBuilder
 
                 levelEditorWorkArea.Description = level.Description;
             }
-            catch
+            catch (Exception ec)
             {
+                System.Windows.MessageBox.Show("Level " + nameBox.SelectedItem + " could not be loaded. " + ec.Message);
             }
             finally
             {
@@ -1439,10 +1448,10 @@ namespace MachineBuilder
             {
                 return 0;
             }
-            int number = text[numberStartPosition++];
+            int number = (int)char.GetNumericValue(text[numberStartPosition++]);
             while (numberStartPosition < text.Length && char.IsNumber(text[numberStartPosition]))
             {
-                number = number * 10 + text[numberStartPosition++];
+                number = number * 10 + (int)char.GetNumericValue(text[numberStartPosition++]);
             }
 
             return number;
