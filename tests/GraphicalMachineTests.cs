@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
+using GeneralTools;
 using GraphicalMachine;
 using GraphicIO;
 using Microsoft.Xna.Framework;
@@ -101,6 +103,16 @@ namespace MachineBuilder.Tests
             graphic.setAdditionalPart(first);
             graphic.setAdditionalPart(second);
             Assert.Same(second, Assert.Single(graphic.AdditionalParts));
+        }
+
+        // A machine's lock flag, as GraphicMachine keeps it, is found again in a set or list.
+        [Fact]
+        public void NotifyingObjectEqualsByContainedValue()
+        {
+            NotifyingObject<bool> isLocked = new NotifyingObject<bool>(false);
+            Assert.True(new HashSet<NotifyingObject<bool>> { isLocked }.Contains(isLocked));
+            Assert.True(new List<NotifyingObject<bool>> { isLocked }.Remove(isLocked));
+            Assert.True(new NotifyingObject<int>(20).Equals(new NotifyingObject<int>(20)));
         }
     }
 }

@@ -134,6 +134,14 @@ namespace MachineBuilder.Tests
             Assert.Equal(new[] { call }, Run(am.loadMT(Logic(script, null, 0))));
         }
 
+        [Theory]
+        [InlineData("if -2 + \"\" = \"-2\" then move(1, 0) end")]
+        [InlineData("if \"\" + -2 = \"-2\" then move(1, 0) end")]
+        public void NegativeNumberInStringExpression(string script)
+        {
+            Assert.Equal(new[] { "move 1 0" }, Run(am.loadMT(Logic(script, null, 0))));
+        }
+
         [Fact]
         public void LogicFileLoadsToSameMachineType()
         {
@@ -174,6 +182,28 @@ namespace MachineBuilder.Tests
             Place(type, new FakeGraphicMachine());
             Step(machine);
             Assert.True(machine.allConditionsFulfilled());
+        }
+
+        /// <summary>
+        /// Conditions 0 and 1 are the machine's own, then come each additional part's in turn.
+        /// </summary>
+        [Fact]
+        public void AdditionalPartsConditionsFollowOwnTwo()
+        {
+            SignalPatternAM outer = new SignalPatternAM();
+            outer.AdditionalParts.AddRange(new[] { am, am });
+            SignalLogicWrapper logic = Logic(null, null, 0);
+            logic.AdditionalParts = new[] { Logic(null, null, 0), Logic(null, null, 0) };
+            SignalPatternM machine = (SignalPatternM)outer.loadMT(logic).createInstance();
+            machine.join(new FakeGraphicMachine());
+            Assert.Equal(Enumerable.Repeat(new[] { "Get into state:", "Accept signal:" }, 3).SelectMany(h => h),
+                Enumerable.Range(0, machine.possibleConditionsCount()).Select(i => machine.getPossibleCondition(i).Head));
+            foreach (int condition in new[] { 2, 4 })
+            {
+                machine.setCondition(condition, 1);
+                Assert.Equal(new[] { condition == 2, condition == 4 }, machine.AdditionalParts.Select(p => p.hasAnyConditionSet()));
+                Assert.Equal(condition, machine.getSetCondition().FirstValue);
+            }
         }
 
         [Fact]

@@ -567,8 +567,8 @@ namespace SignalMachinePattern
 
         public int possibleConditionsCount()
         {
-            // Indexes 0 and 1 are this machine's own conditions; additional parts' conditions are
-            // not shifted by these two.
+            // Indexes 0 and 1 are this machine's own conditions; additional parts' conditions
+            // follow from index 2, each part's in turn.
             int returnValue = 2;//get into state, sent signal
             foreach (IMachine part in additionalParts)
 
@@ -592,10 +592,10 @@ namespace SignalMachinePattern
                     valuesList.Add("no signal");
                     String[] values2 = valuesList.ToArray<String>();
                     return new HeadedValues(header2, values2);
-                // With the default case entered at index 2 or more, a first part with more than
-                // two conditions would get the same index without the 2 subtracted.
+                // Index 2 or more belongs to the additional parts, so this machine's two
+                // conditions are subtracted first.
                 default:
-                    
+                    index -= 2;
                     int countFromPart;
                     foreach(IMachine part in additionalParts)
                     {
@@ -629,8 +629,8 @@ namespace SignalMachinePattern
 
         public void setCondition(int condition, int value)
         {
-            conditionNumber = null;
-            conditionValue = null;
+            // A machine has one goal, so a part's earlier condition goes as well.
+            unsetAllConditions();
             if (condition < 0)
                 return;
 
@@ -641,15 +641,17 @@ namespace SignalMachinePattern
                 return;
             }
 
+            // Numbered as in getPossibleCondition: past this machine's two conditions, and only
+            // the matching part gets the condition.
+            condition -= 2;
             int countFromPart;
-            // A matching part gets the condition but the loop continues, and condition is not
-            // reduced from then on, so later parts can also receive it.
             foreach(IMachine part in additionalParts)
             {
                 countFromPart = part.possibleConditionsCount();
                 if (condition < countFromPart)
                 {
                     part.setCondition(condition, value);
+                    return;
                 }
                 else
                 {
@@ -687,10 +689,13 @@ namespace SignalMachinePattern
                     (int)conditionNumber,
                     (int)conditionValue
                     );
+            // A part's condition is given back in this machine's numbering, as setCondition takes it.
+            int shift = 2;
             foreach (IMachine part in additionalParts)
             {
                 if (part.hasAnyConditionSet())
-                    return part.getSetCondition();
+                    return new Pair<int, int>(shift + part.getSetCondition().FirstValue, part.getSetCondition().SecondValue);
+                shift += part.possibleConditionsCount();
             }
             return null;
         }

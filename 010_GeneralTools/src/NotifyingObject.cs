@@ -91,9 +91,9 @@ namespace GeneralTools
 
         public override bool Equals(object obj)
         {
-            // Compares the contained value with obj itself, not with obj's contained value, so two
-            // NotifyingObject instances holding equal values are not equal.
-            return value.Equals(obj);
+            // Compares the contained values, so an instance equals itself and any NotifyingObject
+            // holding an equal value.
+            return obj is NotifyingObject<T> && value.Equals(((NotifyingObject<T>)obj).value);
         }
 
     }

@@ -246,14 +246,12 @@ namespace SignalLogic {
                 returnValue.Append(code[numCodePosition++]);
             }
             codePosition = numCodePosition - 1;
-            // A lone "0" is accepted here, because TryParse gives 0 both for a real zero and for a
-            // failed parse.
+            // A lone "0" is accepted here directly.
             if(returnValue.Length == 1 && returnValue[0] == '0')
                 return 0;
             int value;
-            Int32.TryParse(returnValue.ToString(), out value);
-            // TryParse fails and leaves 0 when the digits overflow Int32, e.g. "2147483648".
-            if(value == 0)
+            // TryParse fails when the digits overflow Int32, e.g. "2147483648"; "00" is a zero.
+            if(!Int32.TryParse(returnValue.ToString(), out value))
                 throw new Exception("Number is too large.");
             return value;
         }

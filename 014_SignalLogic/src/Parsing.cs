@@ -421,7 +421,6 @@ namespace SignalLogic
             }
             else if (selectedToken is OperatorToken && ((OperatorToken)selectedToken).value == operation.minus)
             {
-                expect(typeof(OperatorToken));
                 simpleNumericExpression();
                 weakConcatenation();
             }
@@ -461,7 +460,6 @@ namespace SignalLogic
             }
             else if (selectedToken is OperatorToken && ((OperatorToken)selectedToken).value == operation.minus)
             {
-                expect(typeof(OperatorToken));
                 simpleNumericExpression();
                 strongConcatenation();
             }
@@ -554,12 +552,13 @@ namespace SignalLogic
         }
 
         /// <summary>
-        /// A single operand after a leading minus in a string expression. It is finished as its own
-        /// numeric tree.
+        /// A leading minus and the single operand after it in a string expression. They are
+        /// finished as their own numeric tree, so the minus is translated into it.
         /// </summary>
         void simpleNumericExpression()
         {
             doNumericTree++;
+            expect(typeof(OperatorToken));
             Token selectedToken = program[programPosition];
             if (selectedToken is BracketToken && ((BracketToken)selectedToken).isLeftBracket)
             {
