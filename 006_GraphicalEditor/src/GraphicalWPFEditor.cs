@@ -139,14 +139,7 @@ namespace GraphicalEditor
                     // design layers.
                     if (im.Tag != null && im != null && im.Tag is int)
                     {
-                        Image copy = new Image();
-                        copy.Source = im.Source;
-                        copy.Width = im.Width;
-                        copy.Height = im.Height;
-                        Panel.SetZIndex(copy, Panel.GetZIndex(im));
-                        Canvas.SetLeft(copy, Canvas.GetLeft(im));
-                        Canvas.SetTop(copy, Canvas.GetTop(im));
-                        showResult.Children.Add(copy);
+                        showResult.Children.Add(resultCopy(im));
                     }
                 }
             }
