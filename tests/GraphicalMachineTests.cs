@@ -110,7 +110,7 @@ namespace MachineBuilder.Tests
         public void NotifyingObjectEqualsByContainedValue()
         {
             NotifyingObject<bool> isLocked = new NotifyingObject<bool>(false);
-            Assert.True(new HashSet<NotifyingObject<bool>> { isLocked }.Contains(isLocked));
+            Assert.Contains(isLocked, new HashSet<NotifyingObject<bool>> { isLocked });
             Assert.True(new List<NotifyingObject<bool>> { isLocked }.Remove(isLocked));
             Assert.True(new NotifyingObject<int>(20).Equals(new NotifyingObject<int>(20)));
         }
