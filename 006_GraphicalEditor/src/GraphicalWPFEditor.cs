@@ -1511,9 +1511,13 @@ namespace GraphicalEditor
             else if (toLoad.Body is VectorImageShape)
             {
                 String picturePath = (toLoad.Body as VectorImageShape).Path;
-                // Vector shapes are read back as the Image XAML written by saveShape.
-                Image picture = (Image)XamlReader.Load(new XmlTextReader(pathToSave + picturePath) { DtdProcessing = DtdProcessing.Prohibit });
-                this.shapeLoader.addImage(picture);
+                // Vector shapes are read back as the Image XAML written by saveShape; the reader is
+                // closed, so a later save can move the Resources folder.
+                using (XmlTextReader reader = new XmlTextReader(pathToSave + picturePath) { DtdProcessing = DtdProcessing.Prohibit })
+                {
+                    Image picture = (Image)XamlReader.Load(reader);
+                    this.shapeLoader.addImage(picture);
+                }
             }
         }
         private void loadVisual(IOGrafic toLoad)
@@ -1619,7 +1623,10 @@ namespace GraphicalEditor
             else if (imageToLoad is VectorPictureInfo)
             {
                 VectorPictureInfo info = (VectorPictureInfo)imageToLoad;
-                picture = (Image)XamlReader.Load(new XmlTextReader(pathToSave + info.PicturePath) { DtdProcessing = DtdProcessing.Prohibit });
+                using (XmlTextReader reader = new XmlTextReader(pathToSave + info.PicturePath) { DtdProcessing = DtdProcessing.Prohibit })
+                {
+                    picture = (Image)XamlReader.Load(reader);
+                }
                 Canvas.SetLeft(picture, info.PicturePosition.X);
                 Canvas.SetTop(picture, info.PicturePosition.Y);
             }
