@@ -1,5 +1,5 @@
 // Replacement for AvalonDock's DockableContent and DockableContentState, written from MachineBuilder's
-// callers (007 SignalPatternWPFEditor, ProgramStateConverter): a tab of a pane (its Content's logical
+// callers (SignalPatternWPFEditor, ProgramStateConverter): a tab of a pane (its Content's logical
 // parent is the DockableContent), headed by Title. Hide takes away its tab but keeps it in its pane, Show
 // gives a hidden tab back and brings it to the front, Activate brings it to the front, and Close hides it
 // (HideOnClose) or takes it out of its pane, so its Parent becomes null. State tells which of these holds

@@ -1,5 +1,5 @@
-// Replacement for AvalonDock's DockablePane and DocumentPane, written from MachineBuilder's callers (007
-// SignalPatternWPFEditor): a TabControl whose Items are DockableContents, one tab each headed by its
+// Replacement for AvalonDock's DockablePane and DocumentPane, written from MachineBuilder's callers
+// (SignalPatternWPFEditor): a TabControl whose Items are DockableContents, one tab each headed by its
 // Title. A hidden content keeps its place in Items but has no tab and is never the one shown. Adding or
 // removing a content tells it its pane and tells the DockingManager around the pane.
 using System.Collections.Specialized;

@@ -1,5 +1,5 @@
-// Replacement for AvalonDock's DockingManager, written from MachineBuilder's callers (007
-// SignalPatternWPFEditor): a ContentControl whose Content is the layout (ResizingPanels of panes), drawn
+// Replacement for AvalonDock's DockingManager, written from MachineBuilder's callers
+// (SignalPatternWPFEditor): a ContentControl whose Content is the layout (ResizingPanels of panes), drawn
 // on its Background, and DockableContents, a list of every DockableContent in that layout, kept up to
 // date as the panes gain or lose contents after the layout is set.
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
-// Replacement for AvalonDock's ResizingPanel, written from MachineBuilder's callers (007
-// SignalPatternWPFEditor): a Panel that lays its children side by side along Orientation and splits its
+// Replacement for AvalonDock's ResizingPanel, written from MachineBuilder's callers
+// (SignalPatternWPFEditor): a Panel that lays its children side by side along Orientation and splits its
 // length among them by each child's attached ResizeWidth, a GridLength: pixels, or a star share of what
 // the pixel ones leave (Auto counts as one star). Default is one star.
 using System;

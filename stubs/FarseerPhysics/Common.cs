@@ -1,5 +1,5 @@
 // Replacement for FarseerPhysics.Common (Vertices, PolygonTools, FixedArray2) and FlipcodeDecomposer,
-// written from MachineBuilder's callers in 015's shape patterns and GraphicMachine. The geometry is handed
+// written from MachineBuilder's callers in GraphicalMachine's shape patterns and GraphicMachine. The geometry is handed
 // on to Aether.Physics2D: circles, orientation, picture outlines (MarchingSquares) and the convex partition.
 using System.Collections.Generic;
 using System.Linq;

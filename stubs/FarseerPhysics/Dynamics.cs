@@ -1,5 +1,5 @@
 // Replacement for FarseerPhysics.Dynamics (World, Body, BodyType, Fixture, the collision handlers) and
-// Contact, written from MachineBuilder's callers in 015 (Game, GraphicMachine and the shape patterns).
+// Contact, written from MachineBuilder's callers in GraphicalMachine (Game, GraphicMachine and the shape patterns).
 // Each object wraps its Aether.Physics2D counterpart, which does the simulation; an Aether body or fixture
 // keeps its wrapper in Tag, so a fixture's Body is the Body the code made. Handlers get this fixture first.
 using System.Collections.Generic;

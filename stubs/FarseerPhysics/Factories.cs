@@ -1,5 +1,5 @@
 // Replacement for FarseerPhysics' BodyFactory and FixtureFactory, written from MachineBuilder's callers in
-// 015 (GraphicMachine and the shape patterns). Bodies and fixtures are made by Aether.Physics2D.
+// GraphicalMachine (GraphicMachine and the shape patterns). Bodies and fixtures are made by Aether.Physics2D.
 using System.Collections.Generic;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;

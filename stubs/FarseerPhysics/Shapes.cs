@@ -1,4 +1,4 @@
-// Replacement for FarseerPhysics' Shape and PolygonShape, written from MachineBuilder's callers in 015's
+// Replacement for FarseerPhysics' Shape and PolygonShape, written from MachineBuilder's callers in GraphicalMachine's
 // RectShapePattern: a polygon of vertices and density, held as Aether.Physics2D's PolygonShape.
 using FarseerPhysics.Common;
 using Aether = nkast.Aether.Physics2D;

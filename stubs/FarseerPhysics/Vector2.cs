@@ -1,4 +1,4 @@
-// Replacement for XNA's Vector2 (Microsoft.Xna.Framework), written from MachineBuilder's callers in 015:
+// Replacement for XNA's Vector2 (Microsoft.Xna.Framework), written from MachineBuilder's callers in GraphicalMachine:
 // a pair of floats with mutable X and Y, Zero, scaling by a float, subtraction and equality. It is the only
 // type in this namespace; the FarseerPhysics replacement turns it into Aether.Physics2D's Vector2.
 namespace Microsoft.Xna.Framework

@@ -1,5 +1,5 @@
 // Replacement for the NetworkModel assembly's ConnectionViewModel, written from MachineBuilder's callers
-// (004 Flowchart, 007 SignalPatternEditor): a connection from an output to an input, its end points and
+// (Flowchart, SignalPatternEditor): a connection from an output to an input, its end points and
 // its content (the diagram keeps the connection's script there).
 using System.ComponentModel;
 using System.Windows;

@@ -1,5 +1,5 @@
 // Replacement for the NetworkModel assembly's ConnectorViewModel, written from MachineBuilder's callers
-// (004 Flowchart, 007 SignalPatternEditor): an input or output of a node and the connections on it.
+// (Flowchart, SignalPatternEditor): an input or output of a node and the connections on it.
 using System.Windows;
 using Utils;
 

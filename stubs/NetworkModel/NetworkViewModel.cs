@@ -1,5 +1,5 @@
 // Replacement for the NetworkModel assembly's NetworkViewModel, written from MachineBuilder's callers
-// (004 Flowchart, 007 SignalPatternEditor): the nodes and connections of a diagram.
+// (Flowchart, SignalPatternEditor): the nodes and connections of a diagram.
 using System.Collections.Specialized;
 using Utils;
 

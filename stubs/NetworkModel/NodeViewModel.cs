@@ -1,5 +1,5 @@
 // Replacement for the NetworkModel assembly's NodeViewModel, written from MachineBuilder's callers
-// (004 Flowchart, 007 SignalPatternEditor): a node of the diagram, its place, size, selection and
+// (Flowchart, SignalPatternEditor): a node of the diagram, its place, size, selection and
 // connectors.
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,4 +1,4 @@
-// Part of the replacement for the NetworkUI assembly, written from MachineBuilder's callers (004 Flowchart):
+// Part of the replacement for the NetworkUI assembly, written from MachineBuilder's callers (Flowchart):
 // the arguments of NetworkView's connection drag events. Connectors and connections are the view models.
 
 namespace NetworkUI

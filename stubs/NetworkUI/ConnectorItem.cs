@@ -1,4 +1,4 @@
-// Replacement for the NetworkUI assembly's ConnectorItem, written from MachineBuilder's callers (004 Flowchart):
+// Replacement for the NetworkUI assembly's ConnectorItem, written from MachineBuilder's callers (Flowchart):
 // a connector dot that keeps Hotspot at its centre in NetworkView's coordinates; dragging it drags a
 // connection through NetworkView's connection drag events.
 using System;

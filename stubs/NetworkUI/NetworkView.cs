@@ -1,4 +1,4 @@
-// Replacement for the NetworkUI assembly's NetworkView, written from MachineBuilder's callers (004 Flowchart):
+// Replacement for the NetworkUI assembly's NetworkView, written from MachineBuilder's callers (Flowchart):
 // draws the connections of ConnectionsSource and, above them, one NodeItem per node of NodesSource, each
 // with the DataTemplate its resources give for the item's type; raises the connection drag events.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the NetworkUI assembly's NodeItem, written from MachineBuilder's callers (004 Flowchart):
+// Replacement for the NetworkUI assembly's NodeItem, written from MachineBuilder's callers (Flowchart):
 // the container of a node in NetworkView, placed at X, Y; a click selects it, a drag moves it.
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Replacement for SharpVectors' FileSvgConverter, written from the callers in 006, 011 and 013: Convert
+// Replacement for SharpVectors' FileSvgConverter, written from the callers in GraphicalEditor, ImageExhibition and DrawShape: Convert
 // reads an SVG file with the Svg package and writes a XAML file whose root is a WPF DrawingGroup with one
 // GeometryDrawing (geometry, fill, stroke) per visible shape, in document order, which the callers read
 // back with XamlReader.Load. Only standard WPF types are written.

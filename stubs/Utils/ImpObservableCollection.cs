@@ -1,5 +1,5 @@
 // Replacement for the Utils assembly's ImpObservableCollection, written from MachineBuilder's callers
-// (004 Flowchart, NetworkModel): an ObservableCollection; the callers use only what that already has.
+// (Flowchart, NetworkModel): an ObservableCollection; the callers use only what that already has.
 using System.Collections.ObjectModel;
 
 namespace Utils

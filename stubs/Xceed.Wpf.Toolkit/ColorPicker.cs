@@ -1,5 +1,5 @@
 // Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) ColorPicker, written from MachineBuilder's
-// callers (017 SignalColorSetter): its template holds a ToggleButton styled by ButtonStyle that shows
+// callers (SignalColorSetter): its template holds a ToggleButton styled by ButtonStyle that shows
 // SelectedColor (and its name with DisplayColorAndName) and opens a drop-down of the named colours; picking
 // one sets SelectedColor and closes the drop-down, which unchecks the ToggleButton.
 using System.Reflection;

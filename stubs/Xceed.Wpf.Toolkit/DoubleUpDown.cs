@@ -1,5 +1,5 @@
 // Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) DoubleUpDown, written from MachineBuilder's
-// callers (017 SignalColorSetter: gradient centre and origin). The work is done in UpDownBase; FormatString
+// callers (SignalColorSetter: gradient centre and origin). The work is done in UpDownBase; FormatString
 // is the .NET format the shown value is written with (for example "F2").
 namespace Xceed.Wpf.Toolkit {
     public class DoubleUpDown : UpDownBase<double> {

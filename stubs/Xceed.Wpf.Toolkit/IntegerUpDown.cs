@@ -1,5 +1,5 @@
 // Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) IntegerUpDown, written from MachineBuilder's
-// callers (015 MainWindow: world gravity, 006 GraphicalWPFEditor: a machine's weight, 017 SignalColorSetter:
+// callers (MainWindow: world gravity, GraphicalWPFEditor: a machine's weight, SignalColorSetter:
 // gradient angle). The work is done in UpDownBase.
 namespace Xceed.Wpf.Toolkit {
     public class IntegerUpDown : UpDownBase<int> {

@@ -1,5 +1,5 @@
 // Replacement for Extended.Wpf.Toolkit's (Xceed.Wpf.Toolkit) numeric up-down controls, written from
-// MachineBuilder's callers (015 MainWindow, 006 GraphicalWPFEditor, 017 SignalColorSetter): a text box to
+// MachineBuilder's callers (MainWindow, GraphicalWPFEditor, SignalColorSetter): a text box to
 // type a number and two buttons (or the Up/Down keys) stepping Value by Increment within Minimum and Maximum.
 // Value follows the text as it is typed; the text shows Value, clamped, once Enter is pressed or the box loses focus.
 using System;

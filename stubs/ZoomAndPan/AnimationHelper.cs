@@ -1,5 +1,5 @@
 // Replacement for the ZoomAndPan assembly's AnimationHelper, written from MachineBuilder's callers
-// (004 Flowchart, ZoomAndPanControl): animates a double property to a value.
+// (Flowchart, ZoomAndPanControl): animates a double property to a value.
 using System;
 using System.Windows;
 using System.Windows.Media.Animation;

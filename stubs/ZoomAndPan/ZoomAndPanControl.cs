@@ -1,5 +1,5 @@
 // Replacement for the ZoomAndPan assembly's ZoomAndPanControl, written from MachineBuilder's callers
-// (004 Flowchart): shows its content scaled by ContentScale, with the content point
+// (Flowchart): shows its content scaled by ContentScale, with the content point
 // (ContentOffsetX, ContentOffsetY) at its top left corner; the offsets are kept so that the content stays in view.
 using System;
 using System.Windows;
