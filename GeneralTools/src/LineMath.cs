@@ -22,9 +22,7 @@ namespace GeneralTools
                 return new Point(0, 0);
             }
 
-            Point p = new Point(cos, sin);
-
-            return p;
+            return new Point(cos, sin);
         }
     }
 }
