@@ -231,11 +231,11 @@ namespace GeneralTools
         /// </summary>
         public void setAngleWithXAxis(double angle)
         {
-            double rightAngle = getAngleWithXAxis();
+            double currentAngle = getAngleWithXAxis();
 
             // The current angle minus the target, converted from degrees to radians; for current
             // 90 and target 45 this rotates by 45 degrees.
-            double angleToRotate = (rightAngle - angle) * Math.PI / 180;
+            double angleToRotate = (currentAngle - angle) * Math.PI / 180;
 
             Point newPoint = getRotatedPoint(getClosePoint(), endPoint, angleToRotate);
 
