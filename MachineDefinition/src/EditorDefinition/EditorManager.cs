@@ -69,18 +69,18 @@ namespace EditorDefinition
                 //vyslechne všechny editory v ní
                 String[] filePaths = Directory.GetFiles(pathToLoadEditors, "*.dll");
                 //pro každý z nich
-                foreach (String o in filePaths)
+                foreach (String filePath in filePaths)
                 {
                     // než začnu editor načítat zkontroluji jestli se nejedná o hlavní
                     //model machine definition
-                    if (o != pathToLoadEditors + @"\MachineDefinition.dll")
+                    if (filePath != pathToLoadEditors + @"\MachineDefinition.dll")
                     {
                         // A plug-in that fails to load or instantiate is skipped silently, and the
                         // remaining files are still tried.
                         try
                         {
                             //načtu sestavení
-                            Assembly editorDll = Assembly.LoadFile(o);
+                            Assembly editorDll = Assembly.LoadFile(filePath);
                             //vyslechnu všechny "virtuální" typy v ní
                             Type[] editors = editorDll.GetTypes();
                             // A type whose EdditingClass is null is skipped, as it could not be
