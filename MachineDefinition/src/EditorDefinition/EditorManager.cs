@@ -35,9 +35,8 @@ namespace EditorDefinition
         {
             // Both paths depend on the working directory at the moment the type is first touched,
             // not on where the executable lives.
-            pathToSaveMachines = Directory.GetCurrentDirectory().ToString();
+            pathToSaveMachines = Directory.GetCurrentDirectory();
             pathToLoadEditors = Directory.GetCurrentDirectory() + @"\Libraries\WPFEditors";
-            activeEditors = new Dictionary<string, AbstractEditor>();
             activeEditors = new Dictionary<string, AbstractEditor>();
             // Loading runs inside the type initializer, so an exception escaping here would make
             // every later use of the type fail.
