@@ -19,7 +19,7 @@ namespace LevelDefinition
                 unlockedMachines[i] = new ForMenuInfo(allMachines[i], float.PositiveInfinity);
 
             // Here every machine of the pattern goes onto the board, locked or not.
-            return new Level(pattern.Description, true, pattern.Gravity, pattern.AllMachinesInLevel, unlockedMachines.ToArray());
+            return new Level(pattern.Description, true, pattern.Gravity, pattern.AllMachinesInLevel, unlockedMachines);
         }
 
         public static Level load(Guid[] allMachines)
