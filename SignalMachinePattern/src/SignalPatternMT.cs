@@ -77,7 +77,7 @@ namespace SignalMachinePattern
             {
                 allSentSignals.Add(signal.Name, signal.Definition);
             }
-            String sendedSignalName;
+            String acceptedSignalName;
             //loaing and checking up changes of program
             {
 
@@ -100,17 +100,17 @@ namespace SignalMachinePattern
                             // stored under the key "no signal", which logicalUpdate passes when
                             // nothing matched.
                             if (commandForSig.SignalID == -1)
-                                sendedSignalName = "no signal";
+                                acceptedSignalName = "no signal";
                             else
-                                sendedSignalName = pattern.AcceptedSignals[commandForSig.SignalID].Name;
+                                acceptedSignalName = pattern.AcceptedSignals[commandForSig.SignalID].Name;
                             // Two commands for the same signal in one state, or two -1 entries,
                             // throw here because the key repeats.
                             codeOfState.Add
                             (
-                                sendedSignalName,
+                                acceptedSignalName,
                                 checker.checkAndSave(commandForSig.Code, pattern.StringVars, pattern.IntVars, commandForSig.NumberOfStateToSet, true, ref checkMessage)
                             );
-                            acceptedSignalsInState.Add(sendedSignalName);
+                            acceptedSignalsInState.Add(acceptedSignalName);
                         }
                         codeProgram.addStateCode(state, codeOfState);
                         // Keys are added in order 0..n-1, which lets getInitAcceptedSignals treat
