@@ -583,15 +583,11 @@ namespace SignalMachinePattern
             switch (index)
             {
                 case 0:
-                    String header1 = "Get into state:";
-                    String[] values1 = parent.StatesNames;
-                    return new HeadedValues(header1, values1);
+                    return new HeadedValues("Get into state:", parent.StatesNames);
                 case 1:
-                    String header2 = "Accept signal:";
                     List<String> valuesList = new List<String>(parent.getAllAcceptedSignals());
                     valuesList.Add("no signal");
-                    String[] values2 = valuesList.ToArray<String>();
-                    return new HeadedValues(header2, values2);
+                    return new HeadedValues("Accept signal:", valuesList.ToArray<String>());
                 // Index 2 or more belongs to the additional parts, so this machine's two
                 // conditions are subtracted first.
                 default:
