@@ -615,7 +615,7 @@ namespace SignalMachinePattern
             if (conditionNumber == 1)
                 return (conditionValue != null)
                     && lastAcceptedSignal.Equals(conditionValue == parent.getAllAcceptedSignals().Length
-                        ? "no signal" : parent.getAcceptedSignal((int)conditionValue));;
+                        ? "no signal" : parent.getAcceptedSignal((int)conditionValue));
 
             bool returnValue = true;
             foreach (IMachine part in additionalParts)
