@@ -77,7 +77,7 @@ namespace SignalMachinePattern
             {
                 allSentSignals.Add(signal.Name, signal.Definition);
             }
-            String sendedSignalName;
+            String acceptedSignalName;
             //loaing and checking up changes of program
             {
 
@@ -100,17 +100,17 @@ namespace SignalMachinePattern
                             // stored under the key "no signal", which logicalUpdate passes when
                             // nothing matched.
                             if (commandForSig.SignalID == -1)
-                                sendedSignalName = "no signal";
+                                acceptedSignalName = "no signal";
                             else
-                                sendedSignalName = pattern.AcceptedSignals[commandForSig.SignalID].Name;
+                                acceptedSignalName = pattern.AcceptedSignals[commandForSig.SignalID].Name;
                             // Two commands for the same signal in one state, or two -1 entries,
                             // throw here because the key repeats.
                             codeOfState.Add
                             (
-                                sendedSignalName,
+                                acceptedSignalName,
                                 checker.checkAndSave(commandForSig.Code, pattern.StringVars, pattern.IntVars, commandForSig.NumberOfStateToSet, true, ref checkMessage)
                             );
-                            acceptedSignalsInState.Add(sendedSignalName);
+                            acceptedSignalsInState.Add(acceptedSignalName);
                         }
                         codeProgram.addStateCode(state, codeOfState);
                         // Keys are added in order 0..n-1, which lets getInitAcceptedSignals treat
@@ -583,15 +583,11 @@ namespace SignalMachinePattern
             switch (index)
             {
                 case 0:
-                    String header1 = "Get into state:";
-                    String[] values1 = parent.StatesNames;
-                    return new HeadedValues(header1, values1);
+                    return new HeadedValues("Get into state:", parent.StatesNames);
                 case 1:
-                    String header2 = "Accept signal:";
                     List<String> valuesList = new List<String>(parent.getAllAcceptedSignals());
                     valuesList.Add("no signal");
-                    String[] values2 = valuesList.ToArray<String>();
-                    return new HeadedValues(header2, values2);
+                    return new HeadedValues("Accept signal:", valuesList.ToArray<String>());
                 // Index 2 or more belongs to the additional parts, so this machine's two
                 // conditions are subtracted first.
                 default:
@@ -619,7 +615,7 @@ namespace SignalMachinePattern
             if (conditionNumber == 1)
                 return (conditionValue != null)
                     && lastAcceptedSignal.Equals(conditionValue == parent.getAllAcceptedSignals().Length
-                        ? "no signal" : parent.getAcceptedSignal((int)conditionValue));;
+                        ? "no signal" : parent.getAcceptedSignal((int)conditionValue));
 
             bool returnValue = true;
             foreach (IMachine part in additionalParts)
