@@ -188,8 +188,8 @@ namespace SignalLogic
         {
             // The point array is filled by convertToVisible and then handed to VisibleInWorld as
             // is.
-            Point[] junk;
-            return new VisibleInWorld(name, realWorldComunicator.convertToVisible(simplePartsOfSignal, out junk), junk);
+            Point[] relativePositionsOfParts;
+            return new VisibleInWorld(name, realWorldComunicator.convertToVisible(simplePartsOfSignal, out relativePositionsOfParts), relativePositionsOfParts);
         }
     }
 
