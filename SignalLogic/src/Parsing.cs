@@ -1210,9 +1210,9 @@ namespace SignalLogic
                 // (getNextCommand(null)), so the Else stays out of the chain. The else branch's
                 // last command then joins the Nop saved when the then-branch closed, and that Nop
                 // becomes the new tail.
-                Command previossTopCommand = unresolvedCommands.Pop();
+                Command previousTopCommand = unresolvedCommands.Pop();
                 Command elementBeforePreviousCommand = unresolvedCommands.Pop();
-                elementBeforePreviousCommand.setNextCommand(previossTopCommand.getNextCommand(null));
+                elementBeforePreviousCommand.setNextCommand(previousTopCommand.getNextCommand(null));
                 Command lastCommandInIf = lastCommandsInIf.Pop();
                 lastCommand.setNextCommand(lastCommandInIf);
                 unresolvedCommands.Push(lastCommandInIf);
