@@ -16,15 +16,15 @@ namespace SignalLogic
             if (code[machine.State].ContainsKey(signal))
             {
                 // Runs until a command returns false, for example SetState or EofNop.
-                var c = code[machine.State][signal];
-                var dt = DateTime.Now;
+                var command = code[machine.State][signal];
+                var startTime = DateTime.Now;
 
-                while (c.run(machine))
+                while (command.run(machine))
                 {
-                    c = c.getNextCommand(machine);
+                    command = command.getNextCommand(machine);
                     // Wall-clock guard against endless loops: after more than one second the run
                     // is abandoned and false is returned; commands already run stay applied.
-                    if ((DateTime.Now - dt).TotalSeconds > 1)
+                    if ((DateTime.Now - startTime).TotalSeconds > 1)
                     {//bezel
                         return false;
                     }
