@@ -95,14 +95,14 @@ public class ThreePictures
         /// </summary>
         internal ThreePictures(AligningInfo informations)
         {
-            Point shiftTop = new Point();
+            Point shiftBottom = new Point();
             if (informations.BottomImage != null)
             {
 
-                shiftTop.X = Canvas.GetLeft(informations.BottomImage);
-                shiftTop.Y = Canvas.GetTop(informations.BottomImage);
+                shiftBottom.X = Canvas.GetLeft(informations.BottomImage);
+                shiftBottom.Y = Canvas.GetTop(informations.BottomImage);
             }
-            else shiftTop = new Point();
+            else shiftBottom = new Point();
             Point shiftMain = new Point();
             if (informations.MainImage != null)
             {
@@ -111,19 +111,19 @@ public class ThreePictures
             }
             else shiftMain = new Point();
 
-            Point shiftBottom = new Point();
+            Point shiftTop = new Point();
             if (informations.TopImage != null)
             {
-                shiftBottom.X = Canvas.GetLeft(informations.TopImage);
-                shiftBottom.Y = Canvas.GetTop(informations.TopImage);
+                shiftTop.X = Canvas.GetLeft(informations.TopImage);
+                shiftTop.Y = Canvas.GetTop(informations.TopImage);
             }
-            else shiftBottom = new Point();
+            else shiftTop = new Point();
                    
 
             // The three absence flags go along with the coordinates so that a missing layer's zero
             // placeholder can be told apart from a real offset of zero.
-            double minX = MinMax.min(shiftTop.X, shiftMain.X, shiftBottom.X, informations.BottomImage == null, informations.MainImage == null, informations.TopImage == null);
-            double minY = MinMax.min(shiftTop.Y, shiftMain.Y, shiftBottom.Y, informations.BottomImage == null, informations.MainImage == null, informations.TopImage == null);
+            double minX = MinMax.min(shiftBottom.X, shiftMain.X, shiftTop.X, informations.BottomImage == null, informations.MainImage == null, informations.TopImage == null);
+            double minY = MinMax.min(shiftBottom.Y, shiftMain.Y, shiftTop.Y, informations.BottomImage == null, informations.MainImage == null, informations.TopImage == null);
 
 
             // Starts at (0,0). Each present layer pushes this corner out to its own far edge, so
@@ -142,13 +142,13 @@ public class ThreePictures
                 // Subtracting the minimum moves the leftmost and topmost layer to 0 and keeps the
                 // relative offsets. For example, with minX = -5, a layer at Left 10 is placed at
                 // 15.
-                Canvas.SetLeft(image, shiftTop.X - minX);
-                Canvas.SetTop(image, shiftTop.Y - minY);
+                Canvas.SetLeft(image, shiftBottom.X - minX);
+                Canvas.SetTop(image, shiftBottom.Y - minY);
                 // Z-indexes -3, -1 and 1 fix the stacking as lower, middle, upper, whatever order
                 // the children were added in.
                 Canvas.SetZIndex(image, -3);
-                coordinatesOfRightBottomPoint.X = Math.Max(coordinatesOfRightBottomPoint.X, shiftTop.X - minX + image.Width);
-                coordinatesOfRightBottomPoint.Y = Math.Max(coordinatesOfRightBottomPoint.Y, shiftTop.Y - minY + image.Height);
+                coordinatesOfRightBottomPoint.X = Math.Max(coordinatesOfRightBottomPoint.X, shiftBottom.X - minX + image.Width);
+                coordinatesOfRightBottomPoint.Y = Math.Max(coordinatesOfRightBottomPoint.Y, shiftBottom.Y - minY + image.Height);
             }
             if (informations.MainImage != null)
             {
@@ -170,11 +170,11 @@ public class ThreePictures
                 image.Width = informations.TopImage.Width;
                 image.Height = informations.TopImage.Height;
                 Children.Add(image);
-                Canvas.SetLeft(image, shiftBottom.X - minX);
-                Canvas.SetTop(image, shiftBottom.Y - minY);
+                Canvas.SetLeft(image, shiftTop.X - minX);
+                Canvas.SetTop(image, shiftTop.Y - minY);
                 Canvas.SetZIndex(image, 1);
-                coordinatesOfRightBottomPoint.X = Math.Max(coordinatesOfRightBottomPoint.X, shiftBottom.X - minX + image.Width);
-                coordinatesOfRightBottomPoint.Y = Math.Max(coordinatesOfRightBottomPoint.Y, shiftBottom.Y - minY + image.Height);
+                coordinatesOfRightBottomPoint.X = Math.Max(coordinatesOfRightBottomPoint.X, shiftTop.X - minX + image.Width);
+                coordinatesOfRightBottomPoint.Y = Math.Max(coordinatesOfRightBottomPoint.Y, shiftTop.Y - minY + image.Height);
             }
             
             // The size runs from the shifted origin to the farthest right and bottom edges, so
