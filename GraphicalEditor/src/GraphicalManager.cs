@@ -18,8 +18,7 @@ namespace GraphicalEditor
 
         public override IEditor loadEditor(IAbstractMachine editedAM)
         {
-            IEditor me = new GraphicalWPFEditor(editedAM);
-            return me;
+            return new GraphicalWPFEditor(editedAM);
         }
 
 

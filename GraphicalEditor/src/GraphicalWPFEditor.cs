@@ -828,7 +828,6 @@ namespace GraphicalEditor
         }
         private void imageChanged(object sender, ImageExhibitor.ImageEventArgs e)
         {
-            int page = swappingButtons.SelectedPage;
             imageAlignment.fixFixedPointByChange(imageShapeCopy, new Point(0, 0), shapeLoader.SelectedImage.Width, shapeLoader.SelectedImage.Height);
         }
         private void imageAdded(object sender, ImageExhibitor.ImageEventArgs e)
@@ -1271,8 +1270,7 @@ namespace GraphicalEditor
                 // the first page must be selected at the time because it is showed always
                 actualizeDesign();
                 // create machine with 3 pictures
-                ThreePictures result = new ThreePictures(design[0]);
-                return result;
+                return new ThreePictures(design[0]);
             }
         }
         #endregion
