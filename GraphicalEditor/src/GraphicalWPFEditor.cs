@@ -1463,7 +1463,7 @@ namespace GraphicalEditor
                         figure.Segments.Add(new ArcSegment(new Point(arc.Second.X, arc.Second.Y), new Size(radius, radius), 0, false, SweepDirection.Clockwise, true));
                         // The arc bulges past its chord, so the box size comes from the helper
                         // rather than from the end points.
-                        Point size = this.computeTargetArcWidthAndHeightcInfo(figure.StartPoint, ((ArcSegment)figure.Segments[0]).Point, arc.Height);
+                        Point size = this.computeTargetArcWidthAndHeight(figure.StartPoint, ((ArcSegment)figure.Segments[0]).Point, arc.Height);
                         width = size.X + 2;
                         height = size.Y + 2;
                     }
@@ -1644,7 +1644,7 @@ namespace GraphicalEditor
         /// <param name="X">First point of arc.</param>
         /// <param name="Y">Second point of arc.</param>
         /// <param name="arcHeight">Height of arc in saved format.</param>
-        private Point computeTargetArcWidthAndHeightcInfo(Point X, Point Y, double arcHeight)
+        private Point computeTargetArcWidthAndHeight(Point X, Point Y, double arcHeight)
         {
             // result
             double x, y;
