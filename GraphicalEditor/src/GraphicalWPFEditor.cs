@@ -1445,7 +1445,7 @@ namespace GraphicalEditor
                     if (body.Patterns[i] is LineShape)
                     {
                         LineShape ls = (LineShape)body.Patterns[i];
-                        figure.StartPoint = new Point((ls).First.X, (ls).First.Y);
+                        figure.StartPoint = new Point(ls.First.X, ls.First.Y);
                         figure.Segments.Add(new LineSegment(new Point(ls.Second.X, ls.Second.Y), true));
                         // The extra 2 makes room for the stroke thickness of 2 set below.
                         width = Math.Abs(ls.First.X - ls.Second.X) + 2;
@@ -1634,8 +1634,8 @@ namespace GraphicalEditor
                 return null;
             }
             return picture;
-            #endregion
         }
+        #endregion
 
         #region help methods
         /// <summary>
