@@ -21,16 +21,16 @@ namespace ImageExhibition
     /// </summary>
     public partial class ImageExhibitor : UserControl
     {
-        private string tepm;
+        private string tempFolder;
         private System.Windows.Controls.Image selectedImage;
         public System.Windows.Controls.Image SelectedImage
         {
             get { return selectedImage; }
         }
-        public ImageExhibitor(string tepm)
+        public ImageExhibitor(string tempFolder)
         {
             InitializeComponent();
-            this.tepm = tepm;
+            this.tempFolder = tempFolder;
         }
         public void addImage(System.Windows.Controls.Image pattern)
         {
@@ -98,7 +98,7 @@ namespace ImageExhibition
                             // The converter writes its XAML output to a file inside the folder
                             // passed to the constructor; the file is read back and deleted at
                             // once.
-                            string path = tepm;
+                            string path = tempFolder;
                             path += "/Temp_Exhib_loadedImage.xaml";
                             FileSvgConverter converter = new FileSvgConverter(settings);
                             if (converter.Convert(ofd.FileName, path))
