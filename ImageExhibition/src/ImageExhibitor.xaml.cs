@@ -204,12 +204,11 @@ namespace ImageExhibition
                 // width 33.33 and height 16.665.
                 newWidth = Math.Round(newWidth, 2);
                 Double newHeight;
-                Double max = newWidth;
                 // The ratio is taken against the old width before it is overwritten, so the height
                 // keeps the old proportions. Example: 200x100 resized to width 50 gives a ratio of
                 // 0.25 and a height of 25.
-                Double multiple = max / selectedImage.Width;
-                newHeight = (Double)selectedImage.Height * multiple;
+                Double multiple = newWidth / selectedImage.Width;
+                newHeight = selectedImage.Height * multiple;
                 selectedImage.Width = newWidth;
                 selectedImage.Height = newHeight;
 
@@ -233,12 +232,11 @@ namespace ImageExhibition
                 }
 
                 newHeight = Math.Round(newHeight, 2);
-                Double max = newHeight;
                 // The ratio is taken against the old height before it is overwritten. Example:
                 // 200x100 resized to height 50 gives a ratio of 0.5 and a width of 100.
-                Double multiple = max / selectedImage.Height;
+                Double multiple = newHeight / selectedImage.Height;
                 Double newWidth;
-                newWidth = (Double)selectedImage.Width * multiple;
+                newWidth = selectedImage.Width * multiple;
                 selectedImage.Height = newHeight;
                 selectedImage.Width = newWidth;
 
