@@ -98,7 +98,7 @@ namespace DrawShape
             }
         }
 
-        private string tepm;
+        private string tempFolder;
         private actionList currentAction;
         private Shape selectedShapeInstance;
         /// <summary>
@@ -118,12 +118,12 @@ namespace DrawShape
         private Brush selectedShapeBrush = Brushes.MediumVioletRed;
 
         /// <summary>
-        /// tepm is the folder where SVG imports write a temporary XAML file before loading it.
+        /// tempFolder is the folder where SVG imports write a temporary XAML file before loading it.
         /// </summary>
-        public DrawShapeControl(string tepm)
+        public DrawShapeControl(string tempFolder)
         {
             InitializeComponent();
-            this.tepm = tepm;
+            this.tempFolder = tempFolder;
 
             screen.MouseDown += startOrEndDrawing;
             app.KeyDown += keyDown;
@@ -752,7 +752,7 @@ namespace DrawShape
                             settings.TextAsGeometry = true;
                             // SharpVectors writes the drawing as XAML to this file. It is read
                             // back into a DrawingGroup and then deleted.
-                            string miniPathName = tepm + "/Temp_DrawBc_loadedImage.xaml";
+                            string miniPathName = tempFolder + "/Temp_DrawBc_loadedImage.xaml";
                             SharpVectors.Converters.FileSvgConverter converter = new SharpVectors.Converters.FileSvgConverter(settings);
                             if(converter.Convert(openFileDlg.FileName, miniPathName))
                             {
