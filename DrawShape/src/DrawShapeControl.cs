@@ -842,7 +842,7 @@ namespace DrawShape
             newWidth.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             newWidth.Width = 90;
             newWidth.SetBinding(System.Windows.Controls.TextBox.TextProperty, widthRead);
-            newWidth.LostKeyboardFocus += userBackgroundWidthChandeg;
+            newWidth.LostKeyboardFocus += userBackgroundWidthChanged;
             newWidth.KeyDown += enterPressed;
             contentForMore.Children.Add(newWidth);
             Binding heightRead = new Binding("Height");
@@ -855,7 +855,7 @@ namespace DrawShape
             newHeight.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             newHeight.Width = 90; 
             newHeight.SetBinding(System.Windows.Controls.TextBox.TextProperty, heightRead);
-            newHeight.LostKeyboardFocus += userBackgroundHeightChandeg;
+            newHeight.LostKeyboardFocus += userBackgroundHeightChanged;
             newHeight.KeyDown += enterPressed;
             contentForMore.Children.Add(newHeight);
         }
@@ -864,7 +864,7 @@ namespace DrawShape
         /// Resizes by width and keeps the aspect ratio. Example: 200x150 set to width 100 becomes
         /// 100x75.
         /// </summary>
-        private void userBackgroundWidthChandeg(object sender, KeyboardFocusChangedEventArgs e)
+        private void userBackgroundWidthChanged(object sender, KeyboardFocusChangedEventArgs e)
         {
             if(userBackground != null)
             {
@@ -887,7 +887,7 @@ namespace DrawShape
             }
         }
 
-        private void userBackgroundHeightChandeg(object sender, KeyboardFocusChangedEventArgs e)
+        private void userBackgroundHeightChanged(object sender, KeyboardFocusChangedEventArgs e)
         {
             if (userBackground != null)
             {
