@@ -688,8 +688,8 @@ namespace DrawShape
 
             // Radius from height h is h/2 + c²/(8h), the inverse of the height formula. Example: h
             // = 2 and c = 8 give 1 + 64/16 = 5.
-            double helperConstant = tempResult / 2 + (tetiva*tetiva)/(8*tempResult);
-            ((ArcSegment)affectedLineConfiguration.Segments[0]).Size = new Size(helperConstant, helperConstant);
+            double newRadius = tempResult / 2 + (tetiva*tetiva)/(8*tempResult);
+            ((ArcSegment)affectedLineConfiguration.Segments[0]).Size = new Size(newRadius, newRadius);
             affectedPath.Width = info.Width + 2;
             affectedPath.Height = info.Height + 2;
             Canvas.SetLeft(affectedPath, Math.Min(enhancedStartPoint.X - Math.Min(info.RelativeX.X, info.RelativeY.X) - 1, 
