@@ -98,7 +98,7 @@ namespace DrawShape
             }
         }
 
-        private string tepm;
+        private string tempFolder;
         private actionList currentAction;
         private Shape selectedShapeInstance;
         /// <summary>
@@ -118,12 +118,12 @@ namespace DrawShape
         private Brush selectedShapeBrush = Brushes.MediumVioletRed;
 
         /// <summary>
-        /// tepm is the folder where SVG imports write a temporary XAML file before loading it.
+        /// tempFolder is the folder where SVG imports write a temporary XAML file before loading it.
         /// </summary>
-        public DrawShapeControl(string tepm)
+        public DrawShapeControl(string tempFolder)
         {
             InitializeComponent();
-            this.tepm = tepm;
+            this.tempFolder = tempFolder;
 
             screen.MouseDown += startOrEndDrawing;
             app.KeyDown += keyDown;
@@ -688,8 +688,8 @@ namespace DrawShape
 
             // Radius from height h is h/2 + c²/(8h), the inverse of the height formula. Example: h
             // = 2 and c = 8 give 1 + 64/16 = 5.
-            double helperConstant = tempResult / 2 + (tetiva*tetiva)/(8*tempResult);
-            ((ArcSegment)affectedLineConfiguration.Segments[0]).Size = new Size(helperConstant, helperConstant);
+            double newRadius = tempResult / 2 + (tetiva*tetiva)/(8*tempResult);
+            ((ArcSegment)affectedLineConfiguration.Segments[0]).Size = new Size(newRadius, newRadius);
             affectedPath.Width = info.Width + 2;
             affectedPath.Height = info.Height + 2;
             Canvas.SetLeft(affectedPath, Math.Min(enhancedStartPoint.X - Math.Min(info.RelativeX.X, info.RelativeY.X) - 1, 
@@ -752,7 +752,7 @@ namespace DrawShape
                             settings.TextAsGeometry = true;
                             // SharpVectors writes the drawing as XAML to this file. It is read
                             // back into a DrawingGroup and then deleted.
-                            string miniPathName = tepm + "/Temp_DrawBc_loadedImage.xaml";
+                            string miniPathName = tempFolder + "/Temp_DrawBc_loadedImage.xaml";
                             SharpVectors.Converters.FileSvgConverter converter = new SharpVectors.Converters.FileSvgConverter(settings);
                             if(converter.Convert(openFileDlg.FileName, miniPathName))
                             {
@@ -842,7 +842,7 @@ namespace DrawShape
             newWidth.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             newWidth.Width = 90;
             newWidth.SetBinding(System.Windows.Controls.TextBox.TextProperty, widthRead);
-            newWidth.LostKeyboardFocus += userBackgroundWidthChandeg;
+            newWidth.LostKeyboardFocus += userBackgroundWidthChanged;
             newWidth.KeyDown += enterPressed;
             contentForMore.Children.Add(newWidth);
             Binding heightRead = new Binding("Height");
@@ -855,7 +855,7 @@ namespace DrawShape
             newHeight.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             newHeight.Width = 90; 
             newHeight.SetBinding(System.Windows.Controls.TextBox.TextProperty, heightRead);
-            newHeight.LostKeyboardFocus += userBackgroundHeightChandeg;
+            newHeight.LostKeyboardFocus += userBackgroundHeightChanged;
             newHeight.KeyDown += enterPressed;
             contentForMore.Children.Add(newHeight);
         }
@@ -864,7 +864,7 @@ namespace DrawShape
         /// Resizes by width and keeps the aspect ratio. Example: 200x150 set to width 100 becomes
         /// 100x75.
         /// </summary>
-        private void userBackgroundWidthChandeg(object sender, KeyboardFocusChangedEventArgs e)
+        private void userBackgroundWidthChanged(object sender, KeyboardFocusChangedEventArgs e)
         {
             if(userBackground != null)
             {
@@ -887,7 +887,7 @@ namespace DrawShape
             }
         }
 
-        private void userBackgroundHeightChandeg(object sender, KeyboardFocusChangedEventArgs e)
+        private void userBackgroundHeightChanged(object sender, KeyboardFocusChangedEventArgs e)
         {
             if (userBackground != null)
             {

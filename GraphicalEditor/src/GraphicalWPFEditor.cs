@@ -828,7 +828,6 @@ namespace GraphicalEditor
         }
         private void imageChanged(object sender, ImageExhibitor.ImageEventArgs e)
         {
-            int page = swappingButtons.SelectedPage;
             imageAlignment.fixFixedPointByChange(imageShapeCopy, new Point(0, 0), shapeLoader.SelectedImage.Width, shapeLoader.SelectedImage.Height);
         }
         private void imageAdded(object sender, ImageExhibitor.ImageEventArgs e)
@@ -1271,8 +1270,7 @@ namespace GraphicalEditor
                 // the first page must be selected at the time because it is showed always
                 actualizeDesign();
                 // create machine with 3 pictures
-                ThreePictures result = new ThreePictures(design[0]);
-                return result;
+                return new ThreePictures(design[0]);
             }
         }
         #endregion
@@ -1447,7 +1445,7 @@ namespace GraphicalEditor
                     if (body.Patterns[i] is LineShape)
                     {
                         LineShape ls = (LineShape)body.Patterns[i];
-                        figure.StartPoint = new Point((ls).First.X, (ls).First.Y);
+                        figure.StartPoint = new Point(ls.First.X, ls.First.Y);
                         figure.Segments.Add(new LineSegment(new Point(ls.Second.X, ls.Second.Y), true));
                         // The extra 2 makes room for the stroke thickness of 2 set below.
                         width = Math.Abs(ls.First.X - ls.Second.X) + 2;
@@ -1465,7 +1463,7 @@ namespace GraphicalEditor
                         figure.Segments.Add(new ArcSegment(new Point(arc.Second.X, arc.Second.Y), new Size(radius, radius), 0, false, SweepDirection.Clockwise, true));
                         // The arc bulges past its chord, so the box size comes from the helper
                         // rather than from the end points.
-                        Point size = this.computeTargetArcWidthAndHeightcInfo(figure.StartPoint, ((ArcSegment)figure.Segments[0]).Point, arc.Height);
+                        Point size = this.computeTargetArcWidthAndHeight(figure.StartPoint, ((ArcSegment)figure.Segments[0]).Point, arc.Height);
                         width = size.X + 2;
                         height = size.Y + 2;
                     }
@@ -1636,8 +1634,8 @@ namespace GraphicalEditor
                 return null;
             }
             return picture;
-            #endregion
         }
+        #endregion
 
         #region help methods
         /// <summary>
@@ -1646,7 +1644,7 @@ namespace GraphicalEditor
         /// <param name="X">First point of arc.</param>
         /// <param name="Y">Second point of arc.</param>
         /// <param name="arcHeight">Height of arc in saved format.</param>
-        private Point computeTargetArcWidthAndHeightcInfo(Point X, Point Y, double arcHeight)
+        private Point computeTargetArcWidthAndHeight(Point X, Point Y, double arcHeight)
         {
             // result
             double x, y;
