@@ -161,8 +161,8 @@ namespace LocationSetter
             }
             polygon.Fill = Brushes.DarkMagenta;
             polygon.Opacity = 0.5;
-            Point minXValue = new Point(Int32.MaxValue, Int32.MaxValue);
-            Point maxXValue = new Point(Int32.MinValue, Int32.MinValue);
+            Point minValue = new Point(Int32.MaxValue, Int32.MaxValue);
+            Point maxValue = new Point(Int32.MinValue, Int32.MinValue);
             polygon.Points = new PointCollection(vertices);
             // Vertex i sits at angle i times 2π/vertices, using sine for X and cosine for Y, so
             // the first vertex is at the bottom centre; vertices of zero would divide by zero
@@ -173,10 +173,10 @@ namespace LocationSetter
                 polygon.Points.Add(new Point(Math.Round(polygon.Width / 2 + polygon.Width / 2 * Math.Sin(i * angle)),
                                              Math.Round(polygon.Height / 2 + polygon.Height / 2 * Math.Cos(i * angle))));
                 // finding min and max X and Y values
-                minXValue.X = Math.Min(minXValue.X, polygon.Points[i].X);
-                minXValue.Y = Math.Min(minXValue.Y, polygon.Points[i].Y);
-                maxXValue.X = Math.Max(maxXValue.X, polygon.Points[i].X);
-                maxXValue.Y = Math.Max(maxXValue.Y, polygon.Points[i].Y);
+                minValue.X = Math.Min(minValue.X, polygon.Points[i].X);
+                minValue.Y = Math.Min(minValue.Y, polygon.Points[i].Y);
+                maxValue.X = Math.Max(maxValue.X, polygon.Points[i].X);
+                maxValue.Y = Math.Max(maxValue.Y, polygon.Points[i].Y);
             }
             // this makes the polygon as wide/tall as it can be according to vertices
             for (int i = 0; i < vertices; ++i)
@@ -184,19 +184,19 @@ namespace LocationSetter
                 // Rounded points rarely touch the box edges, so vertices on the extreme X and Y
                 // are pushed out to 0 or the full width and height; with five vertices in a 100
                 // wide box the outermost X values move from 2 and 98 to 0 and 100.
-                if (polygon.Points[i].X == minXValue.X)
+                if (polygon.Points[i].X == minValue.X)
                 {
                     polygon.Points[i] = new Point(0, polygon.Points[i].Y);
                 }
-                else if (polygon.Points[i].X == maxXValue.X)
+                else if (polygon.Points[i].X == maxValue.X)
                 {
                     polygon.Points[i] = new Point(polygon.Width, polygon.Points[i].Y);
                 }
-                if (polygon.Points[i].Y == minXValue.Y)
+                if (polygon.Points[i].Y == minValue.Y)
                 {
                     polygon.Points[i] = new Point(polygon.Points[i].X, 0);
                 }
-                else if (polygon.Points[i].Y == maxXValue.Y)
+                else if (polygon.Points[i].Y == maxValue.Y)
                 {
                     polygon.Points[i] = new Point(polygon.Points[i].X, polygon.Height);
                 }
