@@ -434,7 +434,7 @@ namespace Aligning
         /// </summary>
         private void boardClickAction(object sender, MouseEventArgs e)
         {
-            int DELERSION = 1;
+            int TOLERANCE = 1;
             if (board.Cursor == Cursors.Arrow)
             {
                 deactivation();
@@ -444,7 +444,7 @@ namespace Aligning
                 Point clickPosition = Mouse.GetPosition(selectedImage);
                 // A click in the 2-pixel left band resizes from the left, with the right edge as
                 // anchor. Any other SizeWE click is on the right band.
-                if (clickPosition.X < DELERSION + 1)
+                if (clickPosition.X < TOLERANCE + 1)
                 {
                     initStartResizingPointAndResize(false, false, false, true);
                 }
@@ -456,7 +456,7 @@ namespace Aligning
             else if (board.Cursor == Cursors.SizeNS)
             {
                 Point clickPosition = Mouse.GetPosition(selectedImage);
-                if (clickPosition.Y < DELERSION + 1)
+                if (clickPosition.Y < TOLERANCE + 1)
                 {
                     initStartResizingPointAndResize(true, false, false, false);
                 }
@@ -485,18 +485,18 @@ namespace Aligning
                 ((Canvas)sender).Cursor = Cursors.Arrow;
                 return;
             }
-            // Edge bands are 2 pixels wide (DELERSION + 1). Points are tested strictly inside the
+            // Edge bands are 2 pixels wide (TOLERANCE + 1). Points are tested strictly inside the
             // image, so the outline itself counts as outside. Side bands win over top and bottom
             // bands at corners.
-            int DELERSION = 1;
+            int TOLERANCE = 1;
             Point position = e.GetPosition(selectedImage);
             if (position.X > 0 && position.Y > 0 && position.X < selectedImage.Width && position.Y < selectedImage.Height)
             {
-                if (position.X < DELERSION + 1 || position.X > selectedImage.Width - DELERSION - 1)
+                if (position.X < TOLERANCE + 1 || position.X > selectedImage.Width - TOLERANCE - 1)
                 {
                     ((Canvas)sender).Cursor = Cursors.SizeWE;
                 }
-                else if (position.Y < DELERSION + 1 || position.Y > selectedImage.Height - DELERSION - 1)
+                else if (position.Y < TOLERANCE + 1 || position.Y > selectedImage.Height - TOLERANCE - 1)
                 {
                     ((Canvas)sender).Cursor = Cursors.SizeNS;
                 }
