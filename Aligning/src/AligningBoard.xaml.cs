@@ -29,7 +29,7 @@ namespace Aligning
             board.MouseMove += checkTypeOfWork;
 
             plusZindex.MouseDown += higherFixedPointZindex;
-            minusZindex.MouseDown += lowerFixetPointZindex;
+            minusZindex.MouseDown += lowerFixedPointZindex;
             right.MouseDown += moveFixedPointRight;
             left.MouseDown += moveFixedPointLeft;
             up.MouseDown += moveFixedPointUp;
@@ -715,7 +715,7 @@ namespace Aligning
                     higherFixedPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
                     break;
                 case Key.OemMinus:
-                    lowerFixetPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
+                    lowerFixedPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
                     break;
                 case Key.Delete:
                     removeSelectedImage();
@@ -749,7 +749,7 @@ namespace Aligning
         /// The reverse steps are: 6 or above drops to 3, then 1, -1 and -3. At -3 or below it stays
         /// put.
         /// </summary>
-        private void lowerFixetPointZindex(object sender, RoutedEventArgs e)
+        private void lowerFixedPointZindex(object sender, RoutedEventArgs e)
         {
             if (fixedPoint != null)
             {
