@@ -99,7 +99,7 @@ namespace Aligning
             for (int i = 0; i < board.Children.Count; i++)
             {
                 Image image = board.Children[i] as Image;
-                if (image != null && image != null && image.Tag != null && (int)image.Tag == zindex)
+                if (image != null && image.Tag != null && (int)image.Tag == zindex)
                 {
                     // The selection is dropped before removal so selectedImage never points at an
                     // image no longer on the board.
