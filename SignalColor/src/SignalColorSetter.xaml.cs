@@ -78,19 +78,19 @@ namespace SignalColor {
                     drawingCanvas.Children.Add(clonedShape);
 
 
-                ((Shape)clonedShape).Opacity = 1;
+                clonedShape.Opacity = 1;
                 ColoredShape coloredShape;
                 // A null realColor means "no colour". The shape is then drawn with the translucent
                 // grey nullBrush so it stays visible, and isColorSet stays false, so OK writes
                 // null back instead of grey.
                 if(alreadyCreatedSignals[i].realColor != null) {
-                    coloredShape = new ColoredShape(true, (Shape)clonedShape);
+                    coloredShape = new ColoredShape(true, clonedShape);
                     setColor(coloredShape, alreadyCreatedSignals[i].realColor);
                 } else {
-                    coloredShape = new ColoredShape(false, (Shape)clonedShape);
+                    coloredShape = new ColoredShape(false, clonedShape);
                     setColor(coloredShape, nullBrush);
                 }
-                ((Shape)clonedShape).MouseEnter += focusShape;
+                clonedShape.MouseEnter += focusShape;
                 signalsToModify[i] = new RealSignalWrapper(alreadyCreatedSignals[i], coloredShape);
             }
             // Keyboard focus can be set only once the scroll viewer is visible, so it is deferred
