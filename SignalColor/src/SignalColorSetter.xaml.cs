@@ -113,8 +113,8 @@ namespace SignalColor {
             // load(). It must be registered before load() runs.
             System.IO.Stream mystream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SignalColor.Resources.radioButtonStyle.xaml");
             System.IO.StreamReader myReader = new System.IO.StreamReader(mystream);
-            Style myResourceDictionary = (Style)XamlReader.Parse(myReader.ReadToEnd());
-            Resources.Add(typeof(RadioButton), myResourceDictionary);
+            Style radioButtonStyle = (Style)XamlReader.Parse(myReader.ReadToEnd());
+            Resources.Add(typeof(RadioButton), radioButtonStyle);
             load();
         }
 
@@ -173,11 +173,11 @@ namespace SignalColor {
             
             // The starting colour of each setter is read from the control right after it is built,
             // so each setter's brush matches what the picker or slider shows.
-            Grid solidColorSetter = getSolidColorSetter(out Color colorHelper);
+            Grid solidColorSetter = getSolidColorSetter(out Color startColor);
             solidColorSetter.Visibility = Visibility.Visible;
             window.Children.Add(solidColorSetter);
             Grid.SetColumn(solidColorSetter, 2);
-            colorSetters[0] = new SolidColorSetter(solidColorSetter, new SolidColorBrush(colorHelper));
+            colorSetters[0] = new SolidColorSetter(solidColorSetter, new SolidColorBrush(startColor));
 
             Grid noSolidColorSetter = getNoSolidColorSetter(out LinearGradientBrush colorGradientBrush);
             noSolidColorSetter.Visibility = Visibility.Hidden;
