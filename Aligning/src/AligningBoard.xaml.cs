@@ -29,7 +29,7 @@ namespace Aligning
             board.MouseMove += checkTypeOfWork;
 
             plusZindex.MouseDown += higherFixedPointZindex;
-            minusZindex.MouseDown += lowerFixetPointZindex;
+            minusZindex.MouseDown += lowerFixedPointZindex;
             right.MouseDown += moveFixedPointRight;
             left.MouseDown += moveFixedPointLeft;
             up.MouseDown += moveFixedPointUp;
@@ -99,7 +99,7 @@ namespace Aligning
             for (int i = 0; i < board.Children.Count; i++)
             {
                 Image image = board.Children[i] as Image;
-                if (image != null && image != null && image.Tag != null && (int)image.Tag == zindex)
+                if (image != null && image.Tag != null && (int)image.Tag == zindex)
                 {
                     // The selection is dropped before removal so selectedImage never points at an
                     // image no longer on the board.
@@ -434,7 +434,7 @@ namespace Aligning
         /// </summary>
         private void boardClickAction(object sender, MouseEventArgs e)
         {
-            int DELERSION = 1;
+            int TOLERANCE = 1;
             if (board.Cursor == Cursors.Arrow)
             {
                 deactivation();
@@ -444,7 +444,7 @@ namespace Aligning
                 Point clickPosition = Mouse.GetPosition(selectedImage);
                 // A click in the 2-pixel left band resizes from the left, with the right edge as
                 // anchor. Any other SizeWE click is on the right band.
-                if (clickPosition.X < DELERSION + 1)
+                if (clickPosition.X < TOLERANCE + 1)
                 {
                     initStartResizingPointAndResize(false, false, false, true);
                 }
@@ -456,7 +456,7 @@ namespace Aligning
             else if (board.Cursor == Cursors.SizeNS)
             {
                 Point clickPosition = Mouse.GetPosition(selectedImage);
-                if (clickPosition.Y < DELERSION + 1)
+                if (clickPosition.Y < TOLERANCE + 1)
                 {
                     initStartResizingPointAndResize(true, false, false, false);
                 }
@@ -485,18 +485,18 @@ namespace Aligning
                 ((Canvas)sender).Cursor = Cursors.Arrow;
                 return;
             }
-            // Edge bands are 2 pixels wide (DELERSION + 1). Points are tested strictly inside the
+            // Edge bands are 2 pixels wide (TOLERANCE + 1). Points are tested strictly inside the
             // image, so the outline itself counts as outside. Side bands win over top and bottom
             // bands at corners.
-            int DELERSION = 1;
+            int TOLERANCE = 1;
             Point position = e.GetPosition(selectedImage);
             if (position.X > 0 && position.Y > 0 && position.X < selectedImage.Width && position.Y < selectedImage.Height)
             {
-                if (position.X < DELERSION + 1 || position.X > selectedImage.Width - DELERSION - 1)
+                if (position.X < TOLERANCE + 1 || position.X > selectedImage.Width - TOLERANCE - 1)
                 {
                     ((Canvas)sender).Cursor = Cursors.SizeWE;
                 }
-                else if (position.Y < DELERSION + 1 || position.Y > selectedImage.Height - DELERSION - 1)
+                else if (position.Y < TOLERANCE + 1 || position.Y > selectedImage.Height - TOLERANCE - 1)
                 {
                     ((Canvas)sender).Cursor = Cursors.SizeNS;
                 }
@@ -715,7 +715,7 @@ namespace Aligning
                     higherFixedPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
                     break;
                 case Key.OemMinus:
-                    lowerFixetPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
+                    lowerFixedPointZindex(sender, new RoutedEventArgs(Mouse.MouseDownEvent));
                     break;
                 case Key.Delete:
                     removeSelectedImage();
@@ -749,7 +749,7 @@ namespace Aligning
         /// The reverse steps are: 6 or above drops to 3, then 1, -1 and -3. At -3 or below it stays
         /// put.
         /// </summary>
-        private void lowerFixetPointZindex(object sender, RoutedEventArgs e)
+        private void lowerFixedPointZindex(object sender, RoutedEventArgs e)
         {
             if (fixedPoint != null)
             {
