@@ -18,8 +18,7 @@ namespace SignalPatternEditor
 
         public override IEditor loadEditor(IAbstractMachine editedAM)
         {
-            IEditor me = new SignalPatternWPFEditor(editedAM);
-            return me;
+            return new SignalPatternWPFEditor(editedAM);
         }
     }
 }
