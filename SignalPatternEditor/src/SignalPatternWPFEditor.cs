@@ -1229,7 +1229,7 @@ namespace SignalPatternEditor
 
         private void programStateChanged(object sender, RoutedEventArgs e)
         {
-            ((MenuItem)this.menuForPrograms).Items.Refresh();
+            this.menuForPrograms.Items.Refresh();
         }
         #endregion
 
