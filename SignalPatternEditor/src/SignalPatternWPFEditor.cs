@@ -2018,18 +2018,16 @@ namespace SignalPatternEditor
 
             if (pattern is System.Windows.Shapes.Ellipse)
             {
-                EllipseShape ret = new EllipseShape(
+                return new EllipseShape(
                     new Point(left.X + pattern.Width / 2, left.Y + pattern.Height / 2),
                     pattern.Width, pattern.Height);
-                return ret;
             }
 
             if (pattern is System.Windows.Shapes.Path)
             {
-                SemiCircleShape ret = new SemiCircleShape(
+                return new SemiCircleShape(
                     new Point(left.X + pattern.Width / 2, left.Y + pattern.Height),
                     pattern.Width, pattern.Height);
-                return ret;
             }
 
             if (pattern is System.Windows.Shapes.Polygon)
@@ -2040,8 +2038,7 @@ namespace SignalPatternEditor
                     Point pom = ((Polygon)pattern).Points[i];
                     vertices[i] = new Point(left.X + pom.X, left.Y + pom.Y);
                 }
-                PolygonShape ret = new PolygonShape(vertices);
-                return ret;
+                return new PolygonShape(vertices);
             }
 
             if (pattern is System.Windows.Shapes.Line)
@@ -2062,10 +2059,9 @@ namespace SignalPatternEditor
                         temp2 = 2;
                         break;
                 }
-                LineShape2 ret = new LineShape2(
+                return new LineShape2(
                     new Point(left.X + temp.X1, left.Y + temp.Y1), new Point(left.X + temp.X2, left.Y + temp.Y2),
                     temp.StrokeThickness, temp2);
-                return ret;
             }
             return null;
         }
