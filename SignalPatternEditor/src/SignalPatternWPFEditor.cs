@@ -2043,25 +2043,25 @@ namespace SignalPatternEditor
 
             if (pattern is System.Windows.Shapes.Line)
             {
-                System.Windows.Shapes.Line temp = (System.Windows.Shapes.Line)pattern;
-                int temp2 = 0;
+                System.Windows.Shapes.Line line = (System.Windows.Shapes.Line)pattern;
+                int pointsInInfinity = 0;
                 // Each PointsInInfinity value is stored as its count of ends at infinity, 0, 1 or
                 // 2; the reverse mapping in shapeTranslation maps any other value to two.
                 switch ((PointsInInfinity)pattern.Tag)
                 {
                     case PointsInInfinity.none:
-                        temp2 = 0;
+                        pointsInInfinity = 0;
                         break;
                     case PointsInInfinity.one:
-                        temp2 = 1;
+                        pointsInInfinity = 1;
                         break;
                     case PointsInInfinity.two:
-                        temp2 = 2;
+                        pointsInInfinity = 2;
                         break;
                 }
                 return new LineShape2(
-                    new Point(left.X + temp.X1, left.Y + temp.Y1), new Point(left.X + temp.X2, left.Y + temp.Y2),
-                    temp.StrokeThickness, temp2);
+                    new Point(left.X + line.X1, left.Y + line.Y1), new Point(left.X + line.X2, left.Y + line.Y2),
+                    line.StrokeThickness, pointsInInfinity);
             }
             return null;
         }
@@ -2200,38 +2200,38 @@ namespace SignalPatternEditor
 
             if (pattern is System.Windows.Media.SolidColorBrush)
             {
-                System.Windows.Media.Color temp = ((SolidColorBrush)pattern).Color;
-                return new GraphicIO.SolidColorPaint(temp.A, temp.R, temp.G, temp.B);
+                System.Windows.Media.Color color = ((SolidColorBrush)pattern).Color;
+                return new GraphicIO.SolidColorPaint(color.A, color.R, color.G, color.B);
             }
 
             if (pattern is System.Windows.Media.LinearGradientBrush)
             {
-                System.Windows.Media.LinearGradientBrush temp = (LinearGradientBrush)pattern;
+                System.Windows.Media.LinearGradientBrush gradient = (LinearGradientBrush)pattern;
                 // Gradient brushes must have a RotateTransform as their RelativeTransform; its
                 // centre and angle go into the paint.
-                RotateTransform pom = (RotateTransform)temp.RelativeTransform;
-                PartialBrush[] brushes = new PartialBrush[temp.GradientStops.Count];
-                for (int i = 0; i < temp.GradientStops.Count; i++)
+                RotateTransform pom = (RotateTransform)gradient.RelativeTransform;
+                PartialBrush[] brushes = new PartialBrush[gradient.GradientStops.Count];
+                for (int i = 0; i < gradient.GradientStops.Count; i++)
                 {
                     brushes[i] = new PartialBrush();
-                    brushes[i].color = this.colorToSolidColorPaint(temp.GradientStops[i].Color);
-                    brushes[i].Value = temp.GradientStops[i].Offset;
+                    brushes[i].color = this.colorToSolidColorPaint(gradient.GradientStops[i].Color);
+                    brushes[i].Value = gradient.GradientStops[i].Offset;
                 }
                 return new GraphicIO.LinearColorPaint(new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
             }
 
             if (pattern is System.Windows.Media.RadialGradientBrush)
             {
-                System.Windows.Media.RadialGradientBrush temp = (RadialGradientBrush)pattern;
-                RotateTransform pom = (RotateTransform)temp.RelativeTransform;
-                PartialBrush[] brushes = new PartialBrush[temp.GradientStops.Count];
-                for (int i = 0; i < temp.GradientStops.Count; i++)
+                System.Windows.Media.RadialGradientBrush gradient = (RadialGradientBrush)pattern;
+                RotateTransform pom = (RotateTransform)gradient.RelativeTransform;
+                PartialBrush[] brushes = new PartialBrush[gradient.GradientStops.Count];
+                for (int i = 0; i < gradient.GradientStops.Count; i++)
                 {
                     brushes[i] = new PartialBrush();
-                    brushes[i].color = this.colorToSolidColorPaint(temp.GradientStops[i].Color);
-                    brushes[i].Value = temp.GradientStops[i].Offset;
+                    brushes[i].color = this.colorToSolidColorPaint(gradient.GradientStops[i].Color);
+                    brushes[i].Value = gradient.GradientStops[i].Offset;
                 }
-                return new GraphicIO.RadialColorPaint(temp.GradientOrigin, new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
+                return new GraphicIO.RadialColorPaint(gradient.GradientOrigin, new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
             }
             // Brush types other than solid, linear or radial can't be saved and throw here.
             throw new Exception("Brush not supported.");
@@ -2241,31 +2241,31 @@ namespace SignalPatternEditor
         {
             if (pattern is GraphicIO.SolidColorPaint)
             {
-                GraphicIO.SolidColorPaint temp = (GraphicIO.SolidColorPaint)pattern;
+                GraphicIO.SolidColorPaint paint = (GraphicIO.SolidColorPaint)pattern;
                 // A fully transparent paint with all four components 0 stands for a missing brush.
-                if (temp.A == 0 && temp.R == 0 && temp.G == 0 && temp.B == 0)
+                if (paint.A == 0 && paint.R == 0 && paint.G == 0 && paint.B == 0)
                     return null;
-                return new SolidColorBrush(System.Windows.Media.Color.FromArgb(temp.A, temp.R, temp.G, temp.B));
+                return new SolidColorBrush(System.Windows.Media.Color.FromArgb(paint.A, paint.R, paint.G, paint.B));
             }
 
             if (pattern is GraphicIO.LinearColorPaint)
             {
-                GraphicIO.LinearColorPaint temp = (GraphicIO.LinearColorPaint)pattern;
+                GraphicIO.LinearColorPaint paint = (GraphicIO.LinearColorPaint)pattern;
                 LinearGradientBrush ret = new LinearGradientBrush();
-                foreach (PartialBrush brush in temp.fill)
+                foreach (PartialBrush brush in paint.fill)
                     ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
-                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
+                ret.RelativeTransform = new RotateTransform(paint.angle, paint.rotationOrigin.X, paint.rotationOrigin.Y);
                 return ret;
             }
 
             if (pattern is GraphicIO.RadialColorPaint)
             {
-                GraphicIO.RadialColorPaint temp = (GraphicIO.RadialColorPaint)pattern;
+                GraphicIO.RadialColorPaint paint = (GraphicIO.RadialColorPaint)pattern;
                 RadialGradientBrush ret = new RadialGradientBrush();
-                foreach (PartialBrush brush in temp.fill)
+                foreach (PartialBrush brush in paint.fill)
                     ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
-                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
-                ret.GradientOrigin = temp.gradientOrigin;
+                ret.RelativeTransform = new RotateTransform(paint.angle, paint.rotationOrigin.X, paint.rotationOrigin.Y);
+                ret.GradientOrigin = paint.gradientOrigin;
                 return ret;
             }
             throw new Exception("Paint not supported.");
