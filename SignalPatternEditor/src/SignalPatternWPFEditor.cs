@@ -1245,39 +1245,39 @@ namespace SignalPatternEditor
                 // names can't start with a digit.
                 content.Name = this.convertIntToString(this.programID++);
 
-                DataGrid stringVariablesGrid = new DataGrid();
+                DataGrid variablesGrid = new DataGrid();
                 {
-                    stringVariablesGrid.Margin = new Thickness(5, 5, 5, 25);
-                    stringVariablesGrid.AutoGenerateColumns = false;
-                    stringVariablesGrid.CanUserAddRows = false;
-                    stringVariablesGrid.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-                    stringVariablesGrid.RowHeaderWidth = 15;
-                    stringVariablesGrid.ItemsSource = source;
+                    variablesGrid.Margin = new Thickness(5, 5, 5, 25);
+                    variablesGrid.AutoGenerateColumns = false;
+                    variablesGrid.CanUserAddRows = false;
+                    variablesGrid.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+                    variablesGrid.RowHeaderWidth = 15;
+                    variablesGrid.ItemsSource = source;
 
                     DataGridTextColumn varName = new DataGridTextColumn();
                     varName.Header = "Name";
                     varName.Binding = new Binding("Name");
                     varName.Width = new DataGridLength(100, DataGridLengthUnitType.Auto);
                     varName.MinWidth = 50;
-                    stringVariablesGrid.Columns.Add(varName);
+                    variablesGrid.Columns.Add(varName);
 
                     DataGridTextColumn varContent = new DataGridTextColumn();
                     varContent.Header = "Inicial value";
                     varContent.Binding = new Binding("InicialValue");
                     varContent.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
-                    stringVariablesGrid.Columns.Add(varContent);
+                    variablesGrid.Columns.Add(varContent);
 
-                    ret.Children.Add(stringVariablesGrid);
+                    ret.Children.Add(variablesGrid);
                 }
 
-                Image addStringVariable = new Image();
+                Image addVariableImage = new Image();
                 {
-                    addStringVariable.SetValue(Image.SourceProperty, new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/add_icon.png")));
-                    addStringVariable.VerticalAlignment = VerticalAlignment.Bottom;
-                    addStringVariable.HorizontalAlignment = HorizontalAlignment.Left;
-                    addStringVariable.Margin = new Thickness(5, 0, 5, 6);
-                    addStringVariable.Width = 15;
-                    ret.Children.Add(addStringVariable);
+                    addVariableImage.SetValue(Image.SourceProperty, new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/add_icon.png")));
+                    addVariableImage.VerticalAlignment = VerticalAlignment.Bottom;
+                    addVariableImage.HorizontalAlignment = HorizontalAlignment.Left;
+                    addVariableImage.Margin = new Thickness(5, 0, 5, 6);
+                    addVariableImage.Width = 15;
+                    ret.Children.Add(addVariableImage);
                 }
 
                 TextBox variableName = new TextBox();
@@ -1301,20 +1301,20 @@ namespace SignalPatternEditor
 
                 // The Tags link the add image to the name box and link the two text boxes to each
                 // other, so each handler can find both fields.
-                addStringVariable.Tag = variableName;
+                addVariableImage.Tag = variableName;
                 variableName.Tag = variableContent;
                 variableContent.Tag = variableName;
 
                 if (typeof(T).Equals(typeof(int)))
                 {
-                    addStringVariable.MouseDown += this.addIntVarToDataGrid;
+                    addVariableImage.MouseDown += this.addIntVarToDataGrid;
                     variableName.KeyDown += this.addIntVarToDataGrid;
                     variableContent.KeyDown += this.addIntVarToDataGrid;
                 }
 
                 if (typeof(T).Equals(typeof(String)))
                 {
-                    addStringVariable.MouseDown += this.addStringVarToDataGrid;
+                    addVariableImage.MouseDown += this.addStringVarToDataGrid;
                     variableName.KeyDown += this.addStringVarToDataGrid;
                     variableContent.KeyDown += this.addStringVarToDataGrid;
                 }
@@ -1323,7 +1323,7 @@ namespace SignalPatternEditor
                 // string and numeric variables.
                 VariableNameValidationRule nameConflict = new VariableNameValidationRule(ref stringVariables, ref intVariables);
                 nameConflict.ValidationStep = ValidationStep.UpdatedValue;
-                stringVariablesGrid.RowValidationRules.Add(nameConflict);
+                variablesGrid.RowValidationRules.Add(nameConflict);
 
                 ControlTemplate errorTemplate = new ControlTemplate();
                 FrameworkElementFactory image = new FrameworkElementFactory(typeof(Image));
@@ -1335,7 +1335,7 @@ namespace SignalPatternEditor
                 tt.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1);
                 image.SetBinding(FrameworkElement.ToolTipProperty, tt);
                 errorTemplate.VisualTree = image;
-                stringVariablesGrid.RowValidationErrorTemplate = errorTemplate;
+                variablesGrid.RowValidationErrorTemplate = errorTemplate;
             }
             content.Content = ret;
             parent.Items.Add(content);
