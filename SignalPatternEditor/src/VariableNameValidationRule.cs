@@ -47,13 +47,13 @@ namespace SignalPatternEditor
         public override ValidationResult Validate( object value , CultureInfo cultureInfo )
         {
             //	Variables on DataGrid is binded from index 0 of BindingGroup.
-            Variable var = ( Variable )( value as BindingGroup ).Items[ 0 ];
+            Variable variable = ( Variable )( value as BindingGroup ).Items[ 0 ];
 
             //	There are three rules below to set variable's name.
             //	1. String is null, or empty.
             //	2. String includes a number, underscore, symbol.
             //	3. There is a same name variable name either string variab;e or numeric variable.
-            if ( var.Name == null || ! Regex.IsMatch( var.Name , @"^[a-zA-Z]+$" ) )
+            if ( variable.Name == null || ! Regex.IsMatch( variable.Name , @"^[a-zA-Z]+$" ) )
             {
                 // A null name is refused first; the pattern rejects empty names, digits,
                 // underscores, spaces and non-ASCII letters.
@@ -65,7 +65,7 @@ namespace SignalPatternEditor
             // itself. Matching is case-sensitive, so "Abc" and "abc" may both exist.
             foreach ( Variable<string> v in this.stringVariables )
             {
-                if ( v.Name.Equals( var.Name ) && v != var )
+                if ( v.Name.Equals( variable.Name ) && v != variable )
                 {
                     return new ValidationResult( false ,
                         "Identical name already existed among string variables." );
@@ -76,7 +76,7 @@ namespace SignalPatternEditor
             // a string variable.
             foreach ( Variable<int> v in this.intVariables )
             {
-                if ( v.Name.Equals( var.Name ) && v != var)
+                if ( v.Name.Equals( variable.Name ) && v != variable)
                 {
                     return new ValidationResult( false ,
                         "Identical name already existed among numeric variables." );
