@@ -743,13 +743,13 @@ namespace SignalPatternEditor
 
                 firstStateName.Value = stateMachineWindow.ViewModel.network.Nodes[0].Name;
 
-                object o = WPFEditor.closer.showAllMachineTypes();
-                if (o is FrameworkElement)
+                object machineTypes = WPFEditor.closer.showAllMachineTypes();
+                if (machineTypes is FrameworkElement)
                 {
                     DockableContent machineList = new DockableContent();
                     machineList.Title = "List of existing machines";
                     machineList.Name = "existingMachines";
-                    machineList.Content = o;
+                    machineList.Content = machineTypes;
                     (machineList.Content as FrameworkElement).Width = machineList.Width;
                     (machineList.Content as FrameworkElement).Height = machineList.Height;
                     leftColumn.Items.Add(machineList);
@@ -992,8 +992,8 @@ namespace SignalPatternEditor
 
                 CompositeCollection cc = new CompositeCollection();
 
-                CollectionContainer cc1 = new CollectionContainer();
-                cc1.Collection = dockingList;
+                CollectionContainer dockingContainer = new CollectionContainer();
+                dockingContainer.Collection = dockingList;
 
                 viewMenu.ItemContainerStyle = new Style
                 {
@@ -1093,7 +1093,7 @@ namespace SignalPatternEditor
                 
                 cc.Add(menuForPrograms);
                 cc.Add(new Separator());
-                cc.Add(cc1);
+                cc.Add(dockingContainer);
 
                 viewMenu.ItemsSource = cc;
             }
@@ -1140,20 +1140,20 @@ namespace SignalPatternEditor
             helpimage.HorizontalAlignment = HorizontalAlignment.Center;
             helpimage.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/FAQ-icon.png"));
 
-            Image helpimage0 = new Image();
-            helpimage0.Margin = new Thickness(40, 0, 0, -25);
-            helpimage0.MouseDown += new MouseButtonEventHandler(hideHelp);
-            helpimage0.Height = 60;
-            helpimage0.Width = 30;
-            helpimage0.VerticalAlignment = VerticalAlignment.Bottom;
-            helpimage0.HorizontalAlignment = HorizontalAlignment.Left;
-            helpimage0.Stretch = Stretch.Fill;
-            helpimage0.RenderTransform = new RotateTransform(90, 15, 15);
-            helpimage0.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/Stock-Index-Down-icon.png"));
+            Image hideHelpImage = new Image();
+            hideHelpImage.Margin = new Thickness(40, 0, 0, -25);
+            hideHelpImage.MouseDown += new MouseButtonEventHandler(hideHelp);
+            hideHelpImage.Height = 60;
+            hideHelpImage.Width = 30;
+            hideHelpImage.VerticalAlignment = VerticalAlignment.Bottom;
+            hideHelpImage.HorizontalAlignment = HorizontalAlignment.Left;
+            hideHelpImage.Stretch = Stretch.Fill;
+            hideHelpImage.RenderTransform = new RotateTransform(90, 15, 15);
+            hideHelpImage.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/Stock-Index-Down-icon.png"));
 
             helpGrid.Children.Add(helpimage);
             helpGrid.Children.Add(sw);
-            helpGrid.Children.Add(helpimage0);
+            helpGrid.Children.Add(hideHelpImage);
             workArea.Children.Add(helpGrid);
         }
 
@@ -1205,8 +1205,8 @@ namespace SignalPatternEditor
             string connectorName = sourceConnection.SourceConnector.Name;
             string nodeName = sourceConnection.SourceConnector.ParentNode.Name;
 
-            object o = this.stateMachineWindow.LoadContent(nodeName, connectorName);
-            createProgram(nodeName, connectorName, o);
+            object content = this.stateMachineWindow.LoadContent(nodeName, connectorName);
+            createProgram(nodeName, connectorName, content);
             return;
         }
 
@@ -1331,9 +1331,9 @@ namespace SignalPatternEditor
                 image.SetValue(FrameworkElement.MarginProperty, new Thickness(-3));
                 image.SetValue(FrameworkElement.WidthProperty, 15.0);
                 // The row's first validation error is shown as the tooltip of the error icon.
-                Binding tt = new Binding("(Validation.Errors)[0].ErrorContent");
-                tt.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1);
-                image.SetBinding(FrameworkElement.ToolTipProperty, tt);
+                Binding errorToolTip = new Binding("(Validation.Errors)[0].ErrorContent");
+                errorToolTip.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1);
+                image.SetBinding(FrameworkElement.ToolTipProperty, errorToolTip);
                 errorTemplate.VisualTree = image;
                 variablesGrid.RowValidationErrorTemplate = errorTemplate;
             }
@@ -1671,14 +1671,14 @@ namespace SignalPatternEditor
         #region load/save
         protected override string save()
         {
-            MachineLogicWrapper t = this.returnMT("signalPattern");
+            MachineLogicWrapper logic = this.returnMT("signalPattern");
 
             // The file name is the machine's Guid, so saving again overwrites the same file.
             Stream stream = new FileStream(EditorDefinition.EditorManager.pathToSaveMachines + "\\signalPattern\\" + id + ".logic", FileMode.Create);
             System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             try
             {
-                formatter.Serialize(stream, t);
+                formatter.Serialize(stream, logic);
                 return EditorDefinition.EditorManager.pathToSaveMachines + "\\signalPattern\\";
             }
             catch
@@ -2075,7 +2075,7 @@ namespace SignalPatternEditor
                 Point origin = ((GraphicIO.RectShape)pattern).Vertices[0];
                 // The centre comes from vertices 0/1 for X and 1/2 for Y, the same vertex order
                 // RectShape uses when it is built.
-                Point center2 = new Point(
+                Point shapeCenter = new Point(
                     (origin.X + ((GraphicIO.RectShape)pattern).Vertices[1].X) / 2,
                     (((GraphicIO.RectShape)pattern).Vertices[1].Y + ((GraphicIO.RectShape)pattern).Vertices[2].Y) / 2);
                 System.Windows.Shapes.Rectangle ps = new System.Windows.Shapes.Rectangle();
@@ -2084,8 +2084,8 @@ namespace SignalPatternEditor
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = Math.Abs(((GraphicIO.RectShape)pattern).Vertices[0].X - ((GraphicIO.RectShape)pattern).Vertices[1].X);
                 ps.Height = Math.Abs(((GraphicIO.RectShape)pattern).Vertices[1].Y - ((GraphicIO.RectShape)pattern).Vertices[2].Y);
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height / 2);
                 return ps;
             }
 
@@ -2114,31 +2114,31 @@ namespace SignalPatternEditor
 
             if (pattern is GraphicIO.EllipseShape)
             {
-                Point center2 = ((GraphicIO.EllipseShape)pattern).Center;
+                Point shapeCenter = ((GraphicIO.EllipseShape)pattern).Center;
                 System.Windows.Shapes.Ellipse ps = new System.Windows.Shapes.Ellipse();
                 ps.Fill = LocationSetter.SignalShape.getShapeBrush(ps);
                 ps.Opacity = 0.5;
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = ((GraphicIO.EllipseShape)pattern).Width;
                 ps.Height = ((GraphicIO.EllipseShape)pattern).Height;
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height / 2);
                 return ps;
             }
 
             if (pattern is GraphicIO.SemiCircleShape)
             {
-                Point center2 = ((GraphicIO.SemiCircleShape)pattern).Center;
+                Point shapeCenter = ((GraphicIO.SemiCircleShape)pattern).Center;
                 System.Windows.Shapes.Path ps = new System.Windows.Shapes.Path();
                 ps.Fill = LocationSetter.SignalShape.getShapeBrush(ps);
                 ps.Opacity = 0.5;
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = ((GraphicIO.SemiCircleShape)pattern).Width;
                 ps.Height = ((GraphicIO.SemiCircleShape)pattern).Height;
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
                 // The top is one full height above the stored centre, which matches how the centre
                 // was saved for semicircles.
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height);
                 PathFigure pathFigure = new PathFigure();
                 pathFigure.StartPoint = new Point(0, ps.Height);
                 pathFigure.Segments.Add(new ArcSegment(new Point(ps.Width, ps.Height), new Size(ps.Width / 2, ps.Height), 0, false, SweepDirection.Clockwise, false));
