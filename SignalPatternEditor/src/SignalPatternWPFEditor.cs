@@ -743,13 +743,13 @@ namespace SignalPatternEditor
 
                 firstStateName.Value = stateMachineWindow.ViewModel.network.Nodes[0].Name;
 
-                object o = WPFEditor.closer.showAllMachineTypes();
-                if (o is FrameworkElement)
+                object machineTypes = WPFEditor.closer.showAllMachineTypes();
+                if (machineTypes is FrameworkElement)
                 {
                     DockableContent machineList = new DockableContent();
                     machineList.Title = "List of existing machines";
                     machineList.Name = "existingMachines";
-                    machineList.Content = o;
+                    machineList.Content = machineTypes;
                     (machineList.Content as FrameworkElement).Width = machineList.Width;
                     (machineList.Content as FrameworkElement).Height = machineList.Height;
                     leftColumn.Items.Add(machineList);
@@ -992,8 +992,8 @@ namespace SignalPatternEditor
 
                 CompositeCollection cc = new CompositeCollection();
 
-                CollectionContainer cc1 = new CollectionContainer();
-                cc1.Collection = dockingList;
+                CollectionContainer dockingContainer = new CollectionContainer();
+                dockingContainer.Collection = dockingList;
 
                 viewMenu.ItemContainerStyle = new Style
                 {
@@ -1093,7 +1093,7 @@ namespace SignalPatternEditor
                 
                 cc.Add(menuForPrograms);
                 cc.Add(new Separator());
-                cc.Add(cc1);
+                cc.Add(dockingContainer);
 
                 viewMenu.ItemsSource = cc;
             }
@@ -1140,20 +1140,20 @@ namespace SignalPatternEditor
             helpimage.HorizontalAlignment = HorizontalAlignment.Center;
             helpimage.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/FAQ-icon.png"));
 
-            Image helpimage0 = new Image();
-            helpimage0.Margin = new Thickness(40, 0, 0, -25);
-            helpimage0.MouseDown += new MouseButtonEventHandler(hideHelp);
-            helpimage0.Height = 60;
-            helpimage0.Width = 30;
-            helpimage0.VerticalAlignment = VerticalAlignment.Bottom;
-            helpimage0.HorizontalAlignment = HorizontalAlignment.Left;
-            helpimage0.Stretch = Stretch.Fill;
-            helpimage0.RenderTransform = new RotateTransform(90, 15, 15);
-            helpimage0.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/Stock-Index-Down-icon.png"));
+            Image hideHelpImage = new Image();
+            hideHelpImage.Margin = new Thickness(40, 0, 0, -25);
+            hideHelpImage.MouseDown += new MouseButtonEventHandler(hideHelp);
+            hideHelpImage.Height = 60;
+            hideHelpImage.Width = 30;
+            hideHelpImage.VerticalAlignment = VerticalAlignment.Bottom;
+            hideHelpImage.HorizontalAlignment = HorizontalAlignment.Left;
+            hideHelpImage.Stretch = Stretch.Fill;
+            hideHelpImage.RenderTransform = new RotateTransform(90, 15, 15);
+            hideHelpImage.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/Stock-Index-Down-icon.png"));
 
             helpGrid.Children.Add(helpimage);
             helpGrid.Children.Add(sw);
-            helpGrid.Children.Add(helpimage0);
+            helpGrid.Children.Add(hideHelpImage);
             workArea.Children.Add(helpGrid);
         }
 
@@ -1205,8 +1205,8 @@ namespace SignalPatternEditor
             string connectorName = sourceConnection.SourceConnector.Name;
             string nodeName = sourceConnection.SourceConnector.ParentNode.Name;
 
-            object o = this.stateMachineWindow.LoadContent(nodeName, connectorName);
-            createProgram(nodeName, connectorName, o);
+            object content = this.stateMachineWindow.LoadContent(nodeName, connectorName);
+            createProgram(nodeName, connectorName, content);
             return;
         }
 
@@ -1229,7 +1229,7 @@ namespace SignalPatternEditor
 
         private void programStateChanged(object sender, RoutedEventArgs e)
         {
-            ((MenuItem)this.menuForPrograms).Items.Refresh();
+            this.menuForPrograms.Items.Refresh();
         }
         #endregion
 
@@ -1245,39 +1245,39 @@ namespace SignalPatternEditor
                 // names can't start with a digit.
                 content.Name = this.convertIntToString(this.programID++);
 
-                DataGrid stringVariablesGrid = new DataGrid();
+                DataGrid variablesGrid = new DataGrid();
                 {
-                    stringVariablesGrid.Margin = new Thickness(5, 5, 5, 25);
-                    stringVariablesGrid.AutoGenerateColumns = false;
-                    stringVariablesGrid.CanUserAddRows = false;
-                    stringVariablesGrid.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-                    stringVariablesGrid.RowHeaderWidth = 15;
-                    stringVariablesGrid.ItemsSource = source;
+                    variablesGrid.Margin = new Thickness(5, 5, 5, 25);
+                    variablesGrid.AutoGenerateColumns = false;
+                    variablesGrid.CanUserAddRows = false;
+                    variablesGrid.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+                    variablesGrid.RowHeaderWidth = 15;
+                    variablesGrid.ItemsSource = source;
 
                     DataGridTextColumn varName = new DataGridTextColumn();
                     varName.Header = "Name";
                     varName.Binding = new Binding("Name");
                     varName.Width = new DataGridLength(100, DataGridLengthUnitType.Auto);
                     varName.MinWidth = 50;
-                    stringVariablesGrid.Columns.Add(varName);
+                    variablesGrid.Columns.Add(varName);
 
                     DataGridTextColumn varContent = new DataGridTextColumn();
                     varContent.Header = "Inicial value";
                     varContent.Binding = new Binding("InicialValue");
                     varContent.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
-                    stringVariablesGrid.Columns.Add(varContent);
+                    variablesGrid.Columns.Add(varContent);
 
-                    ret.Children.Add(stringVariablesGrid);
+                    ret.Children.Add(variablesGrid);
                 }
 
-                Image addStringVariable = new Image();
+                Image addVariableImage = new Image();
                 {
-                    addStringVariable.SetValue(Image.SourceProperty, new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/add_icon.png")));
-                    addStringVariable.VerticalAlignment = VerticalAlignment.Bottom;
-                    addStringVariable.HorizontalAlignment = HorizontalAlignment.Left;
-                    addStringVariable.Margin = new Thickness(5, 0, 5, 6);
-                    addStringVariable.Width = 15;
-                    ret.Children.Add(addStringVariable);
+                    addVariableImage.SetValue(Image.SourceProperty, new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/add_icon.png")));
+                    addVariableImage.VerticalAlignment = VerticalAlignment.Bottom;
+                    addVariableImage.HorizontalAlignment = HorizontalAlignment.Left;
+                    addVariableImage.Margin = new Thickness(5, 0, 5, 6);
+                    addVariableImage.Width = 15;
+                    ret.Children.Add(addVariableImage);
                 }
 
                 TextBox variableName = new TextBox();
@@ -1301,20 +1301,20 @@ namespace SignalPatternEditor
 
                 // The Tags link the add image to the name box and link the two text boxes to each
                 // other, so each handler can find both fields.
-                addStringVariable.Tag = variableName;
+                addVariableImage.Tag = variableName;
                 variableName.Tag = variableContent;
                 variableContent.Tag = variableName;
 
                 if (typeof(T).Equals(typeof(int)))
                 {
-                    addStringVariable.MouseDown += this.addIntVarToDataGrid;
+                    addVariableImage.MouseDown += this.addIntVarToDataGrid;
                     variableName.KeyDown += this.addIntVarToDataGrid;
                     variableContent.KeyDown += this.addIntVarToDataGrid;
                 }
 
                 if (typeof(T).Equals(typeof(String)))
                 {
-                    addStringVariable.MouseDown += this.addStringVarToDataGrid;
+                    addVariableImage.MouseDown += this.addStringVarToDataGrid;
                     variableName.KeyDown += this.addStringVarToDataGrid;
                     variableContent.KeyDown += this.addStringVarToDataGrid;
                 }
@@ -1323,7 +1323,7 @@ namespace SignalPatternEditor
                 // string and numeric variables.
                 VariableNameValidationRule nameConflict = new VariableNameValidationRule(ref stringVariables, ref intVariables);
                 nameConflict.ValidationStep = ValidationStep.UpdatedValue;
-                stringVariablesGrid.RowValidationRules.Add(nameConflict);
+                variablesGrid.RowValidationRules.Add(nameConflict);
 
                 ControlTemplate errorTemplate = new ControlTemplate();
                 FrameworkElementFactory image = new FrameworkElementFactory(typeof(Image));
@@ -1331,11 +1331,11 @@ namespace SignalPatternEditor
                 image.SetValue(FrameworkElement.MarginProperty, new Thickness(-3));
                 image.SetValue(FrameworkElement.WidthProperty, 15.0);
                 // The row's first validation error is shown as the tooltip of the error icon.
-                Binding tt = new Binding("(Validation.Errors)[0].ErrorContent");
-                tt.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1);
-                image.SetBinding(FrameworkElement.ToolTipProperty, tt);
+                Binding errorToolTip = new Binding("(Validation.Errors)[0].ErrorContent");
+                errorToolTip.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1);
+                image.SetBinding(FrameworkElement.ToolTipProperty, errorToolTip);
                 errorTemplate.VisualTree = image;
-                stringVariablesGrid.RowValidationErrorTemplate = errorTemplate;
+                variablesGrid.RowValidationErrorTemplate = errorTemplate;
             }
             content.Content = ret;
             parent.Items.Add(content);
@@ -1671,14 +1671,14 @@ namespace SignalPatternEditor
         #region load/save
         protected override string save()
         {
-            MachineLogicWrapper t = this.returnMT("signalPattern");
+            MachineLogicWrapper logic = this.returnMT("signalPattern");
 
             // The file name is the machine's Guid, so saving again overwrites the same file.
             Stream stream = new FileStream(EditorDefinition.EditorManager.pathToSaveMachines + "\\signalPattern\\" + id + ".logic", FileMode.Create);
             System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             try
             {
-                formatter.Serialize(stream, t);
+                formatter.Serialize(stream, logic);
                 return EditorDefinition.EditorManager.pathToSaveMachines + "\\signalPattern\\";
             }
             catch
@@ -2018,18 +2018,16 @@ namespace SignalPatternEditor
 
             if (pattern is System.Windows.Shapes.Ellipse)
             {
-                EllipseShape ret = new EllipseShape(
+                return new EllipseShape(
                     new Point(left.X + pattern.Width / 2, left.Y + pattern.Height / 2),
                     pattern.Width, pattern.Height);
-                return ret;
             }
 
             if (pattern is System.Windows.Shapes.Path)
             {
-                SemiCircleShape ret = new SemiCircleShape(
+                return new SemiCircleShape(
                     new Point(left.X + pattern.Width / 2, left.Y + pattern.Height),
                     pattern.Width, pattern.Height);
-                return ret;
             }
 
             if (pattern is System.Windows.Shapes.Polygon)
@@ -2040,32 +2038,30 @@ namespace SignalPatternEditor
                     Point pom = ((Polygon)pattern).Points[i];
                     vertices[i] = new Point(left.X + pom.X, left.Y + pom.Y);
                 }
-                PolygonShape ret = new PolygonShape(vertices);
-                return ret;
+                return new PolygonShape(vertices);
             }
 
             if (pattern is System.Windows.Shapes.Line)
             {
-                System.Windows.Shapes.Line temp = (System.Windows.Shapes.Line)pattern;
-                int temp2 = 0;
+                System.Windows.Shapes.Line line = (System.Windows.Shapes.Line)pattern;
+                int pointsInInfinity = 0;
                 // Each PointsInInfinity value is stored as its count of ends at infinity, 0, 1 or
                 // 2; the reverse mapping in shapeTranslation maps any other value to two.
                 switch ((PointsInInfinity)pattern.Tag)
                 {
                     case PointsInInfinity.none:
-                        temp2 = 0;
+                        pointsInInfinity = 0;
                         break;
                     case PointsInInfinity.one:
-                        temp2 = 1;
+                        pointsInInfinity = 1;
                         break;
                     case PointsInInfinity.two:
-                        temp2 = 2;
+                        pointsInInfinity = 2;
                         break;
                 }
-                LineShape2 ret = new LineShape2(
-                    new Point(left.X + temp.X1, left.Y + temp.Y1), new Point(left.X + temp.X2, left.Y + temp.Y2),
-                    temp.StrokeThickness, temp2);
-                return ret;
+                return new LineShape2(
+                    new Point(left.X + line.X1, left.Y + line.Y1), new Point(left.X + line.X2, left.Y + line.Y2),
+                    line.StrokeThickness, pointsInInfinity);
             }
             return null;
         }
@@ -2079,7 +2075,7 @@ namespace SignalPatternEditor
                 Point origin = ((GraphicIO.RectShape)pattern).Vertices[0];
                 // The centre comes from vertices 0/1 for X and 1/2 for Y, the same vertex order
                 // RectShape uses when it is built.
-                Point center2 = new Point(
+                Point shapeCenter = new Point(
                     (origin.X + ((GraphicIO.RectShape)pattern).Vertices[1].X) / 2,
                     (((GraphicIO.RectShape)pattern).Vertices[1].Y + ((GraphicIO.RectShape)pattern).Vertices[2].Y) / 2);
                 System.Windows.Shapes.Rectangle ps = new System.Windows.Shapes.Rectangle();
@@ -2088,8 +2084,8 @@ namespace SignalPatternEditor
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = Math.Abs(((GraphicIO.RectShape)pattern).Vertices[0].X - ((GraphicIO.RectShape)pattern).Vertices[1].X);
                 ps.Height = Math.Abs(((GraphicIO.RectShape)pattern).Vertices[1].Y - ((GraphicIO.RectShape)pattern).Vertices[2].Y);
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height / 2);
                 return ps;
             }
 
@@ -2118,31 +2114,31 @@ namespace SignalPatternEditor
 
             if (pattern is GraphicIO.EllipseShape)
             {
-                Point center2 = ((GraphicIO.EllipseShape)pattern).Center;
+                Point shapeCenter = ((GraphicIO.EllipseShape)pattern).Center;
                 System.Windows.Shapes.Ellipse ps = new System.Windows.Shapes.Ellipse();
                 ps.Fill = LocationSetter.SignalShape.getShapeBrush(ps);
                 ps.Opacity = 0.5;
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = ((GraphicIO.EllipseShape)pattern).Width;
                 ps.Height = ((GraphicIO.EllipseShape)pattern).Height;
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height / 2);
                 return ps;
             }
 
             if (pattern is GraphicIO.SemiCircleShape)
             {
-                Point center2 = ((GraphicIO.SemiCircleShape)pattern).Center;
+                Point shapeCenter = ((GraphicIO.SemiCircleShape)pattern).Center;
                 System.Windows.Shapes.Path ps = new System.Windows.Shapes.Path();
                 ps.Fill = LocationSetter.SignalShape.getShapeBrush(ps);
                 ps.Opacity = 0.5;
                 ps.RenderTransform = new RotateTransform(angle, rotationCenter.X, rotationCenter.Y);
                 ps.Width = ((GraphicIO.SemiCircleShape)pattern).Width;
                 ps.Height = ((GraphicIO.SemiCircleShape)pattern).Height;
-                System.Windows.Controls.Canvas.SetLeft(ps, center.X + center2.X - ps.Width / 2);
+                System.Windows.Controls.Canvas.SetLeft(ps, center.X + shapeCenter.X - ps.Width / 2);
                 // The top is one full height above the stored centre, which matches how the centre
                 // was saved for semicircles.
-                System.Windows.Controls.Canvas.SetTop(ps, center.Y + center2.Y - ps.Height);
+                System.Windows.Controls.Canvas.SetTop(ps, center.Y + shapeCenter.Y - ps.Height);
                 PathFigure pathFigure = new PathFigure();
                 pathFigure.StartPoint = new Point(0, ps.Height);
                 pathFigure.Segments.Add(new ArcSegment(new Point(ps.Width, ps.Height), new Size(ps.Width / 2, ps.Height), 0, false, SweepDirection.Clockwise, false));
@@ -2204,38 +2200,38 @@ namespace SignalPatternEditor
 
             if (pattern is System.Windows.Media.SolidColorBrush)
             {
-                System.Windows.Media.Color temp = ((SolidColorBrush)pattern).Color;
-                return new GraphicIO.SolidColorPaint(temp.A, temp.R, temp.G, temp.B);
+                System.Windows.Media.Color color = ((SolidColorBrush)pattern).Color;
+                return new GraphicIO.SolidColorPaint(color.A, color.R, color.G, color.B);
             }
 
             if (pattern is System.Windows.Media.LinearGradientBrush)
             {
-                System.Windows.Media.LinearGradientBrush temp = (LinearGradientBrush)pattern;
+                System.Windows.Media.LinearGradientBrush gradient = (LinearGradientBrush)pattern;
                 // Gradient brushes must have a RotateTransform as their RelativeTransform; its
                 // centre and angle go into the paint.
-                RotateTransform pom = (RotateTransform)temp.RelativeTransform;
-                PartialBrush[] brushes = new PartialBrush[temp.GradientStops.Count];
-                for (int i = 0; i < temp.GradientStops.Count; i++)
+                RotateTransform pom = (RotateTransform)gradient.RelativeTransform;
+                PartialBrush[] brushes = new PartialBrush[gradient.GradientStops.Count];
+                for (int i = 0; i < gradient.GradientStops.Count; i++)
                 {
                     brushes[i] = new PartialBrush();
-                    brushes[i].color = this.colorToSolidColorPaint(temp.GradientStops[i].Color);
-                    brushes[i].Value = temp.GradientStops[i].Offset;
+                    brushes[i].color = this.colorToSolidColorPaint(gradient.GradientStops[i].Color);
+                    brushes[i].Value = gradient.GradientStops[i].Offset;
                 }
                 return new GraphicIO.LinearColorPaint(new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
             }
 
             if (pattern is System.Windows.Media.RadialGradientBrush)
             {
-                System.Windows.Media.RadialGradientBrush temp = (RadialGradientBrush)pattern;
-                RotateTransform pom = (RotateTransform)temp.RelativeTransform;
-                PartialBrush[] brushes = new PartialBrush[temp.GradientStops.Count];
-                for (int i = 0; i < temp.GradientStops.Count; i++)
+                System.Windows.Media.RadialGradientBrush gradient = (RadialGradientBrush)pattern;
+                RotateTransform pom = (RotateTransform)gradient.RelativeTransform;
+                PartialBrush[] brushes = new PartialBrush[gradient.GradientStops.Count];
+                for (int i = 0; i < gradient.GradientStops.Count; i++)
                 {
                     brushes[i] = new PartialBrush();
-                    brushes[i].color = this.colorToSolidColorPaint(temp.GradientStops[i].Color);
-                    brushes[i].Value = temp.GradientStops[i].Offset;
+                    brushes[i].color = this.colorToSolidColorPaint(gradient.GradientStops[i].Color);
+                    brushes[i].Value = gradient.GradientStops[i].Offset;
                 }
-                return new GraphicIO.RadialColorPaint(temp.GradientOrigin, new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
+                return new GraphicIO.RadialColorPaint(gradient.GradientOrigin, new Point(pom.CenterX, pom.CenterY), pom.Angle, brushes);
             }
             // Brush types other than solid, linear or radial can't be saved and throw here.
             throw new Exception("Brush not supported.");
@@ -2245,31 +2241,31 @@ namespace SignalPatternEditor
         {
             if (pattern is GraphicIO.SolidColorPaint)
             {
-                GraphicIO.SolidColorPaint temp = (GraphicIO.SolidColorPaint)pattern;
+                GraphicIO.SolidColorPaint paint = (GraphicIO.SolidColorPaint)pattern;
                 // A fully transparent paint with all four components 0 stands for a missing brush.
-                if (temp.A == 0 && temp.R == 0 && temp.G == 0 && temp.B == 0)
+                if (paint.A == 0 && paint.R == 0 && paint.G == 0 && paint.B == 0)
                     return null;
-                return new SolidColorBrush(System.Windows.Media.Color.FromArgb(temp.A, temp.R, temp.G, temp.B));
+                return new SolidColorBrush(System.Windows.Media.Color.FromArgb(paint.A, paint.R, paint.G, paint.B));
             }
 
             if (pattern is GraphicIO.LinearColorPaint)
             {
-                GraphicIO.LinearColorPaint temp = (GraphicIO.LinearColorPaint)pattern;
+                GraphicIO.LinearColorPaint paint = (GraphicIO.LinearColorPaint)pattern;
                 LinearGradientBrush ret = new LinearGradientBrush();
-                foreach (PartialBrush brush in temp.fill)
+                foreach (PartialBrush brush in paint.fill)
                     ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
-                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
+                ret.RelativeTransform = new RotateTransform(paint.angle, paint.rotationOrigin.X, paint.rotationOrigin.Y);
                 return ret;
             }
 
             if (pattern is GraphicIO.RadialColorPaint)
             {
-                GraphicIO.RadialColorPaint temp = (GraphicIO.RadialColorPaint)pattern;
+                GraphicIO.RadialColorPaint paint = (GraphicIO.RadialColorPaint)pattern;
                 RadialGradientBrush ret = new RadialGradientBrush();
-                foreach (PartialBrush brush in temp.fill)
+                foreach (PartialBrush brush in paint.fill)
                     ret.GradientStops.Add(new GradientStop(System.Windows.Media.Color.FromArgb(brush.color.A, brush.color.R, brush.color.G, brush.color.B), brush.Value));
-                ret.RelativeTransform = new RotateTransform(temp.angle, temp.rotationOrigin.X, temp.rotationOrigin.Y);
-                ret.GradientOrigin = temp.gradientOrigin;
+                ret.RelativeTransform = new RotateTransform(paint.angle, paint.rotationOrigin.X, paint.rotationOrigin.Y);
+                ret.GradientOrigin = paint.gradientOrigin;
                 return ret;
             }
             throw new Exception("Paint not supported.");
