@@ -36,9 +36,9 @@ namespace GraphicalMachine
             for (int i = 1; i < arc.Count; i++)
             {
                 Point normal = new Point(arc[i].Y - arc[i - 1].Y, arc[i - 1].X - arc[i].X);
-                double _length = Math.Sqrt(normal.X * normal.X + normal.Y * normal.Y);
-                normal.X = normal.X / _length;
-                normal.Y = normal.Y / _length;
+                double length = Math.Sqrt(normal.X * normal.X + normal.Y * normal.Y);
+                normal.X = normal.X / length;
+                normal.Y = normal.Y / length;
 
                 double width = 1;
 
