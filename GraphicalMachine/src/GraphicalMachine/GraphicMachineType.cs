@@ -346,33 +346,33 @@ namespace GraphicalMachine
             Point position = getUnscaledMousePosition(e.GetPosition(carrier), 
                 new Point( futureMachine.BodyPosition.X-visualPosition.X,futureMachine.BodyPosition.Y - visualPosition.Y),
                 futureMachine.ScaleX == -1, futureMachine.ScaleY == -1);
-            Point MouseDown = new Point(position.X - visualShift.X, position.Y - visualShift.Y);
-            Point MouseUp = new Point(GMTVisual.VisualWidth - (position.X - visualShift.X), 
+            Point leftTopMargin = new Point(position.X - visualShift.X, position.Y - visualShift.Y);
+            Point rightBottomMargin = new Point(GMTVisual.VisualWidth - (position.X - visualShift.X), 
                 GMTVisual.VisualHeight - (position.Y - visualShift.Y));
 
         
             // For mirrored machines the left and right margins swap, and likewise top and bottom.
             if (futureMachine.ScaleX == -1)
             {
-                double temp = MouseDown.X;
-                MouseDown.X = MouseUp.X;
-                MouseUp.X = temp;
+                double temp = leftTopMargin.X;
+                leftTopMargin.X = rightBottomMargin.X;
+                rightBottomMargin.X = temp;
             }
 
             if (futureMachine.ScaleY == -1)
             {
-                double temp = MouseDown.Y;
-                MouseDown.Y = MouseUp.Y;
-                MouseUp.Y = temp;
+                double temp = leftTopMargin.Y;
+                leftTopMargin.Y = rightBottomMargin.Y;
+                rightBottomMargin.Y = temp;
             }
 
             Point mouseInGameScreen = e.GetPosition(gameScreen.game);
              
             // The whole visual must lie strictly inside the board's bounds, not merely the cursor.
-            return ((mouseInGameScreen.X - MouseDown.X > 0)&&
-                (mouseInGameScreen.X+MouseUp.X < gameScreen.game.ActualWidth)&&
-                (mouseInGameScreen.Y - MouseDown.Y > 0)&&
-                (mouseInGameScreen.Y+MouseUp.Y < gameScreen.game.ActualHeight));
+            return ((mouseInGameScreen.X - leftTopMargin.X > 0)&&
+                (mouseInGameScreen.X+rightBottomMargin.X < gameScreen.game.ActualWidth)&&
+                (mouseInGameScreen.Y - leftTopMargin.Y > 0)&&
+                (mouseInGameScreen.Y+rightBottomMargin.Y < gameScreen.game.ActualHeight));
            
 
 
