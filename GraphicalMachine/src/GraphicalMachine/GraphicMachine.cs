@@ -240,7 +240,7 @@ namespace GraphicalMachine
 
 			game.resetGravity();
 			visual[selectedVisual].setParent(game);
-			visual[selectedVisual].setSizeChangedEvent((Object e, SizeChangedEventArgs h) => { update(); });
+			visual[selectedVisual].setSizeChangedEvent((Object sender, SizeChangedEventArgs e) => { update(); });
 			if (errorImage!=null)
 			{
 				errorImage.Visibility=System.Windows.Visibility.Visible;
@@ -292,7 +292,7 @@ namespace GraphicalMachine
 				body.OnSeparation-=bodyOnSeparationGameStopped;
 
 				visual[selectedVisual].setParent(game);
-				visual[selectedVisual].setSizeChangedEvent((Object e, SizeChangedEventArgs h) => { update(); });
+				visual[selectedVisual].setSizeChangedEvent((Object sender, SizeChangedEventArgs e) => { update(); });
 				if (errorImage!=null)
 				{
 					errorImage.Visibility=System.Windows.Visibility.Visible;
