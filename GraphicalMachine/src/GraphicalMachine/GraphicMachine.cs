@@ -642,8 +642,8 @@ namespace GraphicalMachine
 
 			// Each row's top margin is the running height, so the controls stack in the order they
 			// are added. The window height follows from the final total.
-			RadioButton deleteMachine=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.None,selectNoneCondition);
-			content.Children.Add(deleteMachine);
+			RadioButton noneCondition=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.None,selectNoneCondition);
+			content.Children.Add(noneCondition);
 
 			if (!realType.Equals(FarseerPhysics.Dynamics.BodyType.Static))
 			{
