@@ -1764,7 +1764,7 @@ namespace GraphicalMachine
 			else if (color is RadialColorPaint)
 			{
 				RadialGradientBrush toReturn=new RadialGradientBrush(gradientColors);
-				(toReturn as Brush).RelativeTransform=new RotateTransform(orientation,rotationCenter.X,rotationCenter.Y);
+				toReturn.RelativeTransform=new RotateTransform(orientation,rotationCenter.X,rotationCenter.Y);
 				toReturn.GradientOrigin=(color as RadialColorPaint).gradientOrigin;
 				return toReturn;
 			}
