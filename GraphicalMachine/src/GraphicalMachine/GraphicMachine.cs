@@ -1941,16 +1941,16 @@ namespace GraphicalMachine
 				{
 					if (transGroup.Children[j] is RotateTransform)
 					{
-						RotateTransform c=new RotateTransform(((RotateTransform)transGroup.Children[j]).Angle);
-						c.CenterX=((RotateTransform)transGroup.Children[j]).CenterX+traslate.X;
-						c.CenterY=((RotateTransform)transGroup.Children[j]).CenterY+traslate.Y;
-						newTransformGroup.Children.Add(c);
+						RotateTransform rotateTransform=new RotateTransform(((RotateTransform)transGroup.Children[j]).Angle);
+						rotateTransform.CenterX=((RotateTransform)transGroup.Children[j]).CenterX+traslate.X;
+						rotateTransform.CenterY=((RotateTransform)transGroup.Children[j]).CenterY+traslate.Y;
+						newTransformGroup.Children.Add(rotateTransform);
 					}
 					else
 					  if (transGroup.Children[j] is ScaleTransform)
 					{
-						ScaleTransform c=new ScaleTransform(((ScaleTransform)transGroup.Children[j]).ScaleX,((ScaleTransform)transGroup.Children[j]).ScaleY,((ScaleTransform)transGroup.Children[j]).CenterX+traslate.X,((ScaleTransform)transGroup.Children[j]).CenterY+traslate.Y);
-						newTransformGroup.Children.Add(c);
+						ScaleTransform scaleTransform=new ScaleTransform(((ScaleTransform)transGroup.Children[j]).ScaleX,((ScaleTransform)transGroup.Children[j]).ScaleY,((ScaleTransform)transGroup.Children[j]).CenterX+traslate.X,((ScaleTransform)transGroup.Children[j]).CenterY+traslate.Y);
+						newTransformGroup.Children.Add(scaleTransform);
 					}
 				}
 				description.Transform=newTransformGroup;
