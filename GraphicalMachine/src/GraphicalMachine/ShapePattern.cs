@@ -182,17 +182,17 @@ namespace GraphicalMachine
         /// <param name="verts">Not scaled vertices</param>
         private void countBodyDistance(Vertices verts)
         {
-            float minDistanceX = 0;
-            float minDistanceY = 0;
+            float maxDistanceX = 0;
+            float maxDistanceY = 0;
             foreach (Vector2 vert in verts)
             {
-                if (Math.Abs(vert.X) > minDistanceX)
+                if (Math.Abs(vert.X) > maxDistanceX)
                 {
-                    minDistanceX = Math.Abs(vert.X);
+                    maxDistanceX = Math.Abs(vert.X);
                 }
-                if (Math.Abs(vert.Y) > minDistanceY)
+                if (Math.Abs(vert.Y) > maxDistanceY)
                 {
-                    minDistanceY = Math.Abs(vert.Y);
+                    maxDistanceY = Math.Abs(vert.Y);
                 }
             }
         }
