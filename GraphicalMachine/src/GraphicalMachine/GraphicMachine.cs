@@ -240,7 +240,7 @@ namespace GraphicalMachine
 
 			game.resetGravity();
 			visual[selectedVisual].setParent(game);
-			visual[selectedVisual].setSizeChangedEvent((Object e, SizeChangedEventArgs h) => { update(); });
+			visual[selectedVisual].setSizeChangedEvent((Object sender, SizeChangedEventArgs e) => { update(); });
 			if (errorImage!=null)
 			{
 				errorImage.Visibility=System.Windows.Visibility.Visible;
@@ -292,7 +292,7 @@ namespace GraphicalMachine
 				body.OnSeparation-=bodyOnSeparationGameStopped;
 
 				visual[selectedVisual].setParent(game);
-				visual[selectedVisual].setSizeChangedEvent((Object e, SizeChangedEventArgs h) => { update(); });
+				visual[selectedVisual].setSizeChangedEvent((Object sender, SizeChangedEventArgs e) => { update(); });
 				if (errorImage!=null)
 				{
 					errorImage.Visibility=System.Windows.Visibility.Visible;
@@ -642,8 +642,8 @@ namespace GraphicalMachine
 
 			// Each row's top margin is the running height, so the controls stack in the order they
 			// are added. The window height follows from the final total.
-			RadioButton deleteMachine=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.None,selectNoneCondition);
-			content.Children.Add(deleteMachine);
+			RadioButton noneCondition=createRadioButton("Not in solution",new Thickness(5,height+=5,0,0),selectedCondition.TypeOfCondition==ConditionsKind.None,selectNoneCondition);
+			content.Children.Add(noneCondition);
 
 			if (!realType.Equals(FarseerPhysics.Dynamics.BodyType.Static))
 			{
@@ -1764,7 +1764,7 @@ namespace GraphicalMachine
 			else if (color is RadialColorPaint)
 			{
 				RadialGradientBrush toReturn=new RadialGradientBrush(gradientColors);
-				(toReturn as Brush).RelativeTransform=new RotateTransform(orientation,rotationCenter.X,rotationCenter.Y);
+				toReturn.RelativeTransform=new RotateTransform(orientation,rotationCenter.X,rotationCenter.Y);
 				toReturn.GradientOrigin=(color as RadialColorPaint).gradientOrigin;
 				return toReturn;
 			}
@@ -1941,16 +1941,16 @@ namespace GraphicalMachine
 				{
 					if (transGroup.Children[j] is RotateTransform)
 					{
-						RotateTransform c=new RotateTransform(((RotateTransform)transGroup.Children[j]).Angle);
-						c.CenterX=((RotateTransform)transGroup.Children[j]).CenterX+traslate.X;
-						c.CenterY=((RotateTransform)transGroup.Children[j]).CenterY+traslate.Y;
-						newTransformGroup.Children.Add(c);
+						RotateTransform rotateTransform=new RotateTransform(((RotateTransform)transGroup.Children[j]).Angle);
+						rotateTransform.CenterX=((RotateTransform)transGroup.Children[j]).CenterX+traslate.X;
+						rotateTransform.CenterY=((RotateTransform)transGroup.Children[j]).CenterY+traslate.Y;
+						newTransformGroup.Children.Add(rotateTransform);
 					}
 					else
 					  if (transGroup.Children[j] is ScaleTransform)
 					{
-						ScaleTransform c=new ScaleTransform(((ScaleTransform)transGroup.Children[j]).ScaleX,((ScaleTransform)transGroup.Children[j]).ScaleY,((ScaleTransform)transGroup.Children[j]).CenterX+traslate.X,((ScaleTransform)transGroup.Children[j]).CenterY+traslate.Y);
-						newTransformGroup.Children.Add(c);
+						ScaleTransform scaleTransform=new ScaleTransform(((ScaleTransform)transGroup.Children[j]).ScaleX,((ScaleTransform)transGroup.Children[j]).ScaleY,((ScaleTransform)transGroup.Children[j]).CenterX+traslate.X,((ScaleTransform)transGroup.Children[j]).CenterY+traslate.Y);
+						newTransformGroup.Children.Add(scaleTransform);
 					}
 				}
 				description.Transform=newTransformGroup;
