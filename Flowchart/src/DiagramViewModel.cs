@@ -6,7 +6,7 @@ namespace Flowchart
     using NetworkModel;
 
     /// <summary>
-    /// The Diagram's DataContext, created in MainWindow.xaml after the Diagram constructor has
+    /// The Diagram's DataContext, created in Diagram.xaml after the Diagram constructor has
     /// filled its connectorInputs and connectorOutputs: the network of states and what the
     /// diagram and the signal pattern editor do to it.
     /// </summary>
