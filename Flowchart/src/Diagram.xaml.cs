@@ -494,15 +494,15 @@ namespace Flowchart
                 {
                     // Delete events are raised before DeleteNode, while each connection can still
                     // reach its source connector and parent node name.
-                    foreach (ConnectionViewModel cvm in ((NodeViewModel)item).AttachedConnections)
+                    foreach (ConnectionViewModel cvm in item.AttachedConnections)
                     {
                         ConnectionEventArgs conn = new ConnectionEventArgs(cvm.SourceConnector.ParentNode.Name, cvm.SourceConnector.Name);
                         conn.RoutedEvent = ConnectionDeleteEvent;
                         this.RaiseEvent(conn);
                     }
-                    ViewModel.DeleteNode((NodeViewModel)item);
+                    ViewModel.DeleteNode(item);
 
-                    NodeDeleteEventArgs del = new NodeDeleteEventArgs(((NodeViewModel)item).Name);
+                    NodeDeleteEventArgs del = new NodeDeleteEventArgs(item.Name);
                     del.RoutedEvent = NodeDeleteEvent;
                     this.RaiseEvent(del);
                 }
@@ -522,7 +522,7 @@ namespace Flowchart
             if (ViewModel.network.Nodes.Count == 1)
                 return;
             var node = (NodeViewModel)e.Parameter;
-            foreach (ConnectionViewModel cvm in ((NodeViewModel)node).AttachedConnections)
+            foreach (ConnectionViewModel cvm in node.AttachedConnections)
             {
                 ConnectionEventArgs conn = new ConnectionEventArgs(cvm.SourceConnector.ParentNode.Name, cvm.SourceConnector.Name);
                 conn.RoutedEvent = ConnectionDeleteEvent;
