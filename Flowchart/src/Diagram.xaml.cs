@@ -165,9 +165,9 @@ namespace Flowchart
             }
 
             // Only output names are compared for duplicates; connectorInputs is not checked.
-            foreach (string cvm in connectorOutputs)
+            foreach (string outputName in connectorOutputs)
             {
-                if (cvm.Equals(name)) return false;
+                if (outputName.Equals(name)) return false;
             }
             return true;
         }
@@ -1046,10 +1046,10 @@ namespace Flowchart
                 // The user is left-dragging the mouse.
                 // Pan the viewport by the appropriate amount.
                 //
-                Point curContentMousePoint = e.GetPosition(zoomAndPanControl);
+                Point curZoomAndPanControlMousePoint = e.GetPosition(zoomAndPanControl);
                 // The threshold is measured in zoomAndPanControl coordinates, so it stays 10 units
                 // on screen at any zoom level.
-                Vector dragOffset = curContentMousePoint - this.origZoomAndPanControlMouseDownPoint;
+                Vector dragOffset = curZoomAndPanControlMousePoint - this.origZoomAndPanControlMouseDownPoint;
 
                 double dragThreshold = 10;
                 if (Math.Abs(dragOffset.X) > dragThreshold ||
@@ -1232,12 +1232,12 @@ namespace Flowchart
             for (i = 1; i < nodes.Count; i++) 
             {
                 var viewModel = (NodeViewModel)nodes[i];
-                Rect secTemp = new Rect(
+                Rect nodeRect = new Rect(
                 viewModel.X,
                 viewModel.Y,
                 viewModel.Size.Width,
                 viewModel.Size.Height);
-                rect = Rect.Union(rect, secTemp);
+                rect = Rect.Union(rect, nodeRect);
             }
             return rect;
         }
