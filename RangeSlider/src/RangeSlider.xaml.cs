@@ -120,7 +120,7 @@ namespace RangeSlider
                 selectedSlider.Visibility = Visibility.Visible;
                 // Maps the pointer to the 0..1 range of the bar, e.g. x 50 on a 200 wide bar gives
                 // 0.25.
-                selectedSlider.Value = (double)e.GetPosition(colorIndicator).X / colorIndicator.ActualWidth;
+                selectedSlider.Value = e.GetPosition(colorIndicator).X / colorIndicator.ActualWidth;
             }
         }
 
@@ -192,7 +192,7 @@ namespace RangeSlider
         /// </summary>
         private void colorIndicatorClick(object sender, MouseButtonEventArgs e)
         {
-            double newValue = (double)e.GetPosition((Rectangle)sender).X / ((Rectangle)sender).ActualWidth;
+            double newValue = e.GetPosition((Rectangle)sender).X / ((Rectangle)sender).ActualWidth;
             int indexFrom = 0;
             int indexTo = allSliders.Count - 1;
             // Finds the last stop at or before the click and the first stop at or after it;
