@@ -105,17 +105,17 @@ namespace SwappingControl
 				drawAll();
 			else
 			{
-				// For countOfVisible 7: prev = 2 and next = 2, so the middle view is 1, dots, 2
-				// pages, current, 2 pages, dots, last. For 6: prev = 2 and next = 1, so one page
+				// For countOfVisible 7: after = 2 and before = 2, so the middle view is 1, dots, 2
+				// pages, current, 2 pages, dots, last. For 6: after = 2 and before = 1, so one page
 				// before the current page and two after it.
-				int prev = (countOfVisible - 2) / 2;
-				int next = prev + ((countOfVisible % 2) - 1);
-				if(selectedPage <= next + 1)
+				int after = (countOfVisible - 2) / 2;
+				int before = after + ((countOfVisible % 2) - 1);
+				if(selectedPage <= before + 1)
 					drawStart();
-				else if(selectedPage >= content.Count - prev - 2)
+				else if(selectedPage >= content.Count - after - 2)
 					drawEnd();
 				else
-					drawMiddle (next, prev);
+					drawMiddle (before, after);
 			}
 		}
 
