@@ -183,23 +183,23 @@ namespace SwappingControl
 
 		private void drawSeparator(int margin)
 		{
-			var x = new System.Windows.Shapes.Ellipse();
-			x.HorizontalAlignment = HorizontalAlignment.Left;
-			x.VerticalAlignment = VerticalAlignment.Center;
-			x.Margin = new Thickness (margin + 6, 10, 5, 0);
-			x.Width = 2;
-			x.Height = 2;
-			x.Fill = Brushes.Black;
-			board.Children.Add(x);
+			var leftDot = new System.Windows.Shapes.Ellipse();
+			leftDot.HorizontalAlignment = HorizontalAlignment.Left;
+			leftDot.VerticalAlignment = VerticalAlignment.Center;
+			leftDot.Margin = new Thickness (margin + 6, 10, 5, 0);
+			leftDot.Width = 2;
+			leftDot.Height = 2;
+			leftDot.Fill = Brushes.Black;
+			board.Children.Add(leftDot);
 
-			var a = new System.Windows.Shapes.Ellipse();
-			a.HorizontalAlignment = HorizontalAlignment.Left;
-			a.VerticalAlignment = VerticalAlignment.Center;
-			a.Margin = new Thickness (margin + 13, 10, 5, 0);
-			a.Width = 2;
-			a.Height = 2;
-			a.Fill = Brushes.Black;
-			board.Children.Add(a);
+			var rightDot = new System.Windows.Shapes.Ellipse();
+			rightDot.HorizontalAlignment = HorizontalAlignment.Left;
+			rightDot.VerticalAlignment = VerticalAlignment.Center;
+			rightDot.Margin = new Thickness (margin + 13, 10, 5, 0);
+			rightDot.Width = 2;
+			rightDot.Height = 2;
+			rightDot.Fill = Brushes.Black;
+			board.Children.Add(rightDot);
 		}
 
 		private void drawButton(int buttonIndex, int margin)
