@@ -105,17 +105,17 @@ namespace SwappingControl
 				drawAll();
 			else
 			{
-				// For countOfVisible 7: prev = 2 and next = 2, so the middle view is 1, dots, 2
-				// pages, current, 2 pages, dots, last. For 6: prev = 2 and next = 1, so one page
+				// For countOfVisible 7: after = 2 and before = 2, so the middle view is 1, dots, 2
+				// pages, current, 2 pages, dots, last. For 6: after = 2 and before = 1, so one page
 				// before the current page and two after it.
-				int prev = (countOfVisible - 2) / 2;
-				int next = prev + ((countOfVisible % 2) - 1);
-				if(selectedPage <= next + 1)
+				int after = (countOfVisible - 2) / 2;
+				int before = after + ((countOfVisible % 2) - 1);
+				if(selectedPage <= before + 1)
 					drawStart();
-				else if(selectedPage >= content.Count - prev - 2)
+				else if(selectedPage >= content.Count - after - 2)
 					drawEnd();
 				else
-					drawMiddle (next, prev);
+					drawMiddle (before, after);
 			}
 		}
 
@@ -183,23 +183,23 @@ namespace SwappingControl
 
 		private void drawSeparator(int margin)
 		{
-			var x = new System.Windows.Shapes.Ellipse();
-			x.HorizontalAlignment = HorizontalAlignment.Left;
-			x.VerticalAlignment = VerticalAlignment.Center;
-			x.Margin = new Thickness (margin + 6, 10, 5, 0);
-			x.Width = 2;
-			x.Height = 2;
-			x.Fill = Brushes.Black;
-			board.Children.Add(x);
+			var leftDot = new System.Windows.Shapes.Ellipse();
+			leftDot.HorizontalAlignment = HorizontalAlignment.Left;
+			leftDot.VerticalAlignment = VerticalAlignment.Center;
+			leftDot.Margin = new Thickness (margin + 6, 10, 5, 0);
+			leftDot.Width = 2;
+			leftDot.Height = 2;
+			leftDot.Fill = Brushes.Black;
+			board.Children.Add(leftDot);
 
-			var a = new System.Windows.Shapes.Ellipse();
-			a.HorizontalAlignment = HorizontalAlignment.Left;
-			a.VerticalAlignment = VerticalAlignment.Center;
-			a.Margin = new Thickness (margin + 13, 10, 5, 0);
-			a.Width = 2;
-			a.Height = 2;
-			a.Fill = Brushes.Black;
-			board.Children.Add(a);
+			var rightDot = new System.Windows.Shapes.Ellipse();
+			rightDot.HorizontalAlignment = HorizontalAlignment.Left;
+			rightDot.VerticalAlignment = VerticalAlignment.Center;
+			rightDot.Margin = new Thickness (margin + 13, 10, 5, 0);
+			rightDot.Width = 2;
+			rightDot.Height = 2;
+			rightDot.Fill = Brushes.Black;
+			board.Children.Add(rightDot);
 		}
 
 		private void drawButton(int buttonIndex, int margin)

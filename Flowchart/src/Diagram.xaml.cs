@@ -165,9 +165,9 @@ namespace Flowchart
             }
 
             // Only output names are compared for duplicates; connectorInputs is not checked.
-            foreach (string cvm in connectorOutputs)
+            foreach (string outputName in connectorOutputs)
             {
-                if (cvm.Equals(name)) return false;
+                if (outputName.Equals(name)) return false;
             }
             return true;
         }
@@ -494,15 +494,15 @@ namespace Flowchart
                 {
                     // Delete events are raised before DeleteNode, while each connection can still
                     // reach its source connector and parent node name.
-                    foreach (ConnectionViewModel cvm in ((NodeViewModel)item).AttachedConnections)
+                    foreach (ConnectionViewModel cvm in item.AttachedConnections)
                     {
                         ConnectionEventArgs conn = new ConnectionEventArgs(cvm.SourceConnector.ParentNode.Name, cvm.SourceConnector.Name);
                         conn.RoutedEvent = ConnectionDeleteEvent;
                         this.RaiseEvent(conn);
                     }
-                    ViewModel.DeleteNode((NodeViewModel)item);
+                    ViewModel.DeleteNode(item);
 
-                    NodeDeleteEventArgs del = new NodeDeleteEventArgs(((NodeViewModel)item).Name);
+                    NodeDeleteEventArgs del = new NodeDeleteEventArgs(item.Name);
                     del.RoutedEvent = NodeDeleteEvent;
                     this.RaiseEvent(del);
                 }
@@ -522,7 +522,7 @@ namespace Flowchart
             if (ViewModel.network.Nodes.Count == 1)
                 return;
             var node = (NodeViewModel)e.Parameter;
-            foreach (ConnectionViewModel cvm in ((NodeViewModel)node).AttachedConnections)
+            foreach (ConnectionViewModel cvm in node.AttachedConnections)
             {
                 ConnectionEventArgs conn = new ConnectionEventArgs(cvm.SourceConnector.ParentNode.Name, cvm.SourceConnector.Name);
                 conn.RoutedEvent = ConnectionDeleteEvent;
@@ -1046,10 +1046,10 @@ namespace Flowchart
                 // The user is left-dragging the mouse.
                 // Pan the viewport by the appropriate amount.
                 //
-                Point curContentMousePoint = e.GetPosition(zoomAndPanControl);
+                Point curZoomAndPanControlMousePoint = e.GetPosition(zoomAndPanControl);
                 // The threshold is measured in zoomAndPanControl coordinates, so it stays 10 units
                 // on screen at any zoom level.
-                Vector dragOffset = curContentMousePoint - this.origZoomAndPanControlMouseDownPoint;
+                Vector dragOffset = curZoomAndPanControlMousePoint - this.origZoomAndPanControlMouseDownPoint;
 
                 double dragThreshold = 10;
                 if (Math.Abs(dragOffset.X) > dragThreshold ||
@@ -1232,12 +1232,12 @@ namespace Flowchart
             for (i = 1; i < nodes.Count; i++) 
             {
                 var viewModel = (NodeViewModel)nodes[i];
-                Rect secTemp = new Rect(
+                Rect nodeRect = new Rect(
                 viewModel.X,
                 viewModel.Y,
                 viewModel.Size.Width,
                 viewModel.Size.Height);
-                rect = Rect.Union(rect, secTemp);
+                rect = Rect.Union(rect, nodeRect);
             }
             return rect;
         }
