@@ -95,7 +95,7 @@ namespace Flowchart
         // removing not allowed caracters
         private void repairForbiddenCaracters() 
         {
-            List<char> temp= new List<char>(); ;
+            List<char> temp= new List<char>();
             foreach(char c in forbiddenCaracters) 
             {
                 switch (c) 
@@ -961,7 +961,7 @@ namespace Flowchart
             Keyboard.Focus(networkControl);
 
             this.mouseButtonDown = e.ChangedButton;
-            this.origZoomAndPanControlMouseDownPoint = e.GetPosition(zoomAndPanControl); ;
+            this.origZoomAndPanControlMouseDownPoint = e.GetPosition(zoomAndPanControl);
             this.origContentMouseDownPoint = e.GetPosition(networkControl);
 
             // Shift takes priority over plain left-click panning. Ctrl plus left, or the middle
