@@ -313,9 +313,6 @@ namespace GraphicalMachine
         public LineShapePattern(GraphicIO.LineShape newPattern)
         {
             pattern = newPattern;
-            Point anchor = new Point(Math.Min(pattern.First.X, pattern.Second.X) + Math.Abs(pattern.First.X - pattern.Second.X) / 2, Math.Min(pattern.First.Y, pattern.Second.Y) + Math.Abs(pattern.First.Y - pattern.Second.Y) / 2);
-            Point relFirst = new Point(pattern.First.X - anchor.X, pattern.First.Y - anchor.Y);
-            Point relSecond = new Point(pattern.Second.X - anchor.X, pattern.Second.Y - anchor.Y);
         }
 
         /// <summary>

@@ -106,7 +106,6 @@ namespace MachineBuilder
 
             bool shouldShow = true;
             FileStream file = null;
-            BinaryFormatter bFormatter = new BinaryFormatter();
             try
             {
                 file = new FileStream(settingFile, FileMode.Open);
@@ -1181,11 +1180,6 @@ namespace MachineBuilder
 
         private void setWorld(object sender, RoutedEventArgs e)
         {
-            string previousGravity = levelEditorWorkArea.Description;
-            if (previousGravity == null)
-            {
-                previousGravity = "";
-            }
             Window winScreen = new Window();
             Grid wingGrid = new Grid();
             wingGrid.Background = Brushes.Cornsilk;
@@ -1473,7 +1467,6 @@ namespace MachineBuilder
             bool shouldShow = shouldShowErrors.IsChecked.Value;
 
             FileStream file = null;
-            BinaryFormatter bFormatter = new BinaryFormatter();
             try
             {
                 file = new FileStream(settingFile, FileMode.OpenOrCreate);
