@@ -11,9 +11,9 @@ namespace GeneralTools
         /// </summary>
         public static Point getStrokeThicknessTranslation(double width, double height)
         {
-            double a = Math.Atan(Math.Abs(width / height));
-            double sin = Math.Sin(a) / 2;
-            double cos = Math.Cos(a) / 2;
+            double angle = Math.Atan(Math.Abs(width / height));
+            double sin = Math.Sin(angle) / 2;
+            double cos = Math.Cos(angle) / 2;
 
             // With both zero, width/height is NaN; this check keeps a NaN point from being
             // returned.
