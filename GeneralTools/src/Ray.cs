@@ -248,22 +248,22 @@ namespace GeneralTools
         /// </summary>
         public double getAngleWithXAxis()
         {
-            Point t = getClosePoint();
-            Point nt = new Point(t.X - endPoint.X, t.Y - endPoint.Y);
+            Point closePoint = getClosePoint();
+            Point direction = new Point(closePoint.X - endPoint.X, closePoint.Y - endPoint.Y);
             Point xAxis = new Point(1, 0);
 
-            if (nt.X == 0 && nt.Y == 0)
+            if (direction.X == 0 && direction.Y == 0)
             {
                 return 0;
             }
 
-            double cos = (nt.X * xAxis.X + nt.Y * xAxis.Y) / (absValueOfVector(nt) * absValueOfVector(xAxis));
+            double cos = (direction.X * xAxis.X + direction.Y * xAxis.Y) / (absValueOfVector(direction) * absValueOfVector(xAxis));
 
             double angle = Math.Acos(cos) * 180 / Math.PI;
 
             // Acos only yields 0 to 180, so a direction with positive Y is mapped to the other
             // half of the circle.
-            if (nt.Y > 0)
+            if (direction.Y > 0)
             {
                 angle = 360 - angle;
             }
