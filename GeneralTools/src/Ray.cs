@@ -342,10 +342,10 @@ namespace GeneralTools
 
         private double distanceFromEndPoint(Point vector)
         {
-            double a = vector.X - endPoint.X;
-            double b = vector.Y - endPoint.Y;
+            double dx = vector.X - endPoint.X;
+            double dy = vector.Y - endPoint.Y;
 
-            return Math.Sqrt(a * a + b * b);
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
         private double absValueOfVector(Point vector)
