@@ -75,10 +75,10 @@ namespace GraphicIO
         {
         }
 
-        public ComplexShape(Shape[] pattern, Point[] positionInEditor)
+        public ComplexShape(Shape[] patterns, Point[] positionsInEditor)
         {
-            this.patterns = pattern;
-            this.positionsInEditor = positionInEditor;
+            this.patterns = patterns;
+            this.positionsInEditor = positionsInEditor;
         }
 
         /// <summary>
