@@ -451,12 +451,12 @@ namespace WPFTools
             content.Background = Brushes.Cornsilk;
 
             //message
-            Label l = new Label();
-            l.Content = "This machine it locked by password. \nPlease write the password or choose another one.";
-            l.VerticalAlignment = VerticalAlignment.Top;
-            l.HorizontalAlignment = HorizontalAlignment.Center;
-            l.Margin = new Thickness(0, 5, 0, 0);
-            content.Children.Add(l);
+            Label label = new Label();
+            label.Content = "This machine it locked by password. \nPlease write the password or choose another one.";
+            label.VerticalAlignment = VerticalAlignment.Top;
+            label.HorizontalAlignment = HorizontalAlignment.Center;
+            label.Margin = new Thickness(0, 5, 0, 0);
+            content.Children.Add(label);
 
             //password input
             PasswordBox pb = new PasswordBox();
@@ -470,13 +470,13 @@ namespace WPFTools
             //wrnoag password indicator
             if (wrongPasswordSet)
             {
-                Label l2 = new Label();
-                l2.Foreground = Brushes.Red;
-                l2.Content = "WRONG PASSWORD";
-                l2.VerticalAlignment = VerticalAlignment.Top;
-                l2.HorizontalAlignment = HorizontalAlignment.Center;
-                l2.Margin = new Thickness(0, 63, 0, 0);
-                content.Children.Add(l2);
+                Label wrongPasswordLabel = new Label();
+                wrongPasswordLabel.Foreground = Brushes.Red;
+                wrongPasswordLabel.Content = "WRONG PASSWORD";
+                wrongPasswordLabel.VerticalAlignment = VerticalAlignment.Top;
+                wrongPasswordLabel.HorizontalAlignment = HorizontalAlignment.Center;
+                wrongPasswordLabel.Margin = new Thickness(0, 63, 0, 0);
+                content.Children.Add(wrongPasswordLabel);
 
                 height = 150;
             }
