@@ -75,14 +75,14 @@ namespace WPFTools
             makeNewBtn.MouseDown += showNewSelection;
             //
             //content
-            Image img = new Image();
-            img.Source = new BitmapImage(new Uri("pack://application:,,,/WPFTools;component/Resources/Desktop-icon.png"));
-            img.Height = 100;
-            makeNewBtn.Children.Add(img);
+            Image makeNewImg = new Image();
+            makeNewImg.Source = new BitmapImage(new Uri("pack://application:,,,/WPFTools;component/Resources/Desktop-icon.png"));
+            makeNewImg.Height = 100;
+            makeNewBtn.Children.Add(makeNewImg);
             //
-            Label tmpName = new Label();
-            tmpName.Content = "Create new machine";
-            makeNewBtn.Children.Add(tmpName);
+            Label makeNewLabel = new Label();
+            makeNewLabel.Content = "Create new machine";
+            makeNewBtn.Children.Add(makeNewLabel);
             //
             content.Children.Add(makeNewBtn);
 
@@ -117,14 +117,14 @@ namespace WPFTools
             makeOldBtn.MouseDown += showLoadSelection;
             //
             //content
-            Image img2 = new Image();
-            img2.Source = new BitmapImage(new Uri("pack://application:,,,/WPFTools;component/Resources/blue-folder-icon.png"));
-            img2.Height = 100;
-            makeOldBtn.Children.Add(img2);
+            Image makeOldImg = new Image();
+            makeOldImg.Source = new BitmapImage(new Uri("pack://application:,,,/WPFTools;component/Resources/blue-folder-icon.png"));
+            makeOldImg.Height = 100;
+            makeOldBtn.Children.Add(makeOldImg);
             //
-            Label tmpName2 = new Label();
-            tmpName2.Content = "Load existing machine";
-            makeOldBtn.Children.Add(tmpName2);
+            Label makeOldLabel = new Label();
+            makeOldLabel.Content = "Load existing machine";
+            makeOldBtn.Children.Add(makeOldLabel);
             //
             content.Children.Add(makeOldBtn);
 
