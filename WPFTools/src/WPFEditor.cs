@@ -35,13 +35,13 @@ namespace WPFTools
 
             //obtain editors of additional parts
             List<IEditor> aparts = new List<IEditor>();
-            IEditor newE;
+            IEditor partEditor;
             foreach (IAbstractMachine part in editedMachine.AdditionalParts)
             {
                 try
                 {
-                    newE = EditorManager.getEditor(part);
-                    aparts.Add(newE);
+                    partEditor = EditorManager.getEditor(part);
+                    aparts.Add(partEditor);
                 }
                 catch
                 {
