@@ -87,16 +87,16 @@ namespace WPFTools
             content.Children.Add(makeNewBtn);
 
             //button to continue in loading old
-            Border selectNewBorder = new Border();
-            selectNewBorder.CornerRadius = new CornerRadius(5, 0, 0, 5);
-            selectNewBorder.Width = 132;
-            selectNewBorder.Height = 140;
-            selectNewBorder.HorizontalAlignment = HorizontalAlignment.Left;
-            selectNewBorder.VerticalAlignment = VerticalAlignment.Top;
-            selectNewBorder.Margin = new Thickness(5, 5, 0, 0);
-            selectNewBorder.BorderBrush = Brushes.CornflowerBlue;
-            selectNewBorder.BorderThickness = new Thickness(3, 3, 0, 3);
-            content.Children.Add(selectNewBorder);
+            Border selectionBorder = new Border();
+            selectionBorder.CornerRadius = new CornerRadius(5, 0, 0, 5);
+            selectionBorder.Width = 132;
+            selectionBorder.Height = 140;
+            selectionBorder.HorizontalAlignment = HorizontalAlignment.Left;
+            selectionBorder.VerticalAlignment = VerticalAlignment.Top;
+            selectionBorder.Margin = new Thickness(5, 5, 0, 0);
+            selectionBorder.BorderBrush = Brushes.CornflowerBlue;
+            selectionBorder.BorderThickness = new Thickness(3, 3, 0, 3);
+            content.Children.Add(selectionBorder);
 
             //content holder with border surrounding it
             Border contentBorder = new Border();
@@ -142,12 +142,12 @@ namespace WPFTools
 
             //selecting of new machine
             makeNew = makeSelectionForNew(allAbstractMachines);
-            makeNew.Tag = selectNewBorder;
+            makeNew.Tag = selectionBorder;
             selectionContainer.Children.Add(makeNew);
 
             //selecting of loaded macine
             selectOld = makeSelectionForLoad(machineTypes);
-            selectOld.Tag = selectNewBorder;
+            selectOld.Tag = selectionBorder;
             selectOld.Visibility = Visibility.Hidden;
             selectionContainer.Children.Add(selectOld);
         }
