@@ -340,12 +340,12 @@ namespace Aligning
             // corner is (35,14). The canvas moves 10 right, becomes 25x14, and the parts shift 10
             // left.
             Point LT = findLTInFixedPoint();
-            Point RL = findLRInFixedPoint();
+            Point LR = findLRInFixedPoint();
             Canvas.SetLeft(fixedPoint, Canvas.GetLeft(fixedPoint) + LT.X);
             Canvas.SetTop(fixedPoint, Canvas.GetTop(fixedPoint) + LT.Y);
             // This reduces to far corner minus LT.
-            fixedPoint.Width = fixedPoint.Width - LT.X + (RL.X - fixedPoint.Width);
-            fixedPoint.Height = fixedPoint.Height - LT.Y + (RL.Y - fixedPoint.Height);
+            fixedPoint.Width = fixedPoint.Width - LT.X + (LR.X - fixedPoint.Width);
+            fixedPoint.Height = fixedPoint.Height - LT.Y + (LR.Y - fixedPoint.Height);
             // The children only need shifting when the top-left part is not already at the origin.
             if (!LT.Equals(new Point()))
             {
@@ -382,7 +382,7 @@ namespace Aligning
 
         private Point findLRInFixedPoint()
         {
-            Point RL = new Point(Double.MinValue, Double.MinValue);
+            Point LR = new Point(Double.MinValue, Double.MinValue);
 			Point element = new Point();
 
             foreach (FrameworkElement child in fixedPoint.Children)
@@ -391,16 +391,16 @@ namespace Aligning
                 // the overlay size.
                 element.X = Canvas.GetLeft(child) + child.Width;
                 element.Y = Canvas.GetTop(child) + child.Height;
-                if (RL.X < element.X)
+                if (LR.X < element.X)
                 {
-                    RL.X = element.X;
+                    LR.X = element.X;
                 }
-                if (RL.Y < element.Y)
+                if (LR.Y < element.Y)
                 {
-                    RL.Y = element.Y;
+                    LR.Y = element.Y;
                 }
             }
-            return RL;
+            return LR;
         }
 
         public Point? getFixedPointPosition()
