@@ -362,19 +362,19 @@ namespace Aligning
             // The search starts from MaxValue, so it needs at least one child. Every caller
             // guarantees that.
             Point LT = new Point(Double.MaxValue, Double.MaxValue);
-            Point element = new Point();
+            Point corner = new Point();
 
             foreach (FrameworkElement child in fixedPoint.Children)
             {
-                element.X = Canvas.GetLeft(child);
-                element.Y = Canvas.GetTop(child);
-                if (LT.X > element.X)
+                corner.X = Canvas.GetLeft(child);
+                corner.Y = Canvas.GetTop(child);
+                if (LT.X > corner.X)
                 {
-                    LT.X = element.X;
+                    LT.X = corner.X;
                 }
-                if (LT.Y > element.Y)
+                if (LT.Y > corner.Y)
                 {
-                    LT.Y = element.Y;
+                    LT.Y = corner.Y;
                 }
             }
             return LT;
@@ -383,21 +383,21 @@ namespace Aligning
         private Point findLRInFixedPoint()
         {
             Point LR = new Point(Double.MinValue, Double.MinValue);
-			Point element = new Point();
+			Point corner = new Point();
 
             foreach (FrameworkElement child in fixedPoint.Children)
             {
                 // The far edge needs an explicit child Width/Height. NaN here would propagate into
                 // the overlay size.
-                element.X = Canvas.GetLeft(child) + child.Width;
-                element.Y = Canvas.GetTop(child) + child.Height;
-                if (LR.X < element.X)
+                corner.X = Canvas.GetLeft(child) + child.Width;
+                corner.Y = Canvas.GetTop(child) + child.Height;
+                if (LR.X < corner.X)
                 {
-                    LR.X = element.X;
+                    LR.X = corner.X;
                 }
-                if (LR.Y < element.Y)
+                if (LR.Y < corner.Y)
                 {
-                    LR.Y = element.Y;
+                    LR.Y = corner.Y;
                 }
             }
             return LR;
