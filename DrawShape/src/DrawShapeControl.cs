@@ -662,16 +662,16 @@ namespace DrawShape
             }
             double originalResult = Math.Round(polumer - Math.Sqrt(polumer * polumer - tetiva * tetiva / 4), 2);
 
-            double tempResult;
+            double newArcHeight;
             // A failed parse leaves 0, so text that is not a number is treated like a zero or
             // negative value and the shown height is restored.
-            Double.TryParse(((TextBox)sender).Text, out tempResult);
-            if (tempResult <= 0)
+            Double.TryParse(((TextBox)sender).Text, out newArcHeight);
+            if (newArcHeight <= 0)
             {
                 ((TextBox)sender).Text = originalResult.ToString();
                 return;
             }
-            tempResult = Math.Round(tempResult, 2);
+            newArcHeight = Math.Round(newArcHeight, 2);
                 
             // The end points are converted to canvas coordinates because computeArcInfo works in
             // canvas space. These points include the 1 px padding.
@@ -679,16 +679,16 @@ namespace DrawShape
             Point enhancedStartPoint = new Point(affectedCoordinates.X + affectedLineConfiguration.StartPoint.X, affectedCoordinates.Y + affectedLineConfiguration.StartPoint.Y);
             Point enhancedEndPoint = new Point(affectedCoordinates.X + ((ArcSegment)affectedLineConfiguration.Segments[0]).Point.X, affectedCoordinates.Y + ((ArcSegment)affectedLineConfiguration.Segments[0]).Point.Y);
             // The greatest possible height is half of tetiva, which is a half circle.
-            if(tempResult > tetiva / 2)
+            if(newArcHeight > tetiva / 2)
             {
-                tempResult = Math.Round(tetiva / 2, 2);
-                MessageBox.Show("The maximum value for size of this arc is: " + tempResult);
+                newArcHeight = Math.Round(tetiva / 2, 2);
+                MessageBox.Show("The maximum value for size of this arc is: " + newArcHeight);
             }
-            ArcInfo info = computeArcInfo(enhancedStartPoint, enhancedEndPoint, tempResult);
+            ArcInfo info = computeArcInfo(enhancedStartPoint, enhancedEndPoint, newArcHeight);
 
             // Radius from height h is h/2 + c²/(8h), the inverse of the height formula. Example: h
             // = 2 and c = 8 give 1 + 64/16 = 5.
-            double newRadius = tempResult / 2 + (tetiva*tetiva)/(8*tempResult);
+            double newRadius = newArcHeight / 2 + (tetiva*tetiva)/(8*newArcHeight);
             ((ArcSegment)affectedLineConfiguration.Segments[0]).Size = new Size(newRadius, newRadius);
             affectedPath.Width = info.Width + 2;
             affectedPath.Height = info.Height + 2;
@@ -699,7 +699,7 @@ namespace DrawShape
             affectedLineConfiguration.StartPoint = new Point(info.RelativeX.X + 1, info.RelativeX.Y + 1);
             ((ArcSegment)affectedLineConfiguration.Segments[0]).Point = new Point(info.RelativeY.X + 1, info.RelativeY.Y + 1);
 
-            ((TextBox)sender).Text = tempResult.ToString();
+            ((TextBox)sender).Text = newArcHeight.ToString();
             ShapeEventArgs newArgs = new ShapeEventArgs(affectedPath) { RoutedEvent = DrawShapeControl.ShapeChangedEvent };
             RaiseEvent(newArgs);
         }
@@ -868,20 +868,20 @@ namespace DrawShape
         {
             if(userBackground != null)
             {
-                double tempResult;
-                Double.TryParse(((TextBox)sender).Text, out tempResult);
+                double newWidth;
+                Double.TryParse(((TextBox)sender).Text, out newWidth);
                 // A failed parse gives 0, so invalid text also restores the current width.
-                if (tempResult <= 0)
+                if (newWidth <= 0)
                 {
                     ((TextBox)sender).Text = userBackground.Width.ToString();
                     return;
                 }
-                tempResult = Math.Round(tempResult, 2);
+                newWidth = Math.Round(newWidth, 2);
 
-                double shrinkOrIncrease = tempResult / userBackground.Width;
+                double shrinkOrIncrease = newWidth / userBackground.Width;
                 double newHeight = userBackground.Height * shrinkOrIncrease;
                 
-                userBackground.Width = tempResult;
+                userBackground.Width = newWidth;
                 userBackground.Height = newHeight;
                 borderActualization();
             }
@@ -891,19 +891,19 @@ namespace DrawShape
         {
             if (userBackground != null)
             {
-                double tempResult;
-                Double.TryParse(((TextBox)sender).Text, out tempResult);
-                if (tempResult <= 0)
+                double newHeight;
+                Double.TryParse(((TextBox)sender).Text, out newHeight);
+                if (newHeight <= 0)
                 {
                     ((TextBox)sender).Text = userBackground.Height.ToString();
                     return;
                 }
-                tempResult = Math.Round(tempResult, 2);
+                newHeight = Math.Round(newHeight, 2);
 
-                double shrinkOrIncrease = tempResult / userBackground.Height;
+                double shrinkOrIncrease = newHeight / userBackground.Height;
                 double newWidth = userBackground.Width * shrinkOrIncrease;
 
-                userBackground.Height = tempResult;
+                userBackground.Height = newHeight;
                 userBackground.Width = newWidth;
                 borderActualization();
             }
