@@ -423,14 +423,14 @@ namespace GraphicalEditor
             // Load mode is shown first, which matches isShapeDrawn starting as false.
             drawShapeGrid.Visibility = Visibility.Hidden;
 
-            Viewbox page2 = new Viewbox();
-            page2.Stretch = Stretch.Fill;
-            page2.Child = page;
-            page2.SizeChanged += shapeGridResizing;
+            Viewbox viewPage = new Viewbox();
+            viewPage.Stretch = Stretch.Fill;
+            viewPage.Child = page;
+            viewPage.SizeChanged += shapeGridResizing;
 
             TabItem item = new TabItem();
             item.Header = "Shape";
-            item.Content = page2;
+            item.Content = viewPage;
 
             return item;
         }
