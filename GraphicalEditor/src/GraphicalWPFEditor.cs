@@ -479,9 +479,9 @@ namespace GraphicalEditor
             page.Children.Add(title);
 
             // ADD DESIGN
-            WriteableBitmap addButton = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/add-icon.png")));
+            WriteableBitmap addIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/add-icon.png")));
             Image addDesign = new Image();
-            addDesign.Source = addButton;
+            addDesign.Source = addIcon;
             addDesign.HorizontalAlignment = HorizontalAlignment.Center;
             addDesign.VerticalAlignment = VerticalAlignment.Top;
             addDesign.Width = 20;
@@ -492,9 +492,9 @@ namespace GraphicalEditor
             page.Children.Add(addDesign);
 
             // REMOVE DESIGN
-            WriteableBitmap deleteButton = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/delete-icon.png")));
+            WriteableBitmap deleteIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/delete-icon.png")));
             Image deleteDesign = new Image();
-            deleteDesign.Source = deleteButton;
+            deleteDesign.Source = deleteIcon;
             deleteDesign.HorizontalAlignment = HorizontalAlignment.Center;
             deleteDesign.VerticalAlignment = VerticalAlignment.Top;
             deleteDesign.Width = 20;
@@ -570,9 +570,9 @@ namespace GraphicalEditor
             border.Height = 350;
             page.Children.Add(border);
 
-            WriteableBitmap buttonSave = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/Save-icon.png")));
+            WriteableBitmap saveIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/Save-icon.png")));
             Image saveButton = new Image();
-            saveButton.Source = buttonSave;
+            saveButton.Source = saveIcon;
             saveButton.Height = 120;
             saveButton.HorizontalAlignment = HorizontalAlignment.Center;
             saveButton.VerticalAlignment = VerticalAlignment.Bottom;
@@ -580,9 +580,9 @@ namespace GraphicalEditor
             saveButton.MouseDown += saveAndExit;
             page.Children.Add(saveButton);
 
-            WriteableBitmap buttonExit = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/logout-icon.png")));
+            WriteableBitmap exitIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/logout-icon.png")));
             Image exitButton = new Image();
-            exitButton.Source = buttonExit;
+            exitButton.Source = exitIcon;
             exitButton.Height = 160;
             exitButton.HorizontalAlignment = HorizontalAlignment.Center;
             exitButton.VerticalAlignment = VerticalAlignment.Bottom;
