@@ -174,16 +174,16 @@ namespace GraphicalEditor
             page.Children.Add(buttonLoadPerson);
 
             this.id = new NotifyingObject<Guid>(Guid.NewGuid());
-            Binding b = new Binding("Value");
-            b.Source = this.id;
-            b.Mode = BindingMode.TwoWay;
-            b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            Binding idB = new Binding("Value");
+            idB.Source = this.id;
+            idB.Mode = BindingMode.TwoWay;
+            idB.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             Label guid = new Label();
             guid.HorizontalAlignment = HorizontalAlignment.Left;
             guid.VerticalAlignment = VerticalAlignment.Top;
             guid.FontSize = 22;
             guid.Margin = new Thickness(145, 45, 0, 0);
-            guid.SetBinding(Label.ContentProperty, b);
+            guid.SetBinding(Label.ContentProperty, idB);
             page.Children.Add(guid);
 
             Label password = new Label();
