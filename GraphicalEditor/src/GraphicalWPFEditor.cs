@@ -970,19 +970,19 @@ namespace GraphicalEditor
                         if (!openDialog.FileName.Substring(openDialog.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             // Open document
-                            var bf = new BitmapImage();
+                            var bitmapImage = new BitmapImage();
                             var stream = File.OpenRead(openDialog.FileName);
                             try
                             {
-                                bf.BeginInit();
+                                bitmapImage.BeginInit();
                                 // OnLoad reads the whole bitmap at EndInit, so the file stream can
                                 // be closed straight after, also when decoding fails.
-                                bf.CacheOption = BitmapCacheOption.OnLoad;
-                                bf.StreamSource = stream;
-                                bf.EndInit();
+                                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                                bitmapImage.StreamSource = stream;
+                                bitmapImage.EndInit();
                             }
                             finally { stream.Close(); }
-                            image = bf;
+                            image = bitmapImage;
                         }
                         else
                         {
