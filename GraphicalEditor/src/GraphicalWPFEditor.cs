@@ -991,18 +991,18 @@ namespace GraphicalEditor
                             settings.TextAsGeometry = true;
                             // The SVG is converted to a temporary XAML file, read back as a
                             // drawing, and the file is then deleted.
-                            String pathC = pathToSave + "/Temp_SignalEdit_loadedImage.xaml";
+                            String xamlPath = pathToSave + "/Temp_SignalEdit_loadedImage.xaml";
                             FileSvgConverter svgConverter = new FileSvgConverter(settings);
-                            if (svgConverter.Convert(openDialog.FileName, pathC))
+                            if (svgConverter.Convert(openDialog.FileName, xamlPath))
                             {
                                 // DTD processing is turned off for the XAML being read, and
                                 // the reader is closed before the file is deleted.
-                                using (XmlTextReader reader = new XmlTextReader(pathC) { DtdProcessing = DtdProcessing.Prohibit })
+                                using (XmlTextReader reader = new XmlTextReader(xamlPath) { DtdProcessing = DtdProcessing.Prohibit })
                                 {
                                     DrawingGroup drawingGroup = (DrawingGroup)XamlReader.Load(reader);
                                     image = new DrawingImage(drawingGroup);
                                 }
-                                File.Delete(pathC);
+                                File.Delete(xamlPath);
                             }
                             else { throw new FileFormatException(); }
                         }
