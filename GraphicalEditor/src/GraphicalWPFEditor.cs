@@ -454,13 +454,11 @@ namespace GraphicalEditor
 
             if (delta.X != 0)
             {
-                double newWidth = Math.Max(696, page.Width + delta.X);
-                page.Width = newWidth;
+                page.Width = Math.Max(696, page.Width + delta.X);
             }
             if (delta.Y != 0)
             {
-                double newHeight = Math.Max(560, page.Height + delta.Y);
-                page.Height = newHeight;
+                page.Height = Math.Max(560, page.Height + delta.Y);
             }
         }
         private TabItem createThirdScreen()
