@@ -71,19 +71,19 @@ namespace ImageExhibition
                         if (!ofd.FileName.Substring(ofd.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             BitmapImage image = new BitmapImage();
-                            FileStream s = File.OpenRead(ofd.FileName);
+                            FileStream fileStream = File.OpenRead(ofd.FileName);
                             try
                             {
                                 image.BeginInit();
                                 // OnLoad reads the whole file during EndInit, so the file stream can
                                 // be closed right after without losing the picture.
                                 image.CacheOption = BitmapCacheOption.OnLoad;
-                                image.StreamSource = s;
+                                image.StreamSource = fileStream;
                                 image.EndInit();
                             }
                             finally
                             {
-                                s.Close();
+                                fileStream.Close();
                             }
                             source = image;
                             selectedImage.Width = image.Width;
