@@ -340,12 +340,12 @@ namespace Aligning
             // corner is (35,14). The canvas moves 10 right, becomes 25x14, and the parts shift 10
             // left.
             Point LT = findLTInFixedPoint();
-            Point RL = findLRInFixedPoint();
+            Point LR = findLRInFixedPoint();
             Canvas.SetLeft(fixedPoint, Canvas.GetLeft(fixedPoint) + LT.X);
             Canvas.SetTop(fixedPoint, Canvas.GetTop(fixedPoint) + LT.Y);
             // This reduces to far corner minus LT.
-            fixedPoint.Width = fixedPoint.Width - LT.X + (RL.X - fixedPoint.Width);
-            fixedPoint.Height = fixedPoint.Height - LT.Y + (RL.Y - fixedPoint.Height);
+            fixedPoint.Width = fixedPoint.Width - LT.X + (LR.X - fixedPoint.Width);
+            fixedPoint.Height = fixedPoint.Height - LT.Y + (LR.Y - fixedPoint.Height);
             // The children only need shifting when the top-left part is not already at the origin.
             if (!LT.Equals(new Point()))
             {
@@ -362,19 +362,19 @@ namespace Aligning
             // The search starts from MaxValue, so it needs at least one child. Every caller
             // guarantees that.
             Point LT = new Point(Double.MaxValue, Double.MaxValue);
-            Point element = new Point();
+            Point corner = new Point();
 
             foreach (FrameworkElement child in fixedPoint.Children)
             {
-                element.X = Canvas.GetLeft(child);
-                element.Y = Canvas.GetTop(child);
-                if (LT.X > element.X)
+                corner.X = Canvas.GetLeft(child);
+                corner.Y = Canvas.GetTop(child);
+                if (LT.X > corner.X)
                 {
-                    LT.X = element.X;
+                    LT.X = corner.X;
                 }
-                if (LT.Y > element.Y)
+                if (LT.Y > corner.Y)
                 {
-                    LT.Y = element.Y;
+                    LT.Y = corner.Y;
                 }
             }
             return LT;
@@ -382,25 +382,25 @@ namespace Aligning
 
         private Point findLRInFixedPoint()
         {
-            Point RL = new Point(Double.MinValue, Double.MinValue);
-			Point element = new Point();
+            Point LR = new Point(Double.MinValue, Double.MinValue);
+			Point corner = new Point();
 
             foreach (FrameworkElement child in fixedPoint.Children)
             {
                 // The far edge needs an explicit child Width/Height. NaN here would propagate into
                 // the overlay size.
-                element.X = Canvas.GetLeft(child) + child.Width;
-                element.Y = Canvas.GetTop(child) + child.Height;
-                if (RL.X < element.X)
+                corner.X = Canvas.GetLeft(child) + child.Width;
+                corner.Y = Canvas.GetTop(child) + child.Height;
+                if (LR.X < corner.X)
                 {
-                    RL.X = element.X;
+                    LR.X = corner.X;
                 }
-                if (RL.Y < element.Y)
+                if (LR.Y < corner.Y)
                 {
-                    RL.Y = element.Y;
+                    LR.Y = corner.Y;
                 }
             }
-            return RL;
+            return LR;
         }
 
         public Point? getFixedPointPosition()

@@ -174,16 +174,16 @@ namespace GraphicalEditor
             page.Children.Add(buttonLoadPerson);
 
             this.id = new NotifyingObject<Guid>(Guid.NewGuid());
-            Binding b = new Binding("Value");
-            b.Source = this.id;
-            b.Mode = BindingMode.TwoWay;
-            b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            Binding idB = new Binding("Value");
+            idB.Source = this.id;
+            idB.Mode = BindingMode.TwoWay;
+            idB.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             Label guid = new Label();
             guid.HorizontalAlignment = HorizontalAlignment.Left;
             guid.VerticalAlignment = VerticalAlignment.Top;
             guid.FontSize = 22;
             guid.Margin = new Thickness(145, 45, 0, 0);
-            guid.SetBinding(Label.ContentProperty, b);
+            guid.SetBinding(Label.ContentProperty, idB);
             page.Children.Add(guid);
 
             Label password = new Label();
@@ -423,14 +423,14 @@ namespace GraphicalEditor
             // Load mode is shown first, which matches isShapeDrawn starting as false.
             drawShapeGrid.Visibility = Visibility.Hidden;
 
-            Viewbox page2 = new Viewbox();
-            page2.Stretch = Stretch.Fill;
-            page2.Child = page;
-            page2.SizeChanged += shapeGridResizing;
+            Viewbox viewPage = new Viewbox();
+            viewPage.Stretch = Stretch.Fill;
+            viewPage.Child = page;
+            viewPage.SizeChanged += shapeGridResizing;
 
             TabItem item = new TabItem();
             item.Header = "Shape";
-            item.Content = page2;
+            item.Content = viewPage;
 
             return item;
         }
@@ -454,13 +454,11 @@ namespace GraphicalEditor
 
             if (delta.X != 0)
             {
-                double newWidth = Math.Max(696, page.Width + delta.X);
-                page.Width = newWidth;
+                page.Width = Math.Max(696, page.Width + delta.X);
             }
             if (delta.Y != 0)
             {
-                double newHeight = Math.Max(560, page.Height + delta.Y);
-                page.Height = newHeight;
+                page.Height = Math.Max(560, page.Height + delta.Y);
             }
         }
         private TabItem createThirdScreen()
@@ -479,9 +477,9 @@ namespace GraphicalEditor
             page.Children.Add(title);
 
             // ADD DESIGN
-            WriteableBitmap addButton = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/add-icon.png")));
+            WriteableBitmap addIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/add-icon.png")));
             Image addDesign = new Image();
-            addDesign.Source = addButton;
+            addDesign.Source = addIcon;
             addDesign.HorizontalAlignment = HorizontalAlignment.Center;
             addDesign.VerticalAlignment = VerticalAlignment.Top;
             addDesign.Width = 20;
@@ -492,9 +490,9 @@ namespace GraphicalEditor
             page.Children.Add(addDesign);
 
             // REMOVE DESIGN
-            WriteableBitmap deleteButton = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/delete-icon.png")));
+            WriteableBitmap deleteIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/delete-icon.png")));
             Image deleteDesign = new Image();
-            deleteDesign.Source = deleteButton;
+            deleteDesign.Source = deleteIcon;
             deleteDesign.HorizontalAlignment = HorizontalAlignment.Center;
             deleteDesign.VerticalAlignment = VerticalAlignment.Top;
             deleteDesign.Width = 20;
@@ -570,9 +568,9 @@ namespace GraphicalEditor
             border.Height = 350;
             page.Children.Add(border);
 
-            WriteableBitmap buttonSave = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/Save-icon.png")));
+            WriteableBitmap saveIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/Save-icon.png")));
             Image saveButton = new Image();
-            saveButton.Source = buttonSave;
+            saveButton.Source = saveIcon;
             saveButton.Height = 120;
             saveButton.HorizontalAlignment = HorizontalAlignment.Center;
             saveButton.VerticalAlignment = VerticalAlignment.Bottom;
@@ -580,9 +578,9 @@ namespace GraphicalEditor
             saveButton.MouseDown += saveAndExit;
             page.Children.Add(saveButton);
 
-            WriteableBitmap buttonExit = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/logout-icon.png")));
+            WriteableBitmap exitIcon = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/GraphicalEditor;component/Resources/logout-icon.png")));
             Image exitButton = new Image();
-            exitButton.Source = buttonExit;
+            exitButton.Source = exitIcon;
             exitButton.Height = 160;
             exitButton.HorizontalAlignment = HorizontalAlignment.Center;
             exitButton.VerticalAlignment = VerticalAlignment.Bottom;
@@ -970,19 +968,19 @@ namespace GraphicalEditor
                         if (!openDialog.FileName.Substring(openDialog.FileName.Length - 4).Equals(".svg", StringComparison.OrdinalIgnoreCase))
                         {
                             // Open document
-                            var bf = new BitmapImage();
+                            var bitmapImage = new BitmapImage();
                             var stream = File.OpenRead(openDialog.FileName);
                             try
                             {
-                                bf.BeginInit();
+                                bitmapImage.BeginInit();
                                 // OnLoad reads the whole bitmap at EndInit, so the file stream can
                                 // be closed straight after, also when decoding fails.
-                                bf.CacheOption = BitmapCacheOption.OnLoad;
-                                bf.StreamSource = stream;
-                                bf.EndInit();
+                                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                                bitmapImage.StreamSource = stream;
+                                bitmapImage.EndInit();
                             }
                             finally { stream.Close(); }
-                            image = bf;
+                            image = bitmapImage;
                         }
                         else
                         {
@@ -991,18 +989,18 @@ namespace GraphicalEditor
                             settings.TextAsGeometry = true;
                             // The SVG is converted to a temporary XAML file, read back as a
                             // drawing, and the file is then deleted.
-                            String pathC = pathToSave + "/Temp_SignalEdit_loadedImage.xaml";
+                            String xamlPath = pathToSave + "/Temp_SignalEdit_loadedImage.xaml";
                             FileSvgConverter svgConverter = new FileSvgConverter(settings);
-                            if (svgConverter.Convert(openDialog.FileName, pathC))
+                            if (svgConverter.Convert(openDialog.FileName, xamlPath))
                             {
                                 // DTD processing is turned off for the XAML being read, and
                                 // the reader is closed before the file is deleted.
-                                using (XmlTextReader reader = new XmlTextReader(pathC) { DtdProcessing = DtdProcessing.Prohibit })
+                                using (XmlTextReader reader = new XmlTextReader(xamlPath) { DtdProcessing = DtdProcessing.Prohibit })
                                 {
                                     DrawingGroup drawingGroup = (DrawingGroup)XamlReader.Load(reader);
                                     image = new DrawingImage(drawingGroup);
                                 }
-                                File.Delete(pathC);
+                                File.Delete(xamlPath);
                             }
                             else { throw new FileFormatException(); }
                         }
