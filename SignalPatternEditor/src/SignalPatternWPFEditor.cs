@@ -447,27 +447,27 @@ namespace SignalPatternEditor
 
 
 
-        internal void loadErrors(TextBox text)
+        internal void loadErrors(TextBox programText)
         {
             // parsing header
-            StringBuilder sb = new StringBuilder(((DockableContent)((text.Parent as Grid).Parent)).Title);
+            StringBuilder sb = new StringBuilder(((DockableContent)((programText.Parent as Grid).Parent)).Title);
             // This parses the header the same way as programSave; the error pane is refreshed for
             // the program that owns this text box.
             sb.Remove(0, 11);
             int pos = sb.ToString().IndexOf(forbiddenCharacter);
             // If a node name itself contained '>', pos would fall inside the node name, so both
             // names depend on '>' being absent from names.
-            loadErrors(text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
+            loadErrors(programText, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
             return;
         }
 
-        internal void loadErrors(TextBox text, string nodeName, string connectorName)
+        internal void loadErrors(TextBox programText, string nodeName, string connectorName)
         {
             // save code
             string printableMessage = null;
             // The checker writes its message through the ref parameter; the variables passed are
             // copies taken now, so later variable edits need another check.
-            codeSupervisor.checkAndSave(text.Text, stringVariables.ToArray(), intVariables.ToArray(), 0, false, ref printableMessage);
+            codeSupervisor.checkAndSave(programText.Text, stringVariables.ToArray(), intVariables.ToArray(), 0, false, ref printableMessage);
 
             // load errors
             (error.Content as TextBox).Text = printableMessage;
