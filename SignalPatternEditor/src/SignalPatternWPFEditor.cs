@@ -2098,15 +2098,15 @@ namespace SignalPatternEditor
                 // Polygon points are made relative to the smallest corner of the bounding box, and
                 // that corner becomes the canvas position.
                 Point origin = MinMax.min(((GraphicIO.PolygonShape)pattern).Vertices);
-                Point size = MinMax.max(((GraphicIO.PolygonShape)pattern).Vertices);
+                Point maxCorner = MinMax.max(((GraphicIO.PolygonShape)pattern).Vertices);
                 foreach (Point item in ((GraphicIO.PolygonShape)pattern).Vertices)
                 {
                     ps.Points.Add(new Point(
                         item.X - origin.X,
                         item.Y - origin.Y));
                 }
-                ps.Width = size.X - origin.X;
-                ps.Height = size.Y - origin.Y;
+                ps.Width = maxCorner.X - origin.X;
+                ps.Height = maxCorner.Y - origin.Y;
                 System.Windows.Controls.Canvas.SetLeft(ps, center.X + origin.X);
                 System.Windows.Controls.Canvas.SetTop(ps, center.Y + origin.Y);
                 return ps;
