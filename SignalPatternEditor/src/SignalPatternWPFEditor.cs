@@ -619,8 +619,6 @@ namespace SignalPatternEditor
 
         private void setSignalColor(object sender, MouseButtonEventArgs e)
         {
-            Image imageWithSignal = (Image)sender;
-
             StackPanel parent = (StackPanel)((Image)sender).Parent;
             // Child 1 of the item's StackPanel is the location image, whose DataContext is bound
             // to SignalValues; the colour editor works on those shapes.
