@@ -1862,7 +1862,7 @@ namespace SignalPatternEditor
                 {
                     this.stateMachineWindow.CreateNode(state.Name, createPoint, false);
                     // Nodes are spread out in a step pattern. From (100,60) the next point is
-                    // (200,260), then (300,260), then (100,360).
+                    // (200,60), then (300,160), then (100,260).
                     createPoint.X = createPoint.X % 300 + 100;
                     createPoint.Y = createPoint.Y + createPoint.X % 200;
                 }
