@@ -271,18 +271,18 @@ namespace SignalPatternEditor
             acceptedSignals.Remove(new SignalGroup(outputName));
             stateMachineWindow.removeOutput(outputName);
 
-            DockableContent d;
+            DockableContent program;
             foreach (string node in loadedPrograms.Keys)
             {
                 if (loadedPrograms[node].Keys.Contains(outputName))
                 {
-                    d = loadedPrograms[node][outputName];
+                    program = loadedPrograms[node][outputName];
                     loadedPrograms[node].Remove(outputName);
                     // The program windows are made closable and not hide-on-close so Close really
                     // discards them instead of hiding them.
-                    d.IsCloseable = true;
-                    d.HideOnClose = false;
-                    d.Close();
+                    program.IsCloseable = true;
+                    program.HideOnClose = false;
+                    program.Close();
                 }
             }
 
@@ -506,17 +506,17 @@ namespace SignalPatternEditor
             int signalID = acceptedSignals.IndexOf(new SignalGroup(e.OldName));
             acceptedSignals[signalID].Name = e.NewName;
 
-            DockableContent d;
+            DockableContent program;
             foreach (string node in loadedPrograms.Keys)
             {
                 if (loadedPrograms[node].ContainsKey(e.OldName))
                 {
-                    d = loadedPrograms[node][e.OldName];
+                    program = loadedPrograms[node][e.OldName];
                     loadedPrograms[node].Remove(e.OldName);
                     // The title is rebuilt because programSave and loadErrors get the node and
                     // connector names from it.
-                    d.Title = "Program of " + node + " -> " + e.NewName;
-                    loadedPrograms[node].Add(e.NewName, d);
+                    program.Title = "Program of " + node + " -> " + e.NewName;
+                    loadedPrograms[node].Add(e.NewName, program);
                 }
             }
 
@@ -567,11 +567,11 @@ namespace SignalPatternEditor
             if (!loadedPrograms[e.NodeName].ContainsKey(e.OutConnectorName))
                 return;
 
-            DockableContent d = loadedPrograms[e.NodeName][e.OutConnectorName];
+            DockableContent program = loadedPrograms[e.NodeName][e.OutConnectorName];
             loadedPrograms[e.NodeName].Remove(e.OutConnectorName);
-            d.IsCloseable = true;
-            d.HideOnClose = false;
-            d.Close();
+            program.IsCloseable = true;
+            program.HideOnClose = false;
+            program.Close();
 
             if (error.Title != null && error.Title.Contains(e.NodeName + " -> " + e.OutConnectorName))
             {
@@ -637,12 +637,12 @@ namespace SignalPatternEditor
         /// </summary>
         private bool dockableContentFilter(object sender)
         {
-            DockableContent d = sender as DockableContent;
-            if (d != null)
+            DockableContent content = sender as DockableContent;
+            if (content != null)
             {
                 // Program windows and the error pane are left out of the View list; programs get
                 // their own submenu.
-                if (d.Name == "error" || d.Title.Contains("Program of "))
+                if (content.Name == "error" || content.Title.Contains("Program of "))
                 {
                     return false;
                 }
@@ -656,10 +656,10 @@ namespace SignalPatternEditor
 
         private bool programFilter(object sender)
         {
-            DockableContent d = sender as DockableContent;
-            if (d != null)
+            DockableContent content = sender as DockableContent;
+            if (content != null)
             {
-                if (d.Title.Contains("Program of "))
+                if (content.Title.Contains("Program of "))
                 {
                     return true;
                 }
@@ -1221,8 +1221,8 @@ namespace SignalPatternEditor
             string connectorName = sourceConnection.SourceConnector.Name;
             string nodeName = sourceConnection.SourceConnector.ParentNode.Name;
 
-            DockableContent d = loadedPrograms[nodeName][connectorName];
-            d.Hide();
+            DockableContent program = loadedPrograms[nodeName][connectorName];
+            program.Hide();
         }
 
         private void programStateChanged(object sender, RoutedEventArgs e)
