@@ -343,21 +343,21 @@ namespace SignalPatternEditor
 
                 // The text box is looked for first in child 0 and then in child 1 of the program
                 // grid; createProgramGui puts it at child 0.
-                TextBox t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
-                if (t != null)
+                TextBox programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
+                if (programText != null)
                 {
-                    t.Text = text;
+                    programText.Text = text;
                 }
                 else
                 {
-                    t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
-                    if (t != null)
+                    programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
+                    if (programText != null)
                     {
-                        t.Text = text;
+                        programText.Text = text;
                     }
                 }
 
-                loadErrors(t, nodeName, outConnectorName);
+                loadErrors(programText, nodeName, outConnectorName);
 
             }
             else
@@ -392,28 +392,28 @@ namespace SignalPatternEditor
             if (loadedPrograms[nodeName][outConnectorName].Parent == null)
                 programPane.Items.Add(loadedPrograms[nodeName][outConnectorName]);
 
-            TextBox t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
-            if (t != null)
+            TextBox programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
+            if (programText != null)
             {
-                t.Text = text;
+                programText.Text = text;
             }
             else
             {
-                t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
-                if (t != null)
+                programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
+                if (programText != null)
                 {
-                    t.Text = text;
+                    programText.Text = text;
                 }
             }
 
-            loadErrors(t, nodeName, outConnectorName);
+            loadErrors(programText, nodeName, outConnectorName);
             return;
         }
 
         private void programSave(object sender, RoutedEventArgs e)
         {
-            TextBox t = (TextBox)(((Button)sender).Tag);
-            StringBuilder sb = new StringBuilder(((DockableContent)((t.Parent as Grid).Parent)).Title);
+            TextBox programText = (TextBox)(((Button)sender).Tag);
+            StringBuilder sb = new StringBuilder(((DockableContent)((programText.Parent as Grid).Parent)).Title);
             // The title always has the form "Program of <node> -> <connector>"; removing the first
             // 11 characters ("Program of ") leaves "<node> -> <connector>".
             sb.Remove(0, 11);
@@ -423,7 +423,7 @@ namespace SignalPatternEditor
             int pos = sb.ToString().IndexOf(forbiddenCharacter);
             // pos - 2 drops the " -" before '>', and pos + 2 skips "> ", so the connector is
             // everything after it.
-            stateMachineWindow.SaveContent(t.Text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
+            stateMachineWindow.SaveContent(programText.Text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
             return;
         }
 
