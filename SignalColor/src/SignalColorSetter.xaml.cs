@@ -252,12 +252,12 @@ namespace SignalColor {
             // from the sender alone.
             colorPicker.Tag = gradientSlider;
 
-            Label angleDescriptor2 = new Label();
-            angleDescriptor2.Content = "Color Rotation:";
-            angleDescriptor2.VerticalAlignment = VerticalAlignment.Top;
-            angleDescriptor2.HorizontalAlignment = HorizontalAlignment.Left;
-            angleDescriptor2.Margin = new Thickness(10,90,0,0);
-            grid.Children.Add(angleDescriptor2);
+            Label rotationDescriptor = new Label();
+            rotationDescriptor.Content = "Color Rotation:";
+            rotationDescriptor.VerticalAlignment = VerticalAlignment.Top;
+            rotationDescriptor.HorizontalAlignment = HorizontalAlignment.Left;
+            rotationDescriptor.Margin = new Thickness(10,90,0,0);
+            grid.Children.Add(rotationDescriptor);
 
             Label centerDescriptor = new Label();
             centerDescriptor.Content = "center:";
@@ -322,13 +322,13 @@ namespace SignalColor {
             radialOriginDescriptor.Tag = "radial";
             grid.Children.Add(radialOriginDescriptor);
 
-            Label radialOriginDescriptor2 = new Label();
-            radialOriginDescriptor2.Content = "origin:";
-            radialOriginDescriptor2.VerticalAlignment = VerticalAlignment.Top;
-            radialOriginDescriptor2.HorizontalAlignment = HorizontalAlignment.Left;
-            radialOriginDescriptor2.Margin = new Thickness(20,210,0,0);
-            radialOriginDescriptor2.Tag = "radial";
-            grid.Children.Add(radialOriginDescriptor2);
+            Label originDescriptor = new Label();
+            originDescriptor.Content = "origin:";
+            originDescriptor.VerticalAlignment = VerticalAlignment.Top;
+            originDescriptor.HorizontalAlignment = HorizontalAlignment.Left;
+            originDescriptor.Margin = new Thickness(20,210,0,0);
+            originDescriptor.Tag = "radial";
+            grid.Children.Add(originDescriptor);
 
             DoubleUpDown radialCenterX = new DoubleUpDown();
             radialCenterX.Minimum = 0;
