@@ -607,9 +607,9 @@ namespace SignalPatternEditor
 
         private void setSignalLocation(object sender, MouseButtonEventArgs e)
         {
-            Image send = (Image)sender;
-            signalCreatorCommunicator.setDestination(send);
-            SignalShape[] listOfSignalShapes = send.DataContext as SignalShape[];
+            Image locationImage = (Image)sender;
+            signalCreatorCommunicator.setDestination(locationImage);
+            SignalShape[] listOfSignalShapes = locationImage.DataContext as SignalShape[];
             if (listOfSignalShapes == null)
                 listOfSignalShapes = new SignalShape[0];
 
@@ -1169,8 +1169,8 @@ namespace SignalPatternEditor
 
         private void menuInitStateClicked(object sender, RoutedEventArgs e)
         {
-            MenuItem send = (MenuItem)sender;
-            this.firstStateName.Value = ((NodeViewModel)send.Header).Name;
+            MenuItem menuItem = (MenuItem)sender;
+            this.firstStateName.Value = ((NodeViewModel)menuItem.Header).Name;
             return;
         }
 
