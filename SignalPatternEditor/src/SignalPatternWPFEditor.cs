@@ -722,9 +722,9 @@ namespace SignalPatternEditor
             programPane = new DocumentPane();
 
             {
-                DockableContent fileContent = new DockableContent();
-                fileContent.Name = "FiniteStateMachine";
-                fileContent.Title = "Finite-state machine";
+                DockableContent stateMachineContent = new DockableContent();
+                stateMachineContent.Name = "FiniteStateMachine";
+                stateMachineContent.Title = "Finite-state machine";
 
                 stateMachineWindow = new Diagram("input", "no signal", new char[] { forbiddenCharacter });
                 stateMachineWindow.ContentClick += stateMachineWindow_OpenContent;
@@ -734,10 +734,10 @@ namespace SignalPatternEditor
                 stateMachineWindow.ConnectionCreate += stateMachineWindow_ConnectionCreate;
                 stateMachineWindow.NodeDelete += stateMachineWindow_NodeDelete;
 
-                fileContent.Content = stateMachineWindow;
-                (fileContent.Content as Diagram).Width = fileContent.Width;
-                (fileContent.Content as Diagram).Height = fileContent.Height;
-                leftColumn.Items.Add(fileContent);
+                stateMachineContent.Content = stateMachineWindow;
+                (stateMachineContent.Content as Diagram).Width = stateMachineContent.Width;
+                (stateMachineContent.Content as Diagram).Height = stateMachineContent.Height;
+                leftColumn.Items.Add(stateMachineContent);
 
                 firstStateName.Value = stateMachineWindow.ViewModel.network.Nodes[0].Name;
 
