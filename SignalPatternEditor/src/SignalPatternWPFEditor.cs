@@ -1622,12 +1622,12 @@ namespace SignalPatternEditor
         private string convertIntToString(int toString)
         {
             StringBuilder sb = new StringBuilder();
-            int tempNum;
+            int digit;
             do
             {
-                tempNum = toString % 10;
+                digit = toString % 10;
                 toString /= 10;
-                sb.Append(convertNumberToChar(tempNum));
+                sb.Append(convertNumberToChar(digit));
             }
             while (toString != 0);
             return sb.ToString();
