@@ -45,12 +45,12 @@ namespace SignalPatternEditor
             if ( ! convParameter[ dictionaryKey ].ContainsKey( key ) )
                 return false ;
 
-            DockableContentState tmpContentState = convParameter[ dictionaryKey ][ key ].State ;
+            DockableContentState contentState = convParameter[ dictionaryKey ][ key ].State ;
 
             // Only None and Hidden count as closed; every other dock state is treated as open for
             // editing.
-            if ( tmpContentState == DockableContentState.None
-                || tmpContentState == DockableContentState.Hidden )
+            if ( contentState == DockableContentState.None
+                || contentState == DockableContentState.Hidden )
                 return false ;
 
             return true ;
