@@ -247,20 +247,20 @@ namespace LocationSetter
         /// <summary>
         /// Transforms vertex cordinates from old width to new width
         /// </summary>
-        private void polygonVerticesWidthAdaptation(double oldWidth, double newWidth, Polygon who)
+        private void polygonVerticesWidthAdaptation(double oldWidth, double newWidth, Polygon polygon)
         {
-            for (int i = 0; i < who.Points.Count; i++)
+            for (int i = 0; i < polygon.Points.Count; i++)
             {
                 // X is scaled by newWidth over oldWidth and Y is untouched; an oldWidth of zero
                 // would divide by zero.
-                who.Points[i] = new Point(who.Points[i].X * newWidth / oldWidth, who.Points[i].Y);
+                polygon.Points[i] = new Point(polygon.Points[i].X * newWidth / oldWidth, polygon.Points[i].Y);
             }
         }
-        private void polygonVerticesHeightAdaptation(double oldHeight, double newHeight, Polygon who)
+        private void polygonVerticesHeightAdaptation(double oldHeight, double newHeight, Polygon polygon)
         {
-            for (int i = 0; i < who.Points.Count; i++)
+            for (int i = 0; i < polygon.Points.Count; i++)
             {
-                who.Points[i] = new Point(who.Points[i].X, who.Points[i].Y * newHeight / oldHeight);
+                polygon.Points[i] = new Point(polygon.Points[i].X, polygon.Points[i].Y * newHeight / oldHeight);
             }
         }
         #endregion
