@@ -271,18 +271,18 @@ namespace SignalPatternEditor
             acceptedSignals.Remove(new SignalGroup(outputName));
             stateMachineWindow.removeOutput(outputName);
 
-            DockableContent d;
+            DockableContent program;
             foreach (string node in loadedPrograms.Keys)
             {
                 if (loadedPrograms[node].Keys.Contains(outputName))
                 {
-                    d = loadedPrograms[node][outputName];
+                    program = loadedPrograms[node][outputName];
                     loadedPrograms[node].Remove(outputName);
                     // The program windows are made closable and not hide-on-close so Close really
                     // discards them instead of hiding them.
-                    d.IsCloseable = true;
-                    d.HideOnClose = false;
-                    d.Close();
+                    program.IsCloseable = true;
+                    program.HideOnClose = false;
+                    program.Close();
                 }
             }
 
@@ -343,21 +343,21 @@ namespace SignalPatternEditor
 
                 // The text box is looked for first in child 0 and then in child 1 of the program
                 // grid; createProgramGui puts it at child 0.
-                TextBox t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
-                if (t != null)
+                TextBox programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
+                if (programText != null)
                 {
-                    t.Text = text;
+                    programText.Text = text;
                 }
                 else
                 {
-                    t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
-                    if (t != null)
+                    programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
+                    if (programText != null)
                     {
-                        t.Text = text;
+                        programText.Text = text;
                     }
                 }
 
-                loadErrors(t, nodeName, outConnectorName);
+                loadErrors(programText, nodeName, outConnectorName);
 
             }
             else
@@ -392,28 +392,28 @@ namespace SignalPatternEditor
             if (loadedPrograms[nodeName][outConnectorName].Parent == null)
                 programPane.Items.Add(loadedPrograms[nodeName][outConnectorName]);
 
-            TextBox t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
-            if (t != null)
+            TextBox programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[0] as TextBox);
+            if (programText != null)
             {
-                t.Text = text;
+                programText.Text = text;
             }
             else
             {
-                t = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
-                if (t != null)
+                programText = ((loadedPrograms[nodeName][outConnectorName].Content as Grid).Children[1] as TextBox);
+                if (programText != null)
                 {
-                    t.Text = text;
+                    programText.Text = text;
                 }
             }
 
-            loadErrors(t, nodeName, outConnectorName);
+            loadErrors(programText, nodeName, outConnectorName);
             return;
         }
 
         private void programSave(object sender, RoutedEventArgs e)
         {
-            TextBox t = (TextBox)(((Button)sender).Tag);
-            StringBuilder sb = new StringBuilder(((DockableContent)((t.Parent as Grid).Parent)).Title);
+            TextBox programText = (TextBox)(((Button)sender).Tag);
+            StringBuilder sb = new StringBuilder(((DockableContent)((programText.Parent as Grid).Parent)).Title);
             // The title always has the form "Program of <node> -> <connector>"; removing the first
             // 11 characters ("Program of ") leaves "<node> -> <connector>".
             sb.Remove(0, 11);
@@ -423,7 +423,7 @@ namespace SignalPatternEditor
             int pos = sb.ToString().IndexOf(forbiddenCharacter);
             // pos - 2 drops the " -" before '>', and pos + 2 skips "> ", so the connector is
             // everything after it.
-            stateMachineWindow.SaveContent(t.Text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
+            stateMachineWindow.SaveContent(programText.Text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
             return;
         }
 
@@ -447,27 +447,27 @@ namespace SignalPatternEditor
 
 
 
-        internal void loadErrors(TextBox text)
+        internal void loadErrors(TextBox programText)
         {
             // parsing header
-            StringBuilder sb = new StringBuilder(((DockableContent)((text.Parent as Grid).Parent)).Title);
+            StringBuilder sb = new StringBuilder(((DockableContent)((programText.Parent as Grid).Parent)).Title);
             // This parses the header the same way as programSave; the error pane is refreshed for
             // the program that owns this text box.
             sb.Remove(0, 11);
             int pos = sb.ToString().IndexOf(forbiddenCharacter);
             // If a node name itself contained '>', pos would fall inside the node name, so both
             // names depend on '>' being absent from names.
-            loadErrors(text, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
+            loadErrors(programText, sb.ToString(0, pos - 2), sb.ToString(pos + 2, sb.Length - pos - 2));
             return;
         }
 
-        internal void loadErrors(TextBox text, string nodeName, string connectorName)
+        internal void loadErrors(TextBox programText, string nodeName, string connectorName)
         {
             // save code
             string printableMessage = null;
             // The checker writes its message through the ref parameter; the variables passed are
             // copies taken now, so later variable edits need another check.
-            codeSupervisor.checkAndSave(text.Text, stringVariables.ToArray(), intVariables.ToArray(), 0, false, ref printableMessage);
+            codeSupervisor.checkAndSave(programText.Text, stringVariables.ToArray(), intVariables.ToArray(), 0, false, ref printableMessage);
 
             // load errors
             (error.Content as TextBox).Text = printableMessage;
@@ -506,17 +506,17 @@ namespace SignalPatternEditor
             int signalID = acceptedSignals.IndexOf(new SignalGroup(e.OldName));
             acceptedSignals[signalID].Name = e.NewName;
 
-            DockableContent d;
+            DockableContent program;
             foreach (string node in loadedPrograms.Keys)
             {
                 if (loadedPrograms[node].ContainsKey(e.OldName))
                 {
-                    d = loadedPrograms[node][e.OldName];
+                    program = loadedPrograms[node][e.OldName];
                     loadedPrograms[node].Remove(e.OldName);
                     // The title is rebuilt because programSave and loadErrors get the node and
                     // connector names from it.
-                    d.Title = "Program of " + node + " -> " + e.NewName;
-                    loadedPrograms[node].Add(e.NewName, d);
+                    program.Title = "Program of " + node + " -> " + e.NewName;
+                    loadedPrograms[node].Add(e.NewName, program);
                 }
             }
 
@@ -567,11 +567,11 @@ namespace SignalPatternEditor
             if (!loadedPrograms[e.NodeName].ContainsKey(e.OutConnectorName))
                 return;
 
-            DockableContent d = loadedPrograms[e.NodeName][e.OutConnectorName];
+            DockableContent program = loadedPrograms[e.NodeName][e.OutConnectorName];
             loadedPrograms[e.NodeName].Remove(e.OutConnectorName);
-            d.IsCloseable = true;
-            d.HideOnClose = false;
-            d.Close();
+            program.IsCloseable = true;
+            program.HideOnClose = false;
+            program.Close();
 
             if (error.Title != null && error.Title.Contains(e.NodeName + " -> " + e.OutConnectorName))
             {
@@ -607,9 +607,9 @@ namespace SignalPatternEditor
 
         private void setSignalLocation(object sender, MouseButtonEventArgs e)
         {
-            Image send = (Image)sender;
-            signalCreatorCommunicator.setDestination(send);
-            SignalShape[] listOfSignalShapes = send.DataContext as SignalShape[];
+            Image locationImage = (Image)sender;
+            signalCreatorCommunicator.setDestination(locationImage);
+            SignalShape[] listOfSignalShapes = locationImage.DataContext as SignalShape[];
             if (listOfSignalShapes == null)
                 listOfSignalShapes = new SignalShape[0];
 
@@ -619,8 +619,6 @@ namespace SignalPatternEditor
 
         private void setSignalColor(object sender, MouseButtonEventArgs e)
         {
-            Image imageWithSignal = (Image)sender;
-
             StackPanel parent = (StackPanel)((Image)sender).Parent;
             // Child 1 of the item's StackPanel is the location image, whose DataContext is bound
             // to SignalValues; the colour editor works on those shapes.
@@ -639,12 +637,12 @@ namespace SignalPatternEditor
         /// </summary>
         private bool dockableContentFilter(object sender)
         {
-            DockableContent d = sender as DockableContent;
-            if (d != null)
+            DockableContent content = sender as DockableContent;
+            if (content != null)
             {
                 // Program windows and the error pane are left out of the View list; programs get
                 // their own submenu.
-                if (d.Name == "error" || d.Title.Contains("Program of "))
+                if (content.Name == "error" || content.Title.Contains("Program of "))
                 {
                     return false;
                 }
@@ -658,10 +656,10 @@ namespace SignalPatternEditor
 
         private bool programFilter(object sender)
         {
-            DockableContent d = sender as DockableContent;
-            if (d != null)
+            DockableContent content = sender as DockableContent;
+            if (content != null)
             {
-                if (d.Title.Contains("Program of "))
+                if (content.Title.Contains("Program of "))
                 {
                     return true;
                 }
@@ -724,9 +722,9 @@ namespace SignalPatternEditor
             programPane = new DocumentPane();
 
             {
-                DockableContent fileContent = new DockableContent();
-                fileContent.Name = "FiniteStateMachine";
-                fileContent.Title = "Finite-state machine";
+                DockableContent stateMachineContent = new DockableContent();
+                stateMachineContent.Name = "FiniteStateMachine";
+                stateMachineContent.Title = "Finite-state machine";
 
                 stateMachineWindow = new Diagram("input", "no signal", new char[] { forbiddenCharacter });
                 stateMachineWindow.ContentClick += stateMachineWindow_OpenContent;
@@ -736,10 +734,10 @@ namespace SignalPatternEditor
                 stateMachineWindow.ConnectionCreate += stateMachineWindow_ConnectionCreate;
                 stateMachineWindow.NodeDelete += stateMachineWindow_NodeDelete;
 
-                fileContent.Content = stateMachineWindow;
-                (fileContent.Content as Diagram).Width = fileContent.Width;
-                (fileContent.Content as Diagram).Height = fileContent.Height;
-                leftColumn.Items.Add(fileContent);
+                stateMachineContent.Content = stateMachineWindow;
+                (stateMachineContent.Content as Diagram).Width = stateMachineContent.Width;
+                (stateMachineContent.Content as Diagram).Height = stateMachineContent.Height;
+                leftColumn.Items.Add(stateMachineContent);
 
                 firstStateName.Value = stateMachineWindow.ViewModel.network.Nodes[0].Name;
 
@@ -1123,15 +1121,15 @@ namespace SignalPatternEditor
             helpGrid.Background = Brushes.PapayaWhip;
             Panel.SetZIndex(helpGrid, 40);
 
-            ScrollViewer sw = new ScrollViewer();
-            sw.Margin = new Thickness(10, 70, 10, 50);
-            sw.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            sw.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            ScrollViewer helpScrollViewer = new ScrollViewer();
+            helpScrollViewer.Margin = new Thickness(10, 70, 10, 50);
+            helpScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            helpScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             TextBox helpTextWindow = new TextBox();
             helpTextWindow.Text = "Here you can change machine's behaviour. For simple objects you don't need to do anything (such as rock - it will simply fall). But usually you will want your machine to do something. Machines communicate via \"signals\" which can be set here. Every machine can effect nearby area and respond to certain impulses in the area. Both can be set independently in the first and the second bookmark on the right side. The next two bookmarks contain lists of numeric and string variables. Further information about variables and programming see Programming rules. \n\nIf you want your machine to accept a signal, you must add its name into the list of accepted signals, set the area of interest and draw a line between the nodes on the left side. Each node represents a state of the machine. Every machine can have one or many states. The lines between them are made from accepted signal in one node into some \"input\" (even in the same node). When you draw such line, you can set machine's behaviour (such as sending some signal, changing design etc.). \n\n The program has to fulfil the following rules: \n\n1, Every instruction belongs to a separate line. \n\n2, Instructions are definitions of conditions and cycles, assignment of value into variable and calls of functions which change the state of the world. \n\n3, Numeric expression is an integer variable, number or their combination connected by operator +, -, *, / or % (modulo). There are also special inbuilt variables thisX, thisY, senderX and senderY, which specify position of active game object or position of the sender of received signal. These variable cannot be assigned to. \n\n4, String expression is either string variable or an expression in quotation marks. String expressions can be concatenated using operator +. It can also contain number, numeric variable or numeric expression in brackets. \n\n5, Logical expression is a comparison of two numeric or string expressions. It can be composed of more expressions joint by 'and' or 'or' operators and negated by '!' operator. There are also special variables 'falling', 'start', 'horizontallyFlipped' and 'verticallyFlipped'. Variable 'falling' states that object in question does not stand on top of another object. Variable 'start' states whether there was another signal accepted during last round. Remaining variables are about flipping where false in both variables means ordinary position of the object. \n\n6, Instructions for changing the state of the world are these: \n\n - destroyYourself() \n\n - setPicture(numeric expression indexOfPicture) \n\n - setSentSignal(string expression nameOfTheSignal) \n\n - unsetSentSignal(string expression nameOfTheSignal) \n\n - move(numeric expression direction, numeric expression power) \n\n - push(numeric expression direction, numeric expression power) \n\n - create(string expression createdObjectID, numeric expression XAxisPosition, numeric expression YAxisPosition, numeric expression directionOfInitialPush, numeric expression powerOfInitialPush) \n\nThese instructions accept only numeric or string expressions, for example setting new sent signal requires writing name of the signal within quotation marks. \n\n Direction is specified in degrees, where 0° means straight right and 90° means straight up. \n\n7, Assignment is in this form: \n\nVariable := expression\n\n 8, Condition contains keyword 'if' succeeded by logical expression and keyword 'then'. After that is a block of code which is executed only if the logical expression in condition is satisfied. That block is ended by 'end' keyword. \n\nThe condition can be followed by another block of code commenced by 'else' keyword and ended by 'end' keyword. This part is executed only when the condition criteria is not met. \n\nif (logical expression) then\n (block of code)\nend \nelse \n(block of code) \nend \n\n9, While cycle consists of 'while' keyword followed by logical expression and another keyword 'do'. The block of code, which will be executed as long as the logical expression is true, is concluded by 'end' keyword. \n\n while (logical expression) do \n(block of code) \nend \n\n Keep in mind that the program is executed between world updates, therefore the following cycle will be infinite or won't be executed at all. \n\nwhile falling do \n(block of code) \nend \n\n10, For cycle consists of 'for' keyword, assignment into numeric variable, 'to' keyword, numeric expression, 'do' keyword, block of code and 'end' keyword. The cycle increases or decreases value of the numeric variable in every iteration by 1. The numeric expression marks the end of For cycle execution. The block of code is executed until the variable reaches value of the expression. \n\nfor (numeric variable := numeric expression) to (numeric expression) do \n(block of code) \nend.";
             helpTextWindow.TextWrapping = TextWrapping.Wrap;
             helpTextWindow.FontSize = 20;
-            sw.Content = helpTextWindow;
+            helpScrollViewer.Content = helpTextWindow;
 
             Image helpimage = new Image();
             helpimage.Margin = new Thickness(10);
@@ -1152,7 +1150,7 @@ namespace SignalPatternEditor
             hideHelpImage.Source = new BitmapImage(new Uri("pack://application:,,,/SignalPatternEditor;component/Resources/Stock-Index-Down-icon.png"));
 
             helpGrid.Children.Add(helpimage);
-            helpGrid.Children.Add(sw);
+            helpGrid.Children.Add(helpScrollViewer);
             helpGrid.Children.Add(hideHelpImage);
             workArea.Children.Add(helpGrid);
         }
@@ -1171,8 +1169,8 @@ namespace SignalPatternEditor
 
         private void menuInitStateClicked(object sender, RoutedEventArgs e)
         {
-            MenuItem send = (MenuItem)sender;
-            this.firstStateName.Value = ((NodeViewModel)send.Header).Name;
+            MenuItem menuItem = (MenuItem)sender;
+            this.firstStateName.Value = ((NodeViewModel)menuItem.Header).Name;
             return;
         }
 
@@ -1223,8 +1221,8 @@ namespace SignalPatternEditor
             string connectorName = sourceConnection.SourceConnector.Name;
             string nodeName = sourceConnection.SourceConnector.ParentNode.Name;
 
-            DockableContent d = loadedPrograms[nodeName][connectorName];
-            d.Hide();
+            DockableContent program = loadedPrograms[nodeName][connectorName];
+            program.Hide();
         }
 
         private void programStateChanged(object sender, RoutedEventArgs e)
@@ -1624,12 +1622,12 @@ namespace SignalPatternEditor
         private string convertIntToString(int toString)
         {
             StringBuilder sb = new StringBuilder();
-            int tempNum;
+            int digit;
             do
             {
-                tempNum = toString % 10;
+                digit = toString % 10;
                 toString /= 10;
-                sb.Append(convertNumberToChar(tempNum));
+                sb.Append(convertNumberToChar(digit));
             }
             while (toString != 0);
             return sb.ToString();
@@ -1864,7 +1862,7 @@ namespace SignalPatternEditor
                 {
                     this.stateMachineWindow.CreateNode(state.Name, createPoint, false);
                     // Nodes are spread out in a step pattern. From (100,60) the next point is
-                    // (200,260), then (300,260), then (100,360).
+                    // (200,60), then (300,160), then (100,260).
                     createPoint.X = createPoint.X % 300 + 100;
                     createPoint.Y = createPoint.Y + createPoint.X % 200;
                 }
@@ -2098,15 +2096,15 @@ namespace SignalPatternEditor
                 // Polygon points are made relative to the smallest corner of the bounding box, and
                 // that corner becomes the canvas position.
                 Point origin = MinMax.min(((GraphicIO.PolygonShape)pattern).Vertices);
-                Point size = MinMax.max(((GraphicIO.PolygonShape)pattern).Vertices);
+                Point maxCorner = MinMax.max(((GraphicIO.PolygonShape)pattern).Vertices);
                 foreach (Point item in ((GraphicIO.PolygonShape)pattern).Vertices)
                 {
                     ps.Points.Add(new Point(
                         item.X - origin.X,
                         item.Y - origin.Y));
                 }
-                ps.Width = size.X - origin.X;
-                ps.Height = size.Y - origin.Y;
+                ps.Width = maxCorner.X - origin.X;
+                ps.Height = maxCorner.Y - origin.Y;
                 System.Windows.Controls.Canvas.SetLeft(ps, center.X + origin.X);
                 System.Windows.Controls.Canvas.SetTop(ps, center.Y + origin.Y);
                 return ps;
