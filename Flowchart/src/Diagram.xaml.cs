@@ -484,9 +484,9 @@ namespace Flowchart
             // The nodes are copied because DeleteNode changes Nodes during the loop. The count
             // check always keeps one node, so when every node is selected, the last one in order
             // survives.
-            var selectedItemsCopy = ViewModel.network.Nodes.ToArray();
+            var nodesCopy = ViewModel.network.Nodes.ToArray();
 
-            foreach (var item in selectedItemsCopy)
+            foreach (var item in nodesCopy)
             {
                 if (ViewModel.network.Nodes.Count == 1)
                     break;
