@@ -317,20 +317,20 @@ namespace Flowchart
         // making textbox to change name
         private void makeTextBox(FrameworkElement physicSource, Object logicSource, HorizontalAlignment alignment, int columnSpan) 
         {
-            TextBox newName = new TextBox();
-            ((Grid)physicSource.Parent).Children.Add(newName);
-            newName.HorizontalAlignment = alignment;
-            newName.MinWidth = 60;
+            TextBox newNameTextBox = new TextBox();
+            ((Grid)physicSource.Parent).Children.Add(newNameTextBox);
+            newNameTextBox.HorizontalAlignment = alignment;
+            newNameTextBox.MinWidth = 60;
             // nameChangingProcedure reads this pair back as the label to restore and the view
             // model to rename.
-            newName.Tag = new[] { physicSource, logicSource };
-            newName.SetValue(Grid.ColumnSpanProperty, columnSpan);
+            newNameTextBox.Tag = new[] { physicSource, logicSource };
+            newNameTextBox.SetValue(Grid.ColumnSpanProperty, columnSpan);
             NodeItem.cannotDrag = true;
             // Focus is requested on Loaded because the box cannot take focus before it is in the
             // visual tree.
-            newName.Loaded += newNameTextBox_Loaded;
-            newName.LostFocus += newNameTextBox_LostFocus;
-            newName.KeyUp += newNameTextBox_Enter;
+            newNameTextBox.Loaded += newNameTextBox_Loaded;
+            newNameTextBox.LostFocus += newNameTextBox_LostFocus;
+            newNameTextBox.KeyUp += newNameTextBox_Enter;
         }
 
         private void newNameTextBox_Loaded(object sender, RoutedEventArgs e)
@@ -352,9 +352,9 @@ namespace Flowchart
         {
             NodeItem.cannotDrag = false;
             allowDragging = true;
-            var newNameSource = (TextBox)sender;
-            ((Grid)newNameSource.Parent).Children.Remove(newNameSource);
-            nameChangingProcedure((object[])newNameSource.Tag, newNameSource.Text);
+            var newNameTextBox = (TextBox)sender;
+            ((Grid)newNameTextBox.Parent).Children.Remove(newNameTextBox);
+            nameChangingProcedure((object[])newNameTextBox.Tag, newNameTextBox.Text);
         }
 
         // changing nodes name
