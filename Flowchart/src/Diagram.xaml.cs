@@ -95,7 +95,7 @@ namespace Flowchart
         // removing not allowed caracters
         private void repairForbiddenCaracters() 
         {
-            List<char> temp= new List<char>();
+            List<char> stillForbidden= new List<char>();
             foreach(char c in forbiddenCaracters) 
             {
                 switch (c) 
@@ -117,11 +117,11 @@ namespace Flowchart
                     case 't':
                         continue;
                     default:
-                        temp.Add(c);
+                        stillForbidden.Add(c);
                         break;
                 }
             }
-            forbiddenCaracters = temp.ToArray();
+            forbiddenCaracters = stillForbidden.ToArray();
         }
 
         // checking node name
