@@ -882,9 +882,9 @@ namespace Flowchart
             var connection = (ConnectionViewModel)e.Parameter;
             // The connection is reported by the same node and output name pair that SaveContent
             // expects.
-            ContentEventArgs content = new ContentEventArgs(connection.Content, connection.SourceConnector.ParentNode.Name, connection.SourceConnector.Name);
-            content.RoutedEvent = ContentClickEvent;
-            this.RaiseEvent(content);
+            ContentEventArgs contentArgs = new ContentEventArgs(connection.Content, connection.SourceConnector.ParentNode.Name, connection.SourceConnector.Name);
+            contentArgs.RoutedEvent = ContentClickEvent;
+            this.RaiseEvent(contentArgs);
         }
 
         // saving content to requested connection, node and connector must exist
