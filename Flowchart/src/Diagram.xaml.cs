@@ -1060,7 +1060,7 @@ namespace Flowchart
                     // At this point we show special mouse cursors.
                     //
                     this.mouseHandlingMode = MouseHandlingMode.DragPanning;
-                    networkControl.IsClearSelectionOnEmptySpaceClickEnabled = false; // Don't clear selection when right-click dragging empty space.
+                    networkControl.IsClearSelectionOnEmptySpaceClickEnabled = false; // Don't clear selection when left-click dragging empty space.
                     Mouse.OverrideCursor = Cursors.ScrollAll;
                 }
 
