@@ -38,13 +38,13 @@ namespace SwappingControl
 
 		public void addButton()
 		{
-			var b = new Button();
-			b.HorizontalAlignment = HorizontalAlignment.Left;
-			b.VerticalAlignment = VerticalAlignment.Center;
-			b.Background = Brushes.WhiteSmoke;
-			b.Content = content.Count + 1;
-			b.Click += changeSelection;
-			content.Add (b);
+			var button = new Button();
+			button.HorizontalAlignment = HorizontalAlignment.Left;
+			button.VerticalAlignment = VerticalAlignment.Center;
+			button.Background = Brushes.WhiteSmoke;
+			button.Content = content.Count + 1;
+			button.Click += changeSelection;
+			content.Add (button);
 			// A newly added page always becomes the selected one and raises PageChanged.
 			changeSelection (content.Count - 1);
 		}
@@ -204,17 +204,17 @@ namespace SwappingControl
 
 		private void drawButton(int buttonIndex, int margin)
 		{
-			var key = content [buttonIndex];
-			key.Margin = new Thickness (margin, 0, 0, 0);
+			var button = content [buttonIndex];
+			button.Margin = new Thickness (margin, 0, 0, 0);
 			if (buttonIndex == selectedPage) 
 			{
-				key.BorderBrush = Brushes.Crimson;
+				button.BorderBrush = Brushes.Crimson;
 			} 
 			else 
 			{
-				key.BorderBrush = Brushes.Gray;
+				button.BorderBrush = Brushes.Gray;
 			}
-			board.Children.Add(key);
+			board.Children.Add(button);
 		}
 
 		public delegate void PageChangedEventHandler(object sender, PageChangedEventArgs e);
