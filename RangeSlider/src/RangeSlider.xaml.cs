@@ -258,10 +258,10 @@ namespace RangeSlider
 
             public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
             {
-                Thickness buffer = (Thickness)value;
+                Thickness thickness = (Thickness)value;
 
                 // Averages the four sides, e.g. 1, 1, 2, 2 gives 1.5.
-                return (buffer.Left + buffer.Right + buffer.Top + buffer.Bottom) / 4;
+                return (thickness.Left + thickness.Right + thickness.Top + thickness.Bottom) / 4;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
