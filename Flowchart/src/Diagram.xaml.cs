@@ -95,7 +95,7 @@ namespace Flowchart
         // removing not allowed caracters
         private void repairForbiddenCaracters() 
         {
-            List<char> temp= new List<char>();
+            List<char> stillForbidden= new List<char>();
             foreach(char c in forbiddenCaracters) 
             {
                 switch (c) 
@@ -117,11 +117,11 @@ namespace Flowchart
                     case 't':
                         continue;
                     default:
-                        temp.Add(c);
+                        stillForbidden.Add(c);
                         break;
                 }
             }
-            forbiddenCaracters = temp.ToArray();
+            forbiddenCaracters = stillForbidden.ToArray();
         }
 
         // checking node name
@@ -317,20 +317,20 @@ namespace Flowchart
         // making textbox to change name
         private void makeTextBox(FrameworkElement physicSource, Object logicSource, HorizontalAlignment alignment, int columnSpan) 
         {
-            TextBox newName = new TextBox();
-            ((Grid)physicSource.Parent).Children.Add(newName);
-            newName.HorizontalAlignment = alignment;
-            newName.MinWidth = 60;
+            TextBox newNameTextBox = new TextBox();
+            ((Grid)physicSource.Parent).Children.Add(newNameTextBox);
+            newNameTextBox.HorizontalAlignment = alignment;
+            newNameTextBox.MinWidth = 60;
             // nameChangingProcedure reads this pair back as the label to restore and the view
             // model to rename.
-            newName.Tag = new[] { physicSource, logicSource };
-            newName.SetValue(Grid.ColumnSpanProperty, columnSpan);
+            newNameTextBox.Tag = new[] { physicSource, logicSource };
+            newNameTextBox.SetValue(Grid.ColumnSpanProperty, columnSpan);
             NodeItem.cannotDrag = true;
             // Focus is requested on Loaded because the box cannot take focus before it is in the
             // visual tree.
-            newName.Loaded += newNameTextBox_Loaded;
-            newName.LostFocus += newNameTextBox_LostFocus;
-            newName.KeyUp += newNameTextBox_Enter;
+            newNameTextBox.Loaded += newNameTextBox_Loaded;
+            newNameTextBox.LostFocus += newNameTextBox_LostFocus;
+            newNameTextBox.KeyUp += newNameTextBox_Enter;
         }
 
         private void newNameTextBox_Loaded(object sender, RoutedEventArgs e)
@@ -352,9 +352,9 @@ namespace Flowchart
         {
             NodeItem.cannotDrag = false;
             allowDragging = true;
-            var newNameSource = (TextBox)sender;
-            ((Grid)newNameSource.Parent).Children.Remove(newNameSource);
-            nameChangingProcedure((object[])newNameSource.Tag, newNameSource.Text);
+            var newNameTextBox = (TextBox)sender;
+            ((Grid)newNameTextBox.Parent).Children.Remove(newNameTextBox);
+            nameChangingProcedure((object[])newNameTextBox.Tag, newNameTextBox.Text);
         }
 
         // changing nodes name
@@ -484,9 +484,9 @@ namespace Flowchart
             // The nodes are copied because DeleteNode changes Nodes during the loop. The count
             // check always keeps one node, so when every node is selected, the last one in order
             // survives.
-            var selectedItemsCopy = ViewModel.network.Nodes.ToArray();
+            var nodesCopy = ViewModel.network.Nodes.ToArray();
 
-            foreach (var item in selectedItemsCopy)
+            foreach (var item in nodesCopy)
             {
                 if (ViewModel.network.Nodes.Count == 1)
                     break;
@@ -882,9 +882,9 @@ namespace Flowchart
             var connection = (ConnectionViewModel)e.Parameter;
             // The connection is reported by the same node and output name pair that SaveContent
             // expects.
-            ContentEventArgs content = new ContentEventArgs(connection.Content, connection.SourceConnector.ParentNode.Name, connection.SourceConnector.Name);
-            content.RoutedEvent = ContentClickEvent;
-            this.RaiseEvent(content);
+            ContentEventArgs contentArgs = new ContentEventArgs(connection.Content, connection.SourceConnector.ParentNode.Name, connection.SourceConnector.Name);
+            contentArgs.RoutedEvent = ContentClickEvent;
+            this.RaiseEvent(contentArgs);
         }
 
         // saving content to requested connection, node and connector must exist
@@ -1060,7 +1060,7 @@ namespace Flowchart
                     // At this point we show special mouse cursors.
                     //
                     this.mouseHandlingMode = MouseHandlingMode.DragPanning;
-                    networkControl.IsClearSelectionOnEmptySpaceClickEnabled = false; // Don't clear selection when right-click dragging empty space.
+                    networkControl.IsClearSelectionOnEmptySpaceClickEnabled = false; // Don't clear selection when left-click dragging empty space.
                     Mouse.OverrideCursor = Cursors.ScrollAll;
                 }
 
