@@ -216,32 +216,32 @@ namespace GraphicalMachine
             double alpha = Math.Asin(a / L);
             double gamma = Math.PI / 2 - alpha;
 
-            double difference1 = (radius - pattern.Height) * Math.Sin(gamma);
-            double difference2 = (radius - pattern.Height) * Math.Sin(alpha);
+            double differenceY = (radius - pattern.Height) * Math.Sin(gamma);
+            double differenceX = (radius - pattern.Height) * Math.Sin(alpha);
             if (pattern.First.X < pattern.Second.X)
             {
                 if (pattern.First.Y < pattern.Second.Y)
                 {
-                    result.X = average.X - difference2;
-                    result.Y = average.Y + difference1;
+                    result.X = average.X - differenceX;
+                    result.Y = average.Y + differenceY;
                 }
                 else
                 {
-                    result.X = average.X + difference2;
-                    result.Y = average.Y + difference1;
+                    result.X = average.X + differenceX;
+                    result.Y = average.Y + differenceY;
                 }
             }
             else
             {
                 if (pattern.First.Y < pattern.Second.Y)
                 {
-                    result.X = average.X - difference2;
-                    result.Y = average.Y - difference1;
+                    result.X = average.X - differenceX;
+                    result.Y = average.Y - differenceY;
                 }
                 else
                 {
-                    result.X = average.X + difference2;
-                    result.Y = average.Y - difference1;
+                    result.X = average.X + differenceX;
+                    result.Y = average.Y - differenceY;
                 }
             }
             return result;
