@@ -50,8 +50,8 @@ namespace GraphicalMachine
                 });
 
                 FarseerPhysics.Common.Vertices newVerts = new FarseerPhysics.Common.Vertices(boxsVertices);
-                Microsoft.Xna.Framework.Vector2 vect = new Microsoft.Xna.Framework.Vector2(scaleTransformX, scaleTransformY);
-                newVerts.Scale(ref vect);
+                Microsoft.Xna.Framework.Vector2 scale = new Microsoft.Xna.Framework.Vector2(scaleTransformX, scaleTransformY);
+                newVerts.Scale(ref scale);
                 newVerts.ForceCounterClockWise();
 
                 fixtures.Add( FixtureFactory.AttachPolygon(newVerts, (float)startDensity, body) );

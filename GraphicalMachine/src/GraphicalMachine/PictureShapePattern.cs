@@ -66,9 +66,9 @@ namespace GraphicalMachine
 
             computePatternCenter(work, createdPolygon);
 
-            Microsoft.Xna.Framework.Vector2 scale2 = new Microsoft.Xna.Framework.Vector2(0.1f, 0.1f);
+            Microsoft.Xna.Framework.Vector2 worldScale = new Microsoft.Xna.Framework.Vector2(0.1f, 0.1f);
 
-            createdPolygon.Scale(ref scale2);
+            createdPolygon.Scale(ref worldScale);
 
             createdPolygon = alignRelativeToTheCenter(createdPolygon);
 
@@ -124,9 +124,9 @@ namespace GraphicalMachine
 
             computePatternCenter(work, createdPolygon);
 
-            Microsoft.Xna.Framework.Vector2 scale2 = new Microsoft.Xna.Framework.Vector2(0.1f, 0.1f);
+            Microsoft.Xna.Framework.Vector2 worldScale = new Microsoft.Xna.Framework.Vector2(0.1f, 0.1f);
 
-            createdPolygon.Scale(ref scale2);
+            createdPolygon.Scale(ref worldScale);
 
             createdPolygon = alignRelativeToTheCenter(createdPolygon);
 

@@ -342,8 +342,8 @@ namespace GraphicalMachine
                         new Vector2((float)(relSecond.X + perpendicular.X * pointsDist + shift.X) / 10, (float)(relSecond.Y + perpendicular.Y * pointsDist + shift.Y) / 10),
                         new Vector2((float)(relFirst.X + perpendicular.X * pointsDist + shift.X) / 10, (float)(relFirst.Y + perpendicular.Y * pointsDist + shift.Y) / 10)
                     });
-            Vector2 worldScale = new Vector2(scaleTransformX, scaleTransformY);
-            verts.Scale(ref worldScale);
+            Vector2 scale = new Vector2(scaleTransformX, scaleTransformY);
+            verts.Scale(ref scale);
             verts.ForceCounterClockWise();
             Fixture[] fixtures = new Fixture[1];
             fixtures[0] = FixtureFactory.AttachPolygon(verts, ShapePattern.startDensity, body);
