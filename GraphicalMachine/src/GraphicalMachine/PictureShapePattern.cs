@@ -136,10 +136,10 @@ namespace GraphicalMachine
         public override Fixture[] attachFixtureToBody(Body body, Point shift, int scaleTransformX, int scaleTransformY)
         {
             Microsoft.Xna.Framework.Vector2 scale = new Microsoft.Xna.Framework.Vector2(scaleTransformX * lastScale.X, scaleTransformY * lastScale.Y);
-            foreach (var verticalPolygon in vertices)
+            foreach (var polygon in vertices)
             {
-                verticalPolygon.Scale(ref scale);
-                verticalPolygon.ForceCounterClockWise();
+                polygon.Scale(ref scale);
+                polygon.ForceCounterClockWise();
             }
             lastScale.X = scaleTransformX;
             lastScale.Y = scaleTransformY;
@@ -170,12 +170,12 @@ namespace GraphicalMachine
             if (polygonPoints.Count == 0) return polygonPoints;
 
             Microsoft.Xna.Framework.Vector2 shift = new Microsoft.Xna.Framework.Vector2((float)(-originalSize.X / 20), (float)(-originalSize.Y / 20));
-            Vertices newArcPoints = new Vertices();
+            Vertices newPolygonPoints = new Vertices();
             foreach (var point in polygonPoints)
             {
-                newArcPoints.Add(new Microsoft.Xna.Framework.Vector2(point.X + shift.X, point.Y + shift.Y));
+                newPolygonPoints.Add(new Microsoft.Xna.Framework.Vector2(point.X + shift.X, point.Y + shift.Y));
             }
-            return newArcPoints;
+            return newPolygonPoints;
         }
 
         private void computePatternCenter(WriteableBitmap pattern, Vertices verts)
@@ -307,13 +307,13 @@ namespace GraphicalMachine
 
         }
 
-        private  Point getSize(Vertices arcPoints)
+        private  Point getSize(Vertices polygonPoints)
         {
-            if (arcPoints.Count == 0) return new Point();
+            if (polygonPoints.Count == 0) return new Point();
 
-            Microsoft.Xna.Framework.Vector2 min = arcPoints[0];
-            Microsoft.Xna.Framework.Vector2 max = arcPoints[0];
-            foreach (var point in arcPoints)
+            Microsoft.Xna.Framework.Vector2 min = polygonPoints[0];
+            Microsoft.Xna.Framework.Vector2 max = polygonPoints[0];
+            foreach (var point in polygonPoints)
             {
                 if (point.X < min.X) min.X = point.X;
                 if (point.X > max.X) max.X = point.X;
