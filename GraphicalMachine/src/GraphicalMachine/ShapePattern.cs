@@ -251,10 +251,10 @@ namespace GraphicalMachine
             List<Fixture> result = new List<Fixture>();
             for (int i = 0; i < patterns.Length; i++)
             {
-                Fixture[] newFixture = patterns[i].attachFixtureToBody(body, new Point(positions[i].X + shift.X, positions[i].Y + shift.Y), scaleTransformX, scaleTransformY);
-                foreach (Fixture currentChange in newFixture)
+                Fixture[] newFixtures = patterns[i].attachFixtureToBody(body, new Point(positions[i].X + shift.X, positions[i].Y + shift.Y), scaleTransformX, scaleTransformY);
+                foreach (Fixture fixture in newFixtures)
                 {
-                    result.Add(currentChange);
+                    result.Add(fixture);
                 }
             }
             return result.ToArray();
