@@ -326,14 +326,14 @@ namespace GraphicalMachine
             Point relFirst = new Point(pattern.First.X - anchor.X, pattern.First.Y - anchor.Y);
             Point relSecond = new Point(pattern.Second.X - anchor.X, pattern.Second.Y - anchor.Y);
             Point perpendicular = new Point(relFirst.Y - relSecond.Y, relSecond.X - relFirst.X);
-            double maxMag = Math.Sqrt(perpendicular.X * perpendicular.X + perpendicular.Y * perpendicular.Y);
+            double length = Math.Sqrt(perpendicular.X * perpendicular.X + perpendicular.Y * perpendicular.Y);
             // A line without length has no direction and no area: like the editor, which saves none, it adds no fixture.
-            if (maxMag == 0)
+            if (length == 0)
             {
                 return new Fixture[0];
             }
-            perpendicular.X = perpendicular.X / maxMag;
-            perpendicular.Y = perpendicular.Y / maxMag;
+            perpendicular.X = perpendicular.X / length;
+            perpendicular.Y = perpendicular.Y / length;
             double pointsDist = 1;
             Vertices verts = new Vertices(new Vector2[]
                     {
