@@ -97,13 +97,12 @@ namespace GraphicalMachine
                 return new ThreeFrameworkElementsAsOne(new Point(), elementSize, null, null, null);
             }
             GraphicIO.Design visual = graficPart.Visual[index];
-            ThreeFrameworkElementsAsOne elements = new ThreeFrameworkElementsAsOne(
+            return new ThreeFrameworkElementsAsOne(
                 new Point(visual.ShapePosition.X - visual.getMinLeftPosition(), visual.ShapePosition.Y - visual.getMinTopPosition()),
                 elementSize,
                 pictureInfoToImage(visual.BottomPicture, visual.getMinLeftPosition(), visual.getMinTopPosition(), false),
                 pictureInfoToImage(visual.MainPicture, visual.getMinLeftPosition(), visual.getMinTopPosition(), false),
                 pictureInfoToImage(visual.TopPicture, visual.getMinLeftPosition(), visual.getMinTopPosition(), false));
-            return elements;
         }
 
         /// <summary>
