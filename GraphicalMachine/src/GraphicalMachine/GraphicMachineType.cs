@@ -167,9 +167,9 @@ namespace GraphicalMachine
             return ((GMTVisual.Count <= 0) || (conditionToSet.Count == 0));
         }
 
-        internal void addConditionForUnlocked(Condition[] condition)
+        internal void addConditionForUnlocked(Condition[] conditions)
         {
-            this.conditionToSet = new List<Condition>( condition);
+            this.conditionToSet = new List<Condition>( conditions);
         }
 
         internal Point getShapeCenter()
