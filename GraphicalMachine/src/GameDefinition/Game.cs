@@ -511,16 +511,16 @@ namespace GameDefinition
         /// Metpda, ktera odstrani stroj z hry, tzn. ze jej odstrani i ze seznam 
         /// existujicich strojku.
         /// </summary>
-        /// <param name="newGM">Stroj urceny keodstraneni.</param>
-        public void unregisterMachine(GraphicMachine newGM)
+        /// <param name="machine">Stroj urceny keodstraneni.</param>
+        public void unregisterMachine(GraphicMachine machine)
         {
-            if (machinesInGame.Contains(newGM))
-                machinesInGame.Remove(newGM);
+            if (machinesInGame.Contains(machine))
+                machinesInGame.Remove(machine);
         }
 
-        public Boolean isRegistered(GraphicMachine newGM)
+        public Boolean isRegistered(GraphicMachine machine)
         {
-            return machinesInGame.Contains(newGM);
+            return machinesInGame.Contains(machine);
         }
         #endregion //registerAndUnregisterMAchine
         #region Save & Load
