@@ -68,7 +68,7 @@ namespace GameDefinition
         /// <summary>
         /// Pocet tiknuti, ktery zbyva do zapocteni ulohy.
         /// </summary>
-        private int won;
+        private int ticksToWin;
 
         /// <summary>
         /// Priznak, ze se zrovna provadi vypocet fysikalni casti.
@@ -193,7 +193,7 @@ namespace GameDefinition
             this.isEditable = isEditable;
             isPossibleToWin = true;
             
-            this.won = winCountDown;
+            this.ticksToWin = winCountDown;
             this.gravity= gravity ;
 
             this.actworld = new World(gravity);
@@ -294,7 +294,7 @@ namespace GameDefinition
                 // The countdown starts only from its full value, and only once every machine
                 // reports its conditions met; after that it keeps running down on each tick
                 // without checking them again.
-                if (won == winCountDown)
+                if (ticksToWin == winCountDown)
                 {
                     // Once notPossibleToWinAnymore has been called, the countdown cannot start
                     // until start or load resets the flag.
@@ -305,14 +305,14 @@ namespace GameDefinition
                         {
                             return;
                         }
-                    won--;
+                    ticksToWin--;
                 }
                 else
                 {
                     // With winCountDown 100 the round is won about 100 ticks after the first tick
                     // on which all conditions held.
-                    if (won > 0)
-                        won--;
+                    if (ticksToWin > 0)
+                        ticksToWin--;
                     else
                     {
                         
@@ -549,7 +549,7 @@ namespace GameDefinition
         /// </summary>
         public void load()
         {
-            this.won = winCountDown;
+            this.ticksToWin = winCountDown;
             int initialCount = machinesInGame.Count;
             
             // Removal runs by index 0 over a count read beforehand, because removeFromGame takes
