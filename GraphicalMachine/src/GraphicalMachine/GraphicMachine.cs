@@ -1227,22 +1227,22 @@ namespace GraphicalMachine
 			return -2;
 		}
 
-		Point getCenter(FarseerPhysics.Dynamics.Body shape)
+		Point getCenter(FarseerPhysics.Dynamics.Body touchedBody)
 		{
 			// A body whose UserData holds a Point stores its shape center offset there. Other
 			// bodies fall back to their position in pixels.
-			if (shape.UserData==null || !(shape.UserData is Point))
+			if (touchedBody.UserData==null || !(touchedBody.UserData is Point))
 			{
-				return new Point(shape.Position.X*10,shape.Position.Y*10);
+				return new Point(touchedBody.Position.X*10,touchedBody.Position.Y*10);
 			}
 
-			Point shapeCenter=(Point)shape.UserData;
+			Point shapeCenter=(Point)touchedBody.UserData;
 
-			Point rotatedCenterpos=new Point(shapeCenter.X*Math.Cos(shape.Rotation)-shapeCenter.Y*Math.Sin(shape.Rotation),
-				shapeCenter.X*Math.Sin(shape.Rotation)+shapeCenter.Y*Math.Cos(shape.Rotation));
+			Point rotatedCenterpos=new Point(shapeCenter.X*Math.Cos(touchedBody.Rotation)-shapeCenter.Y*Math.Sin(touchedBody.Rotation),
+				shapeCenter.X*Math.Sin(touchedBody.Rotation)+shapeCenter.Y*Math.Cos(touchedBody.Rotation));
 			Point centerPosition=new Point(
-				shape.Position.X*10+rotatedCenterpos.X,
-				shape.Position.Y*10+rotatedCenterpos.Y);
+				touchedBody.Position.X*10+rotatedCenterpos.X,
+				touchedBody.Position.Y*10+rotatedCenterpos.Y);
 
 			return centerPosition;
 		}
