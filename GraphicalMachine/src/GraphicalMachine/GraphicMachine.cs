@@ -1159,14 +1159,14 @@ namespace GraphicalMachine
 				isOnGround=true;
 			}
 
-			Point centerOfMachine;
+			Point toucherCenter;
 			if (fixtureA.Body.Equals(body))
 			{
-				centerOfMachine=getCenter(fixtureB.Body);
+				toucherCenter=getCenter(fixtureB.Body);
 			}
 			else
 			{
-				centerOfMachine=getCenter(fixtureA.Body);
+				toucherCenter=getCenter(fixtureA.Body);
 			}
 
 			// A two-point manifold means an edge contact, so the logic part gets a line in pixel
@@ -1185,11 +1185,11 @@ namespace GraphicalMachine
 				line.Measure(new Size(oldSize.X,oldSize.Y));
 				line.Arrange(new Rect(0,0,oldSize.X,oldSize.Y));
 				line.UpdateLayout();
-				logicPart.physicalTouch(new object[] { line },centerOfMachine);
+				logicPart.physicalTouch(new object[] { line },toucherCenter);
 			}
 			else
 			{
-				logicPart.physicalTouch(new Point(points[0].X*10,points[0].Y*10),centerOfMachine);
+				logicPart.physicalTouch(new Point(points[0].X*10,points[0].Y*10),toucherCenter);
 			}
 		}
 
