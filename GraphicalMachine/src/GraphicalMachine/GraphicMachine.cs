@@ -1181,9 +1181,9 @@ namespace GraphicalMachine
 				line.Y2=points[1].Y*10;
 				Canvas.SetLeft(line,0);
 				Canvas.SetTop(line,0);
-				Point oldSize=new Point(Math.Abs(points[0].X*10-points[1].X*10),Math.Abs(points[0].Y*10-points[1].Y*10));
-				line.Measure(new Size(oldSize.X,oldSize.Y));
-				line.Arrange(new Rect(0,0,oldSize.X,oldSize.Y));
+				Point lineSize=new Point(Math.Abs(points[0].X*10-points[1].X*10),Math.Abs(points[0].Y*10-points[1].Y*10));
+				line.Measure(new Size(lineSize.X,lineSize.Y));
+				line.Arrange(new Rect(0,0,lineSize.X,lineSize.Y));
 				line.UpdateLayout();
 				logicPart.physicalTouch(new object[] { line },toucherCenter);
 			}
