@@ -898,18 +898,18 @@ namespace GraphicalMachine
 		void flipX(object sender,RoutedEventArgs e)
 		{
 			scaleX*=-1;
-			Point bodyCenter=parent.getShapeCenter();
+			Point shapeCenter=parent.getShapeCenter();
 			// Flipping mirrors the shape about its center, so the body origin moves by twice the
 			// center offset in the new direction before the machine is reloaded.
-			body.Position=new Vector2((float)(BodyPosition.X-2*scaleX*bodyCenter.X)/10,body.Position.Y);
+			body.Position=new Vector2((float)(BodyPosition.X-2*scaleX*shapeCenter.X)/10,body.Position.Y);
 			reloadMachine();
 		}
 
 		void flipY(object sender,RoutedEventArgs e)
 		{
 			scaleY*=-1;
-			Point bodyCenter=parent.getShapeCenter();
-			body.Position=new Vector2(body.Position.X,(float)(BodyPosition.Y-2*scaleY*bodyCenter.Y)/10);
+			Point shapeCenter=parent.getShapeCenter();
+			body.Position=new Vector2(body.Position.X,(float)(BodyPosition.Y-2*scaleY*shapeCenter.Y)/10);
 			reloadMachine();
 		}
 
