@@ -1475,12 +1475,12 @@ namespace GraphicalMachine
 				bodyCenter.Y=bodyCenter.Y+2*shapeCenter.Y;
 			}
 
-			IGraphicMachineType machine=MachineBuilder.MainWindow.machineTypes[id];
+			IGraphicMachineType machineType=MachineBuilder.MainWindow.machineTypes[id];
 			// Machine types that are not ready to use are refused with an error instead of
 			// spawned.
-			if (((GraphicMachineType)machine).isReadyToUse())
+			if (((GraphicMachineType)machineType).isReadyToUse())
 			{
-				((GraphicMachineType)machine).addMachineToGame(game,bodyCenter,scaleX,scaleY,body.Rotation,new Point(forceToAply.X,forceToAply.Y));
+				((GraphicMachineType)machineType).addMachineToGame(game,bodyCenter,scaleX,scaleY,body.Rotation,new Point(forceToAply.X,forceToAply.Y));
 			}
 			else
 			{
