@@ -1354,26 +1354,26 @@ namespace GraphicalMachine
 		public Object[] convertToVisible(VisibleObject[] oneVisibleGroup,out Point[] relativePositionOfSignalParts)
 		{
 			List<Object> toreturn=new List<Object>();
-			List<Point> tempRelative=new List<Point>();
+			List<Point> relativePositions=new List<Point>();
 			for (int i=0;i<oneVisibleGroup.Length;++i)
 			{
-				Point tempPosition;
-				Shape shape=toWPFShapeTransformation(oneVisibleGroup[i].Visible,oneVisibleGroup[i].VisibleColor,out tempPosition);
+				Point relativePosition;
+				Shape shape=toWPFShapeTransformation(oneVisibleGroup[i].Visible,oneVisibleGroup[i].VisibleColor,out relativePosition);
 				if (shape!=null)
 				{
-					tempRelative.Add(tempPosition);
+					relativePositions.Add(relativePosition);
 					TransformGroup trans=new TransformGroup();
 					trans.Children.Add(new RotateTransform(oneVisibleGroup[i].Angle,oneVisibleGroup[i].RotationCenter.X,oneVisibleGroup[i].RotationCenter.Y));
 					// The transform order is the shape's own rotation, then the machine's flip
 					// about the group origin (minus the relative position), then one more rotation
 					// slot that updateVisible later overwrites.
-					trans.Children.Add(new ScaleTransform(scaleX,scaleY,0-tempPosition.X,0-tempPosition.Y));
-					trans.Children.Add(new RotateTransform(0,-tempPosition.X,-tempPosition.Y));
+					trans.Children.Add(new ScaleTransform(scaleX,scaleY,0-relativePosition.X,0-relativePosition.Y));
+					trans.Children.Add(new RotateTransform(0,-relativePosition.X,-relativePosition.Y));
 					shape.RenderTransform=trans;
 					toreturn.Add(shape);
 				}
 			}
-			relativePositionOfSignalParts=tempRelative.ToArray();
+			relativePositionOfSignalParts=relativePositions.ToArray();
 			return toreturn.ToArray();
 		}
 
