@@ -1798,40 +1798,40 @@ namespace GraphicalMachine
 
 		System.Windows.Media.Geometry getGeometry(System.Windows.Shapes.Shape pattern)
 		{
-			Geometry description=pattern.RenderedGeometry;
+			Geometry geometry=pattern.RenderedGeometry;
 			Point traslate=new Point(Canvas.GetLeft(pattern),Canvas.GetTop(pattern));
 			// An empty rendered geometry (not yet laid out) is returned unchanged.
-			if (description is StreamGeometry && description.IsEmpty())
+			if (geometry is StreamGeometry && geometry.IsEmpty())
 			{
-				return description;
+				return geometry;
 			}
 			//translatin position
 			//first simple geometry
 			if (pattern is Rectangle)
 			{
-				Rect newPosition=((RectangleGeometry)description).Rect;
+				Rect newPosition=((RectangleGeometry)geometry).Rect;
 				newPosition.X+=traslate.X;
 				newPosition.Y+=traslate.Y;
-				((RectangleGeometry)description).Rect=newPosition;
+				((RectangleGeometry)geometry).Rect=newPosition;
 			}
 			else if (pattern is System.Windows.Shapes.Ellipse)
 			{
-				Point newCenter=((EllipseGeometry)description).Center;
+				Point newCenter=((EllipseGeometry)geometry).Center;
 				newCenter.X+=traslate.X;
 				newCenter.Y+=traslate.Y;
-				((EllipseGeometry)description).Center=newCenter;
+				((EllipseGeometry)geometry).Center=newCenter;
 			}
 			else//complicated geometry
 			  if (pattern is Polygon)
 			{
-				if (description is StreamGeometry)//needs to be converted to path
+				if (geometry is StreamGeometry)//needs to be converted to path
 				{
 					// Polygon geometry is flattened and cloned into a path geometry so its points
 					// can be shifted by the canvas offset.
-					description=((StreamGeometry)description).GetFlattenedPathGeometry();
-					description=description.Clone();
+					geometry=((StreamGeometry)geometry).GetFlattenedPathGeometry();
+					geometry=geometry.Clone();
 				}
-				foreach (PathFigure oneFigure in ((PathGeometry)description).Figures)
+				foreach (PathFigure oneFigure in ((PathGeometry)geometry).Figures)
 				{
 					oneFigure.StartPoint=new Point(traslate.X+oneFigure.StartPoint.X,traslate.Y+oneFigure.StartPoint.Y);
 					foreach (PathSegment seg in oneFigure.Segments)
@@ -1854,7 +1854,7 @@ namespace GraphicalMachine
 			}
 			else if (pattern is Path)
 			{
-				foreach (PathFigure oneFigure in ((PathGeometry)description).Figures)
+				foreach (PathFigure oneFigure in ((PathGeometry)geometry).Figures)
 				{
 					oneFigure.StartPoint=new Point(traslate.X+oneFigure.StartPoint.X,traslate.Y+oneFigure.StartPoint.Y);
 					foreach (PathSegment seg in oneFigure.Segments)
@@ -1886,15 +1886,15 @@ namespace GraphicalMachine
 				Point point2;
 				// The end points are ordered by X, so the outline below is built from the left
 				// point.
-				if (((LineGeometry)description).StartPoint.X<((LineGeometry)description).EndPoint.X)
+				if (((LineGeometry)geometry).StartPoint.X<((LineGeometry)geometry).EndPoint.X)
 				{
-					point1=new Point(((LineGeometry)description).StartPoint.X+traslate.X,((LineGeometry)description).StartPoint.Y+traslate.Y);
-					point2=new Point(((LineGeometry)description).EndPoint.X+traslate.X,((LineGeometry)description).EndPoint.Y+traslate.Y);
+					point1=new Point(((LineGeometry)geometry).StartPoint.X+traslate.X,((LineGeometry)geometry).StartPoint.Y+traslate.Y);
+					point2=new Point(((LineGeometry)geometry).EndPoint.X+traslate.X,((LineGeometry)geometry).EndPoint.Y+traslate.Y);
 				}
 				else
 				{
-					point1=new Point(((LineGeometry)description).EndPoint.X+traslate.X,((LineGeometry)description).EndPoint.Y+traslate.Y);
-					point2=new Point(((LineGeometry)description).StartPoint.X+traslate.X,((LineGeometry)description).StartPoint.Y+traslate.Y);
+					point1=new Point(((LineGeometry)geometry).EndPoint.X+traslate.X,((LineGeometry)geometry).EndPoint.Y+traslate.Y);
+					point2=new Point(((LineGeometry)geometry).StartPoint.X+traslate.X,((LineGeometry)geometry).StartPoint.Y+traslate.Y);
 				}
 				//how much change point in Y and X
 				Point thicknessEffect=LineMath.getStrokeThicknessTranslation(Math.Abs(point1.X-point2.X),Math.Abs(point1.Y-point2.Y));
@@ -1925,7 +1925,7 @@ namespace GraphicalMachine
 					newFig.Segments.Add(new LineSegment(startOfDrawing,false));
 				}
 				newGeo.Figures.Add(newFig);
-				description=newGeo;
+				geometry=newGeo;
 			}
 			else
 			{
@@ -1953,10 +1953,10 @@ namespace GraphicalMachine
 						newTransformGroup.Children.Add(scaleTransform);
 					}
 				}
-				description.Transform=newTransformGroup;
+				geometry.Transform=newTransformGroup;
 			}
 
-			return description;
+			return geometry;
 		}
 
 		void clearPushBody(bool kill)
