@@ -226,7 +226,7 @@ namespace MachineBuilder
                 string logicFile = s.Replace(".edit", ".logic");
                 if (File.Exists(logicFile))
                 {
-                    GraphicMachineType graphicMachine = new GraphicMachineType(s);
+                    GraphicMachineType machineType = new GraphicMachineType(s);
 
                     Stream stream = null;
                     IFormatter formater = new BinaryFormatter { Binder = new MachineFileBinder() };
@@ -237,13 +237,13 @@ namespace MachineBuilder
                         stream = new FileStream(logicFile, FileMode.Open);
                         toRead = formater.Deserialize(stream);
 
-                        graphicMachine.join(allAbstractMachines[(toRead as MachineLogicWrapper).AbstrackMachineID].loadMT(toRead as MachineLogicWrapper));
+                        machineType.join(allAbstractMachines[(toRead as MachineLogicWrapper).AbstrackMachineID].loadMT(toRead as MachineLogicWrapper));
 
-                        if (machineTypes.ContainsKey(graphicMachine.getID()))
+                        if (machineTypes.ContainsKey(machineType.getID()))
                         {
-                            machineTypes.Remove(graphicMachine.getID());
+                            machineTypes.Remove(machineType.getID());
                         }
-                        machineTypes.Add(graphicMachine.getID(), graphicMachine);
+                        machineTypes.Add(machineType.getID(), machineType);
                     }
                     catch
                     {
