@@ -206,9 +206,9 @@ namespace MachineBuilder
                 foreach (string s in workplaces)
                 {
                     string[] machines = Directory.GetDirectories(s);
-                    foreach (string i in machines)
+                    foreach (string machine in machines)
                     {
-                        loadMachine(i);
+                        loadMachine(machine);
                     }
                 }
             }
