@@ -200,9 +200,7 @@ namespace MachineBuilder
 
             if (Directory.Exists(machinesDirectory))
             {
-                string libraryDirectory = machinesDirectory;
-
-                string[] workplaces = Directory.GetDirectories(libraryDirectory);
+                string[] workplaces = Directory.GetDirectories(machinesDirectory);
                 foreach (string s in workplaces)
                 {
                     string[] machines = Directory.GetDirectories(s);
@@ -287,8 +285,7 @@ namespace MachineBuilder
 
             if (Directory.Exists(levelDirectory))
             {
-                string libraryDirectory = levelDirectory;
-                List<string> collections = new List<string>(Directory.GetDirectories(libraryDirectory));
+                List<string> collections = new List<string>(Directory.GetDirectories(levelDirectory));
                 collections.Sort((name1, name2) =>
                     {
                         int lastPosition1 = name1.LastIndexOf('\\');
