@@ -892,8 +892,8 @@ namespace MachineBuilder
 
             if (File.Exists(levelDirectory + "\\User Levels" + "\\" + text + ".level"))
             {
-                MessageBoxResult s = System.Windows.MessageBox.Show("Level name " + text + " already exists. Do you want to overwrite it?", "Confirm level overwriteing", MessageBoxButton.YesNo);
-                if (!s.Equals(MessageBoxResult.Yes))
+                MessageBoxResult answer = System.Windows.MessageBox.Show("Level name " + text + " already exists. Do you want to overwrite it?", "Confirm level overwriteing", MessageBoxButton.YesNo);
+                if (!answer.Equals(MessageBoxResult.Yes))
                 {
                     return;
                 }
