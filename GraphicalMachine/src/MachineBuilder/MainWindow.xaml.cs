@@ -1427,10 +1427,10 @@ namespace MachineBuilder
             return level.Substring(i, level.LastIndexOf('.') - i);
         }
 
-        private string getNameOfDirectory(string level)
+        private string getNameOfDirectory(string directory)
         {
-            int i = level.LastIndexOf('\\') + 1;
-            return level.Substring(i);
+            int i = directory.LastIndexOf('\\') + 1;
+            return directory.Substring(i);
         }
 
         private int getNumber(string text, int numberStartPosition)
