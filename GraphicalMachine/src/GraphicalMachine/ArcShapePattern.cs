@@ -93,10 +93,10 @@ namespace GraphicalMachine
                 if (point.Y > max.Y) max.Y = point.Y;
             }
 
-            float width = (max.X - min.X) / 2;
-            float height = (max.Y - min.Y) / 2;
+            float halfWidth = (max.X - min.X) / 2;
+            float halfHeight = (max.Y - min.Y) / 2;
 
-            Microsoft.Xna.Framework.Vector2 shift = new Microsoft.Xna.Framework.Vector2(-min.X - width, -min.Y - height);
+            Microsoft.Xna.Framework.Vector2 shift = new Microsoft.Xna.Framework.Vector2(-min.X - halfWidth, -min.Y - halfHeight);
             Vertices newArcPoints = new Vertices();
             foreach (var point in arcPoints)
             {
