@@ -69,7 +69,7 @@ namespace GameDefinition
             System.Windows.Point gravity = level.Gravity;
             game.start(new Vector2((float)gravity.X, (float)gravity.Y), level.Editable, gameLoop);
             //Add machines for game.
-            bool containScheme = true;
+            bool hasAllMachines = true;
             //Add machines in menu.
             foreach (ForMenuInfo mt in level.InMenuMT)
             {
@@ -77,7 +77,7 @@ namespace GameDefinition
                 // and a single exception is thrown at the end.
                 if (!MainWindow.machineTypes.ContainsKey(mt.ID))
                 {
-                    containScheme = false;
+                    hasAllMachines = false;
                     continue;
                 }
                 // A type hidden from the menu is still registered with this grid, but with a count
@@ -96,7 +96,7 @@ namespace GameDefinition
             {
                 if (!MainWindow.machineTypes.ContainsKey(mt.ID))
                 {
-                    containScheme = false;
+                    hasAllMachines = false;
                     continue;
                 }
                 GraphicMachineType gmt = (GraphicMachineType)(MainWindow.machineTypes[mt.ID]);
@@ -108,7 +108,7 @@ namespace GameDefinition
             }
             // Thrown after the game has started and the known machines are placed; the caller
             // needs stop() to undo that work.
-            if (!containScheme)
+            if (!hasAllMachines)
                 throw new Exception("You do not have all required machines.");
         }
         /// <summary>
