@@ -132,7 +132,7 @@ namespace GraphicalMachine
         public void addMachineToGame(Game game,System.Windows.Point position, int scaleX,int scaleY, double rotation,System.Windows.Point forceToAply)
         {
             Vector2 forceParameter = new Vector2((float)forceToAply.X, (float)forceToAply.Y);
-            GraphicMachine grm = new GraphicMachine(this, logicPart.createInstance(),game ,position,scaleX,scaleY,rotation,forceParameter);
+            new GraphicMachine(this, logicPart.createInstance(),game ,position,scaleX,scaleY,rotation,forceParameter);
         }
 
         internal void addMachineToGame(System.Windows.Point position,Condition machineCondition, Boolean isLoscked,int scaleX,int scaleY)
