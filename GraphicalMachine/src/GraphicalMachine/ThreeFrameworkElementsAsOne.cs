@@ -10,7 +10,7 @@ using System.Windows.Input;
 namespace GraphicalMachine
 {
     /// <summary>
-    /// ThreeElementsAsOne is class containing three FrameworkElements, top, bottom and center/main. 
+    /// ThreeFrameworkElementsAsOne is class containing three FrameworkElements, top, bottom and center/main. 
     /// When class is initialiaze, it must compute each FrameworkElement size and relative position.
     /// </summary>
     public class ThreeFrameworkElementsAsOne
