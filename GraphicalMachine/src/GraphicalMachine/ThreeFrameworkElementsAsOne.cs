@@ -64,10 +64,8 @@ namespace GraphicalMachine
             double minX = MinMax.min(positionBottom.X,                     positionMain.X,                   positionTop.X,                   bottomElement == null, mainElement == null, topElement == null);
             double maxY = MinMax.max(positionBottom.Y + sizeBottom.Height, positionMain.Y + sizeMain.Height, positionTop.Y + sizeTop.Height, bottomElement == null, mainElement == null, topElement == null);
             double minY = MinMax.min(positionBottom.Y,                     positionMain.Y,                   positionTop.Y,                   bottomElement == null, mainElement == null, topElement == null);
-            double width = maxX - minX;
-            double height = maxY - minY;
-            size.X = width;
-            size.Y = height;
+            size.X = maxX - minX;
+            size.Y = maxY - minY;
 
             // Offset of each element from the group's top-left corner, relative to elementShift.
             // For example, positionMain.X = 30, minX = 10 and elementShift.X = -5 give a shift of
