@@ -50,8 +50,8 @@ namespace GraphicalMachine
                 });
 
                 FarseerPhysics.Common.Vertices newVerts = new FarseerPhysics.Common.Vertices(boxsVertices);
-                Microsoft.Xna.Framework.Vector2 vect = new Microsoft.Xna.Framework.Vector2(scaleTransformX, scaleTransformY);
-                newVerts.Scale(ref vect);
+                Microsoft.Xna.Framework.Vector2 scale = new Microsoft.Xna.Framework.Vector2(scaleTransformX, scaleTransformY);
+                newVerts.Scale(ref scale);
                 newVerts.ForceCounterClockWise();
 
                 fixtures.Add( FixtureFactory.AttachPolygon(newVerts, (float)startDensity, body) );
@@ -93,10 +93,10 @@ namespace GraphicalMachine
                 if (point.Y > max.Y) max.Y = point.Y;
             }
 
-            float width = (max.X - min.X) / 2;
-            float height = (max.Y - min.Y) / 2;
+            float halfWidth = (max.X - min.X) / 2;
+            float halfHeight = (max.Y - min.Y) / 2;
 
-            Microsoft.Xna.Framework.Vector2 shift = new Microsoft.Xna.Framework.Vector2(-min.X - width, -min.Y - height);
+            Microsoft.Xna.Framework.Vector2 shift = new Microsoft.Xna.Framework.Vector2(-min.X - halfWidth, -min.Y - halfHeight);
             Vertices newArcPoints = new Vertices();
             foreach (var point in arcPoints)
             {
@@ -216,32 +216,32 @@ namespace GraphicalMachine
             double alpha = Math.Asin(a / L);
             double gamma = Math.PI / 2 - alpha;
 
-            double difference1 = (radius - pattern.Height) * Math.Sin(gamma);
-            double difference2 = (radius - pattern.Height) * Math.Sin(alpha);
+            double differenceY = (radius - pattern.Height) * Math.Sin(gamma);
+            double differenceX = (radius - pattern.Height) * Math.Sin(alpha);
             if (pattern.First.X < pattern.Second.X)
             {
                 if (pattern.First.Y < pattern.Second.Y)
                 {
-                    result.X = average.X - difference2;
-                    result.Y = average.Y + difference1;
+                    result.X = average.X - differenceX;
+                    result.Y = average.Y + differenceY;
                 }
                 else
                 {
-                    result.X = average.X + difference2;
-                    result.Y = average.Y + difference1;
+                    result.X = average.X + differenceX;
+                    result.Y = average.Y + differenceY;
                 }
             }
             else
             {
                 if (pattern.First.Y < pattern.Second.Y)
                 {
-                    result.X = average.X - difference2;
-                    result.Y = average.Y - difference1;
+                    result.X = average.X - differenceX;
+                    result.Y = average.Y - differenceY;
                 }
                 else
                 {
-                    result.X = average.X + difference2;
-                    result.Y = average.Y - difference1;
+                    result.X = average.X + differenceX;
+                    result.Y = average.Y - differenceY;
                 }
             }
             return result;

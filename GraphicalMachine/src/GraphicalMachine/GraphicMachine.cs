@@ -898,18 +898,18 @@ namespace GraphicalMachine
 		void flipX(object sender,RoutedEventArgs e)
 		{
 			scaleX*=-1;
-			Point bodyCenter=parent.getShapeCenter();
+			Point shapeCenter=parent.getShapeCenter();
 			// Flipping mirrors the shape about its center, so the body origin moves by twice the
 			// center offset in the new direction before the machine is reloaded.
-			body.Position=new Vector2((float)(BodyPosition.X-2*scaleX*bodyCenter.X)/10,body.Position.Y);
+			body.Position=new Vector2((float)(BodyPosition.X-2*scaleX*shapeCenter.X)/10,body.Position.Y);
 			reloadMachine();
 		}
 
 		void flipY(object sender,RoutedEventArgs e)
 		{
 			scaleY*=-1;
-			Point bodyCenter=parent.getShapeCenter();
-			body.Position=new Vector2(body.Position.X,(float)(BodyPosition.Y-2*scaleY*bodyCenter.Y)/10);
+			Point shapeCenter=parent.getShapeCenter();
+			body.Position=new Vector2(body.Position.X,(float)(BodyPosition.Y-2*scaleY*shapeCenter.Y)/10);
 			reloadMachine();
 		}
 
@@ -1159,14 +1159,14 @@ namespace GraphicalMachine
 				isOnGround=true;
 			}
 
-			Point centerOfMachine;
+			Point toucherCenter;
 			if (fixtureA.Body.Equals(body))
 			{
-				centerOfMachine=getCenter(fixtureB.Body);
+				toucherCenter=getCenter(fixtureB.Body);
 			}
 			else
 			{
-				centerOfMachine=getCenter(fixtureA.Body);
+				toucherCenter=getCenter(fixtureA.Body);
 			}
 
 			// A two-point manifold means an edge contact, so the logic part gets a line in pixel
@@ -1181,15 +1181,15 @@ namespace GraphicalMachine
 				line.Y2=points[1].Y*10;
 				Canvas.SetLeft(line,0);
 				Canvas.SetTop(line,0);
-				Point oldSize=new Point(Math.Abs(points[0].X*10-points[1].X*10),Math.Abs(points[0].Y*10-points[1].Y*10));
-				line.Measure(new Size(oldSize.X,oldSize.Y));
-				line.Arrange(new Rect(0,0,oldSize.X,oldSize.Y));
+				Point lineSize=new Point(Math.Abs(points[0].X*10-points[1].X*10),Math.Abs(points[0].Y*10-points[1].Y*10));
+				line.Measure(new Size(lineSize.X,lineSize.Y));
+				line.Arrange(new Rect(0,0,lineSize.X,lineSize.Y));
 				line.UpdateLayout();
-				logicPart.physicalTouch(new object[] { line },centerOfMachine);
+				logicPart.physicalTouch(new object[] { line },toucherCenter);
 			}
 			else
 			{
-				logicPart.physicalTouch(new Point(points[0].X*10,points[0].Y*10),centerOfMachine);
+				logicPart.physicalTouch(new Point(points[0].X*10,points[0].Y*10),toucherCenter);
 			}
 		}
 
@@ -1227,22 +1227,22 @@ namespace GraphicalMachine
 			return -2;
 		}
 
-		Point getCenter(FarseerPhysics.Dynamics.Body shape)
+		Point getCenter(FarseerPhysics.Dynamics.Body touchedBody)
 		{
 			// A body whose UserData holds a Point stores its shape center offset there. Other
 			// bodies fall back to their position in pixels.
-			if (shape.UserData==null || !(shape.UserData is Point))
+			if (touchedBody.UserData==null || !(touchedBody.UserData is Point))
 			{
-				return new Point(shape.Position.X*10,shape.Position.Y*10);
+				return new Point(touchedBody.Position.X*10,touchedBody.Position.Y*10);
 			}
 
-			Point shapeCenter=(Point)shape.UserData;
+			Point shapeCenter=(Point)touchedBody.UserData;
 
-			Point rotatedCenterpos=new Point(shapeCenter.X*Math.Cos(shape.Rotation)-shapeCenter.Y*Math.Sin(shape.Rotation),
-				shapeCenter.X*Math.Sin(shape.Rotation)+shapeCenter.Y*Math.Cos(shape.Rotation));
+			Point rotatedCenterpos=new Point(shapeCenter.X*Math.Cos(touchedBody.Rotation)-shapeCenter.Y*Math.Sin(touchedBody.Rotation),
+				shapeCenter.X*Math.Sin(touchedBody.Rotation)+shapeCenter.Y*Math.Cos(touchedBody.Rotation));
 			Point centerPosition=new Point(
-				shape.Position.X*10+rotatedCenterpos.X,
-				shape.Position.Y*10+rotatedCenterpos.Y);
+				touchedBody.Position.X*10+rotatedCenterpos.X,
+				touchedBody.Position.Y*10+rotatedCenterpos.Y);
 
 			return centerPosition;
 		}
@@ -1354,26 +1354,26 @@ namespace GraphicalMachine
 		public Object[] convertToVisible(VisibleObject[] oneVisibleGroup,out Point[] relativePositionOfSignalParts)
 		{
 			List<Object> toreturn=new List<Object>();
-			List<Point> tempRelative=new List<Point>();
+			List<Point> relativePositions=new List<Point>();
 			for (int i=0;i<oneVisibleGroup.Length;++i)
 			{
-				Point tempPosition;
-				Shape shape=toWPFShapeTransformation(oneVisibleGroup[i].Visible,oneVisibleGroup[i].VisibleColor,out tempPosition);
+				Point relativePosition;
+				Shape shape=toWPFShapeTransformation(oneVisibleGroup[i].Visible,oneVisibleGroup[i].VisibleColor,out relativePosition);
 				if (shape!=null)
 				{
-					tempRelative.Add(tempPosition);
+					relativePositions.Add(relativePosition);
 					TransformGroup trans=new TransformGroup();
 					trans.Children.Add(new RotateTransform(oneVisibleGroup[i].Angle,oneVisibleGroup[i].RotationCenter.X,oneVisibleGroup[i].RotationCenter.Y));
 					// The transform order is the shape's own rotation, then the machine's flip
 					// about the group origin (minus the relative position), then one more rotation
 					// slot that updateVisible later overwrites.
-					trans.Children.Add(new ScaleTransform(scaleX,scaleY,0-tempPosition.X,0-tempPosition.Y));
-					trans.Children.Add(new RotateTransform(0,-tempPosition.X,-tempPosition.Y));
+					trans.Children.Add(new ScaleTransform(scaleX,scaleY,0-relativePosition.X,0-relativePosition.Y));
+					trans.Children.Add(new RotateTransform(0,-relativePosition.X,-relativePosition.Y));
 					shape.RenderTransform=trans;
 					toreturn.Add(shape);
 				}
 			}
-			relativePositionOfSignalParts=tempRelative.ToArray();
+			relativePositionOfSignalParts=relativePositions.ToArray();
 			return toreturn.ToArray();
 		}
 
@@ -1475,12 +1475,12 @@ namespace GraphicalMachine
 				bodyCenter.Y=bodyCenter.Y+2*shapeCenter.Y;
 			}
 
-			IGraphicMachineType machine=MachineBuilder.MainWindow.machineTypes[id];
+			IGraphicMachineType machineType=MachineBuilder.MainWindow.machineTypes[id];
 			// Machine types that are not ready to use are refused with an error instead of
 			// spawned.
-			if (((GraphicMachineType)machine).isReadyToUse())
+			if (((GraphicMachineType)machineType).isReadyToUse())
 			{
-				((GraphicMachineType)machine).addMachineToGame(game,bodyCenter,scaleX,scaleY,body.Rotation,new Point(forceToAply.X,forceToAply.Y));
+				((GraphicMachineType)machineType).addMachineToGame(game,bodyCenter,scaleX,scaleY,body.Rotation,new Point(forceToAply.X,forceToAply.Y));
 			}
 			else
 			{
@@ -1798,40 +1798,40 @@ namespace GraphicalMachine
 
 		System.Windows.Media.Geometry getGeometry(System.Windows.Shapes.Shape pattern)
 		{
-			Geometry description=pattern.RenderedGeometry;
+			Geometry geometry=pattern.RenderedGeometry;
 			Point traslate=new Point(Canvas.GetLeft(pattern),Canvas.GetTop(pattern));
 			// An empty rendered geometry (not yet laid out) is returned unchanged.
-			if (description is StreamGeometry && description.IsEmpty())
+			if (geometry is StreamGeometry && geometry.IsEmpty())
 			{
-				return description;
+				return geometry;
 			}
 			//translatin position
 			//first simple geometry
 			if (pattern is Rectangle)
 			{
-				Rect newPosition=((RectangleGeometry)description).Rect;
+				Rect newPosition=((RectangleGeometry)geometry).Rect;
 				newPosition.X+=traslate.X;
 				newPosition.Y+=traslate.Y;
-				((RectangleGeometry)description).Rect=newPosition;
+				((RectangleGeometry)geometry).Rect=newPosition;
 			}
 			else if (pattern is System.Windows.Shapes.Ellipse)
 			{
-				Point newCenter=((EllipseGeometry)description).Center;
+				Point newCenter=((EllipseGeometry)geometry).Center;
 				newCenter.X+=traslate.X;
 				newCenter.Y+=traslate.Y;
-				((EllipseGeometry)description).Center=newCenter;
+				((EllipseGeometry)geometry).Center=newCenter;
 			}
 			else//complicated geometry
 			  if (pattern is Polygon)
 			{
-				if (description is StreamGeometry)//needs to be converted to path
+				if (geometry is StreamGeometry)//needs to be converted to path
 				{
 					// Polygon geometry is flattened and cloned into a path geometry so its points
 					// can be shifted by the canvas offset.
-					description=((StreamGeometry)description).GetFlattenedPathGeometry();
-					description=description.Clone();
+					geometry=((StreamGeometry)geometry).GetFlattenedPathGeometry();
+					geometry=geometry.Clone();
 				}
-				foreach (PathFigure oneFigure in ((PathGeometry)description).Figures)
+				foreach (PathFigure oneFigure in ((PathGeometry)geometry).Figures)
 				{
 					oneFigure.StartPoint=new Point(traslate.X+oneFigure.StartPoint.X,traslate.Y+oneFigure.StartPoint.Y);
 					foreach (PathSegment seg in oneFigure.Segments)
@@ -1854,7 +1854,7 @@ namespace GraphicalMachine
 			}
 			else if (pattern is Path)
 			{
-				foreach (PathFigure oneFigure in ((PathGeometry)description).Figures)
+				foreach (PathFigure oneFigure in ((PathGeometry)geometry).Figures)
 				{
 					oneFigure.StartPoint=new Point(traslate.X+oneFigure.StartPoint.X,traslate.Y+oneFigure.StartPoint.Y);
 					foreach (PathSegment seg in oneFigure.Segments)
@@ -1886,15 +1886,15 @@ namespace GraphicalMachine
 				Point point2;
 				// The end points are ordered by X, so the outline below is built from the left
 				// point.
-				if (((LineGeometry)description).StartPoint.X<((LineGeometry)description).EndPoint.X)
+				if (((LineGeometry)geometry).StartPoint.X<((LineGeometry)geometry).EndPoint.X)
 				{
-					point1=new Point(((LineGeometry)description).StartPoint.X+traslate.X,((LineGeometry)description).StartPoint.Y+traslate.Y);
-					point2=new Point(((LineGeometry)description).EndPoint.X+traslate.X,((LineGeometry)description).EndPoint.Y+traslate.Y);
+					point1=new Point(((LineGeometry)geometry).StartPoint.X+traslate.X,((LineGeometry)geometry).StartPoint.Y+traslate.Y);
+					point2=new Point(((LineGeometry)geometry).EndPoint.X+traslate.X,((LineGeometry)geometry).EndPoint.Y+traslate.Y);
 				}
 				else
 				{
-					point1=new Point(((LineGeometry)description).EndPoint.X+traslate.X,((LineGeometry)description).EndPoint.Y+traslate.Y);
-					point2=new Point(((LineGeometry)description).StartPoint.X+traslate.X,((LineGeometry)description).StartPoint.Y+traslate.Y);
+					point1=new Point(((LineGeometry)geometry).EndPoint.X+traslate.X,((LineGeometry)geometry).EndPoint.Y+traslate.Y);
+					point2=new Point(((LineGeometry)geometry).StartPoint.X+traslate.X,((LineGeometry)geometry).StartPoint.Y+traslate.Y);
 				}
 				//how much change point in Y and X
 				Point thicknessEffect=LineMath.getStrokeThicknessTranslation(Math.Abs(point1.X-point2.X),Math.Abs(point1.Y-point2.Y));
@@ -1925,7 +1925,7 @@ namespace GraphicalMachine
 					newFig.Segments.Add(new LineSegment(startOfDrawing,false));
 				}
 				newGeo.Figures.Add(newFig);
-				description=newGeo;
+				geometry=newGeo;
 			}
 			else
 			{
@@ -1953,10 +1953,10 @@ namespace GraphicalMachine
 						newTransformGroup.Children.Add(scaleTransform);
 					}
 				}
-				description.Transform=newTransformGroup;
+				geometry.Transform=newTransformGroup;
 			}
 
-			return description;
+			return geometry;
 		}
 
 		void clearPushBody(bool kill)

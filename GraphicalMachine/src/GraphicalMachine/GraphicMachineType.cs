@@ -132,7 +132,7 @@ namespace GraphicalMachine
         public void addMachineToGame(Game game,System.Windows.Point position, int scaleX,int scaleY, double rotation,System.Windows.Point forceToAply)
         {
             Vector2 forceParameter = new Vector2((float)forceToAply.X, (float)forceToAply.Y);
-            GraphicMachine grm = new GraphicMachine(this, logicPart.createInstance(),game ,position,scaleX,scaleY,rotation,forceParameter);
+            new GraphicMachine(this, logicPart.createInstance(),game ,position,scaleX,scaleY,rotation,forceParameter);
         }
 
         internal void addMachineToGame(System.Windows.Point position,Condition machineCondition, Boolean isLoscked,int scaleX,int scaleY)
@@ -167,9 +167,9 @@ namespace GraphicalMachine
             return ((GMTVisual.Count <= 0) || (conditionToSet.Count == 0));
         }
 
-        internal void addConditionForUnlocked(Condition[] condition)
+        internal void addConditionForUnlocked(Condition[] conditions)
         {
-            this.conditionToSet = new List<Condition>( condition);
+            this.conditionToSet = new List<Condition>( conditions);
         }
 
         internal Point getShapeCenter()

@@ -251,10 +251,10 @@ namespace GraphicalMachine
             List<Fixture> result = new List<Fixture>();
             for (int i = 0; i < patterns.Length; i++)
             {
-                Fixture[] newFixture = patterns[i].attachFixtureToBody(body, new Point(positions[i].X + shift.X, positions[i].Y + shift.Y), scaleTransformX, scaleTransformY);
-                foreach (Fixture currentChange in newFixture)
+                Fixture[] newFixtures = patterns[i].attachFixtureToBody(body, new Point(positions[i].X + shift.X, positions[i].Y + shift.Y), scaleTransformX, scaleTransformY);
+                foreach (Fixture fixture in newFixtures)
                 {
-                    result.Add(currentChange);
+                    result.Add(fixture);
                 }
             }
             return result.ToArray();
@@ -326,14 +326,14 @@ namespace GraphicalMachine
             Point relFirst = new Point(pattern.First.X - anchor.X, pattern.First.Y - anchor.Y);
             Point relSecond = new Point(pattern.Second.X - anchor.X, pattern.Second.Y - anchor.Y);
             Point perpendicular = new Point(relFirst.Y - relSecond.Y, relSecond.X - relFirst.X);
-            double maxMag = Math.Sqrt(perpendicular.X * perpendicular.X + perpendicular.Y * perpendicular.Y);
+            double length = Math.Sqrt(perpendicular.X * perpendicular.X + perpendicular.Y * perpendicular.Y);
             // A line without length has no direction and no area: like the editor, which saves none, it adds no fixture.
-            if (maxMag == 0)
+            if (length == 0)
             {
                 return new Fixture[0];
             }
-            perpendicular.X = perpendicular.X / maxMag;
-            perpendicular.Y = perpendicular.Y / maxMag;
+            perpendicular.X = perpendicular.X / length;
+            perpendicular.Y = perpendicular.Y / length;
             double pointsDist = 1;
             Vertices verts = new Vertices(new Vector2[]
                     {
@@ -342,8 +342,8 @@ namespace GraphicalMachine
                         new Vector2((float)(relSecond.X + perpendicular.X * pointsDist + shift.X) / 10, (float)(relSecond.Y + perpendicular.Y * pointsDist + shift.Y) / 10),
                         new Vector2((float)(relFirst.X + perpendicular.X * pointsDist + shift.X) / 10, (float)(relFirst.Y + perpendicular.Y * pointsDist + shift.Y) / 10)
                     });
-            Vector2 worldScale = new Vector2(scaleTransformX, scaleTransformY);
-            verts.Scale(ref worldScale);
+            Vector2 scale = new Vector2(scaleTransformX, scaleTransformY);
+            verts.Scale(ref scale);
             verts.ForceCounterClockWise();
             Fixture[] fixtures = new Fixture[1];
             fixtures[0] = FixtureFactory.AttachPolygon(verts, ShapePattern.startDensity, body);

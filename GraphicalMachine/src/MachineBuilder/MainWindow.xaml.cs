@@ -200,15 +200,13 @@ namespace MachineBuilder
 
             if (Directory.Exists(machinesDirectory))
             {
-                string libraryDirectory = machinesDirectory;
-
-                string[] workplaces = Directory.GetDirectories(libraryDirectory);
+                string[] workplaces = Directory.GetDirectories(machinesDirectory);
                 foreach (string s in workplaces)
                 {
                     string[] machines = Directory.GetDirectories(s);
-                    foreach (string i in machines)
+                    foreach (string machine in machines)
                     {
-                        loadMachine(i);
+                        loadMachine(machine);
                     }
                 }
             }
@@ -226,7 +224,7 @@ namespace MachineBuilder
                 string logicFile = s.Replace(".edit", ".logic");
                 if (File.Exists(logicFile))
                 {
-                    GraphicMachineType graphicMachine = new GraphicMachineType(s);
+                    GraphicMachineType machineType = new GraphicMachineType(s);
 
                     Stream stream = null;
                     IFormatter formater = new BinaryFormatter { Binder = new MachineFileBinder() };
@@ -237,13 +235,13 @@ namespace MachineBuilder
                         stream = new FileStream(logicFile, FileMode.Open);
                         toRead = formater.Deserialize(stream);
 
-                        graphicMachine.join(allAbstractMachines[(toRead as MachineLogicWrapper).AbstrackMachineID].loadMT(toRead as MachineLogicWrapper));
+                        machineType.join(allAbstractMachines[(toRead as MachineLogicWrapper).AbstrackMachineID].loadMT(toRead as MachineLogicWrapper));
 
-                        if (machineTypes.ContainsKey(graphicMachine.getID()))
+                        if (machineTypes.ContainsKey(machineType.getID()))
                         {
-                            machineTypes.Remove(graphicMachine.getID());
+                            machineTypes.Remove(machineType.getID());
                         }
-                        machineTypes.Add(graphicMachine.getID(), graphicMachine);
+                        machineTypes.Add(machineType.getID(), machineType);
                     }
                     catch
                     {
@@ -287,8 +285,7 @@ namespace MachineBuilder
 
             if (Directory.Exists(levelDirectory))
             {
-                string libraryDirectory = levelDirectory;
-                List<string> collections = new List<string>(Directory.GetDirectories(libraryDirectory));
+                List<string> collections = new List<string>(Directory.GetDirectories(levelDirectory));
                 collections.Sort((name1, name2) =>
                     {
                         int lastPosition1 = name1.LastIndexOf('\\');
@@ -895,8 +892,8 @@ namespace MachineBuilder
 
             if (File.Exists(levelDirectory + "\\User Levels" + "\\" + text + ".level"))
             {
-                MessageBoxResult s = System.Windows.MessageBox.Show("Level name " + text + " already exists. Do you want to overwrite it?", "Confirm level overwriteing", MessageBoxButton.YesNo);
-                if (!s.Equals(MessageBoxResult.Yes))
+                MessageBoxResult answer = System.Windows.MessageBox.Show("Level name " + text + " already exists. Do you want to overwrite it?", "Confirm level overwriteing", MessageBoxButton.YesNo);
+                if (!answer.Equals(MessageBoxResult.Yes))
                 {
                     return;
                 }
@@ -1430,10 +1427,10 @@ namespace MachineBuilder
             return level.Substring(i, level.LastIndexOf('.') - i);
         }
 
-        private string getNameOfDirectory(string level)
+        private string getNameOfDirectory(string directory)
         {
-            int i = level.LastIndexOf('\\') + 1;
-            return level.Substring(i);
+            int i = directory.LastIndexOf('\\') + 1;
+            return directory.Substring(i);
         }
 
         private int getNumber(string text, int numberStartPosition)
