@@ -81,24 +81,24 @@ namespace EditorDefinition
                             //načtu sestavení
                             Assembly editorDll = Assembly.LoadFile(filePath);
                             //vyslechnu všechny "virtuální" typy v ní
-                            Type[] editors = editorDll.GetTypes();
+                            Type[] types = editorDll.GetTypes();
                             // A type whose EdditingClass is null is skipped, as it could not be
                             // looked up.
-                            foreach (Type editor in editors)
+                            foreach (Type type in types)
                             {
                                 //pokud je to podtrida Abstraktního editoru
-                                if (editor.IsSubclassOf(typeof(AbstractEditor)) && !editor.IsAbstract)
+                                if (type.IsSubclassOf(typeof(AbstractEditor)) && !type.IsAbstract)
                                 {
                                     // CreateInstance needs a public parameterless constructor; a
                                     // subclass without one makes it throw, which abandons the rest
                                     // of that file. Abstract subclasses are not created.
-                                    AbstractEditor tmp = (AbstractEditor)editorDll.CreateInstance(editor.FullName);
+                                    AbstractEditor loadedEditor = (AbstractEditor)editorDll.CreateInstance(type.FullName);
                                     //zkontroluji jestli ještě nebyl stejný editor načten
-                                    if (tmp.EdditingClass != null && !activeEditors.Keys.Contains(tmp.EdditingClass))
+                                    if (loadedEditor.EdditingClass != null && !activeEditors.Keys.Contains(loadedEditor.EdditingClass))
                                     {
                                         // The first editor found wins; file enumeration order
                                         // decides which one that is.
-                                        activeEditors.Add(tmp.EdditingClass, tmp);
+                                        activeEditors.Add(loadedEditor.EdditingClass, loadedEditor);
                                     }
                                 }
                             }
