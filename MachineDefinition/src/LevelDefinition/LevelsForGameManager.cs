@@ -15,7 +15,7 @@ namespace LevelDefinition
             List<ForGameInfo> lockedMachines = new List<ForGameInfo>();
             List<ForMenuInfo> unlockedMachines = new List<ForMenuInfo>();
             int index;
-            ForMenuInfo tmp;
+            ForMenuInfo menuEntry;
             // Each unlocked occurrence of an ID adds 1 to that entry; for example three unlocked
             // copies of one ID give a single entry with Count 3.
             foreach (ForGameInfo machine in pattern.AllMachinesInLevel)
@@ -28,17 +28,17 @@ namespace LevelDefinition
                     index = unlockedMachines.FindIndex(i => i.ID.Equals(machine.ID));
                     if (index > -1)
                     {
-                        // ForMenuInfo is a struct, so tmp is a copy; the count change lives only
-                        // in tmp and must be written back into the list.
-                        tmp = unlockedMachines[index];
-                        tmp.incCount();
+                        // ForMenuInfo is a struct, so menuEntry is a copy; the count change lives
+                        // only in menuEntry and must be written back into the list.
+                        menuEntry = unlockedMachines[index];
+                        menuEntry.incCount();
                         // A null Task throws here; tasks of kind None are not recorded.
                         if (!machine.Task.TypeOfCondition.Equals(ConditionsKind.None))
-                            tmp.addTask(machine.Task);
+                            menuEntry.addTask(machine.Task);
                         // Removing and re-appending moves the updated entry to the end of the menu
                         // order.
                         unlockedMachines.RemoveAt(index);
-                        unlockedMachines.Add(tmp);
+                        unlockedMachines.Add(menuEntry);
                     }
                     else
                     {
