@@ -48,11 +48,11 @@ namespace LevelDefinition
             /// <summary>
             /// Metoda pro jednoduché přidání tasku
             /// </summary>
-            /// <param name="contition">Kontejner obsahující úkol</param>
-            public void addTask(Condition contition)
+            /// <param name="condition">Kontejner obsahující úkol</param>
+            public void addTask(Condition condition)
             {
                 // Duplicates are kept.
-                tasks.Add(contition);
+                tasks.Add(condition);
             }
         }
 }
