@@ -82,7 +82,7 @@ namespace SignalLogic
         /// ID of the machine that started the current iteration; one For instance can serve several
         /// machines, and a different ID restarts the loop.
         /// </summary>
-        private double lastMachine;
+        private double lastMachineId;
 
         public void setPassingVariable(int passingVariable)
         {
@@ -116,7 +116,7 @@ namespace SignalLogic
         {
             double machineId = machine.ID;
 
-            if (actual.HasValue && machineId.Equals(lastMachine))
+            if (actual.HasValue && machineId.Equals(lastMachineId))
             {
                 // Reads the value back first, so any change the body makes to the loop variable
                 // takes effect.
@@ -131,7 +131,7 @@ namespace SignalLogic
             else
             {
                 //nastavovani meze
-                lastMachine = machineId;
+                lastMachineId = machineId;
 
                 realStart = start.evaluate(machine);
                 realFinish = finish.evaluate(machine);
