@@ -65,9 +65,7 @@ namespace SignalLogic {
             if(Char.IsDigit(symbol)) {
                 // The helpers leave codePosition on the last character they consumed, so the next
                 // nextSymbol call moves past it.
-                int value = getNumber();
-
-                return new IntToken(line, value);
+                return new IntToken(line, getNumber());
             }
             if(symbol == '-')
                 return new OperatorToken(line, operation.minus);
@@ -80,9 +78,7 @@ namespace SignalLogic {
             if(symbol == '%')
                 return new OperatorToken(line, operation.modulo, false);
             if(symbol == '"') {
-                string value = getString();
-
-                return new StringToken(line, value);
+                return new StringToken(line, getString());
             }
             if(symbol == '(')
                 return new BracketToken(line, true);
@@ -95,8 +91,7 @@ namespace SignalLogic {
                 return new AssignmentToken(line);
             }
             if(symbol == '!') {
-                bool nonEqual = isNonEqual();
-                if(nonEqual) {
+                if(isNonEqual()) {
                     // Skips the '=' of "!=" so it is not read again as an equality comparison.
                     ++codePosition;
                     return new ComparationToken(line, logicalOperator.nonEqual);
@@ -104,16 +99,12 @@ namespace SignalLogic {
                 return new NegationToken(line);
             }
             if(symbol == '=' || symbol == '<' || symbol == '>') {
-                logicalOperator value = getComparation();
-
-                return new ComparationToken(line, value);
+                return new ComparationToken(line, getComparation());
             }
             // A word may only contain letters, so names with digits or underscores split into
             // several tokens.
             if(Char.IsLetter(symbol)) {
-                string value = getWord();
-
-                return resolveString(value);
+                return resolveString(getWord());
             }
             throw new Exception("Unexpected symbol found.");
         }
@@ -217,8 +208,7 @@ namespace SignalLogic {
         }
 
         private logicalOperator tryGetMultipleCharComparation() {
-            string tempComparation = code.Substring(codePosition, 2);
-            switch(tempComparation) {
+            switch(code.Substring(codePosition, 2)) {
                 case "<=":
                 case "=<":
                     // Consumes the second character of the pair. The reversed spellings "=<" and
