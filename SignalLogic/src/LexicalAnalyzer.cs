@@ -231,17 +231,17 @@ namespace SignalLogic {
 
         private int getNumber() {
             int numCodePosition = codePosition;
-            var returnValue = new StringBuilder();
+            var digits = new StringBuilder();
             while(code.Length > numCodePosition && Char.IsDigit(code[numCodePosition])) {
-                returnValue.Append(code[numCodePosition++]);
+                digits.Append(code[numCodePosition++]);
             }
             codePosition = numCodePosition - 1;
             // A lone "0" is accepted here directly.
-            if(returnValue.Length == 1 && returnValue[0] == '0')
+            if(digits.Length == 1 && digits[0] == '0')
                 return 0;
             int value;
             // TryParse fails when the digits overflow Int32, e.g. "2147483648"; "00" is a zero.
-            if(!Int32.TryParse(returnValue.ToString(), out value))
+            if(!Int32.TryParse(digits.ToString(), out value))
                 throw new Exception("Number is too large.");
             return value;
         }
