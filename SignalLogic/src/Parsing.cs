@@ -1205,14 +1205,14 @@ namespace SignalLogic
                     lastCommandsInIf.Push(finalCommand);
                     return;
                 }
-                // The else branch has ended. Under the Else lie its If and the command that came
-                // before that If. The earlier command is relinked to the If's first successor
-                // (getNextCommand(null)), so the Else stays out of the chain. The else branch's
+                // The else branch has ended. Under the Else lies its If, which takes the Else's
+                // successor (getNextCommand(null)), the first command of the else branch, as its
+                // else-branch, so the Else stays out of the chain. The else branch's
                 // last command then joins the Nop saved when the then-branch closed, and that Nop
                 // becomes the new tail.
                 Command previousTopCommand = unresolvedCommands.Pop();
-                Command elementBeforePreviousCommand = unresolvedCommands.Pop();
-                elementBeforePreviousCommand.setNextCommand(previousTopCommand.getNextCommand(null));
+                Command ifCommand = unresolvedCommands.Pop();
+                ifCommand.setNextCommand(previousTopCommand.getNextCommand(null));
                 Command lastCommandInIf = lastCommandsInIf.Pop();
                 lastCommand.setNextCommand(lastCommandInIf);
                 unresolvedCommands.Push(lastCommandInIf);
