@@ -65,9 +65,7 @@ namespace SignalLogic {
             if(Char.IsDigit(symbol)) {
                 // The helpers leave codePosition on the last character they consumed, so the next
                 // nextSymbol call moves past it.
-                int value = getNumber();
-
-                return new IntToken(line, value);
+                return new IntToken(line, getNumber());
             }
             if(symbol == '-')
                 return new OperatorToken(line, operation.minus);
@@ -80,9 +78,7 @@ namespace SignalLogic {
             if(symbol == '%')
                 return new OperatorToken(line, operation.modulo, false);
             if(symbol == '"') {
-                string value = getString();
-
-                return new StringToken(line, value);
+                return new StringToken(line, getString());
             }
             if(symbol == '(')
                 return new BracketToken(line, true);
@@ -95,8 +91,7 @@ namespace SignalLogic {
                 return new AssignmentToken(line);
             }
             if(symbol == '!') {
-                bool nonEqual = isNonEqual();
-                if(nonEqual) {
+                if(isNonEqual()) {
                     // Skips the '=' of "!=" so it is not read again as an equality comparison.
                     ++codePosition;
                     return new ComparationToken(line, logicalOperator.nonEqual);
@@ -104,16 +99,12 @@ namespace SignalLogic {
                 return new NegationToken(line);
             }
             if(symbol == '=' || symbol == '<' || symbol == '>') {
-                logicalOperator value = getComparation();
-
-                return new ComparationToken(line, value);
+                return new ComparationToken(line, getComparation());
             }
             // A word may only contain letters, so names with digits or underscores split into
             // several tokens.
             if(Char.IsLetter(symbol)) {
-                string value = getWord();
-
-                return resolveString(value);
+                return resolveString(getWord());
             }
             throw new Exception("Unexpected symbol found.");
         }
@@ -217,8 +208,7 @@ namespace SignalLogic {
         }
 
         private logicalOperator tryGetMultipleCharComparation() {
-            string tempComparation = code.Substring(codePosition, 2);
-            switch(tempComparation) {
+            switch(code.Substring(codePosition, 2)) {
                 case "<=":
                 case "=<":
                     // Consumes the second character of the pair. The reversed spellings "=<" and
@@ -241,17 +231,17 @@ namespace SignalLogic {
 
         private int getNumber() {
             int numCodePosition = codePosition;
-            var returnValue = new StringBuilder();
+            var digits = new StringBuilder();
             while(code.Length > numCodePosition && Char.IsDigit(code[numCodePosition])) {
-                returnValue.Append(code[numCodePosition++]);
+                digits.Append(code[numCodePosition++]);
             }
             codePosition = numCodePosition - 1;
             // A lone "0" is accepted here directly.
-            if(returnValue.Length == 1 && returnValue[0] == '0')
+            if(digits.Length == 1 && digits[0] == '0')
                 return 0;
             int value;
             // TryParse fails when the digits overflow Int32, e.g. "2147483648"; "00" is a zero.
-            if(!Int32.TryParse(returnValue.ToString(), out value))
+            if(!Int32.TryParse(digits.ToString(), out value))
                 throw new Exception("Number is too large.");
             return value;
         }
